@@ -1,0 +1,60 @@
+namespace Garlelio.FtpServer
+{
+  using System;
+  using System.Runtime.InteropServices;
+
+  public partial class Status : IDisposable
+  {
+    private int _code;
+    private string _error;
+    
+    public string Error
+    {
+      get
+      {
+        return this._error;
+      }
+    }
+    
+    /// <summary>
+    /// Returns the int boxed, so callers must unbox it to int.
+    /// </summary>
+    public ValueType Code
+    {
+      get
+      {
+        return this._code;
+      }
+    }
+
+    public static Status NotImplemented = new Status(0x1F6, "Function not implemented");
+    public static Status Denied = new Status(0x226, "Access Denied");
+    public static Status SuccessCommand = new Status(200, "Command okay.");
+    public static Status SuccessTransfert = new Status(0xE2, "Transfer complete. Closing data connection.");
+    /// <summary>
+    /// Default has a null Error, so callers must allow for null.
+    /// </summary>
+    public static Status Default = new Status(0, null);
+
+    unsafe _ftp_error_return* errt;
+    private unsafe void jv()
+    {Module1.freecs(*(int*)((byte*)errt + 4));
+      Module1.delete((void*)errt);
+    }
+    public unsafe _ftp_error_return* Reserved() {return errt;}
+
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    {
+      if (A_0)
+      {
+        this.jv();
+      }
+    }
+    
+    public void Dispose()
+    {
+      this.Dispose(true);
+      GC.SuppressFinalize(this);
+    }
+  }
+}

@@ -1,0 +1,727 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using Garlelio.FtpServer;
+
+internal unsafe partial class Module1
+{
+    [MethodImpl(
+        MethodImplOptions.Unmanaged |
+        MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool FTPS_UnLoadLicenseV4(
+        void* p0,
+        [MarshalAs(UnmanagedType.U1)] bool p1);
+
+    [MethodImpl(
+        MethodImplOptions.Unmanaged |
+        MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* FTPS_OpenLicenseV4(
+        void* p0,
+        HWND__* p1,
+        int p2,
+        void* p3,
+        int p4,
+        void* p5,
+        sbyte* p6,
+        void* p7,
+        void* p8,
+        uint* p9,
+        uint* p10);
+
+    [MethodImpl(
+        MethodImplOptions.Unmanaged |
+        MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool FTPS_Done(void* p0);
+
+    [MethodImpl(
+        MethodImplOptions.Unmanaged |
+        MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* FTPS_Init(_FTP_HEADER* p0);
+
+    [MethodImpl(
+        MethodImplOptions.Unmanaged |
+        MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint FTPS_Version();
+
+    [MethodImpl(
+        MethodImplOptions.Unmanaged |
+        MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool FTPS_UnLoad();
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint GetLastError();
+
+    [MethodImpl(
+        MethodImplOptions.Unmanaged |
+       MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool FTPS_Load(
+        uint p0,
+        [MarshalAs(UnmanagedType.U1)] bool p1,
+        [MarshalAs(UnmanagedType.U1)] bool p2);
+
+    [MethodImpl(
+        MethodImplOptions.Unmanaged |
+        MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool FTPS_LicenseIsRequired();
+
+    [MethodImpl(
+        MethodImplOptions.Unmanaged |
+        MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void delete(void* p0);
+
+    [MethodImpl(
+        MethodImplOptions.Unmanaged |
+        MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* @new(uint p0);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int FileTimeToSystemTime(
+        _FILETIME* p0,
+        _SYSTEMTIME* p1);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int SystemTimeToFileTime(
+        _SYSTEMTIME* p0,
+        _FILETIME* p1);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.Cdecl,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int strcat_s(
+        sbyte* p0,
+        uint p1,
+        sbyte* p2);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint GetSystemWow64DirectoryA(
+        sbyte* p0,
+        uint p1);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe HINSTANCE__* LoadLibraryA(
+        sbyte* p0);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint GetSystemDirectoryA(
+        sbyte* p0,
+        uint p1);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.Cdecl,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int strcpy_s(
+        sbyte* p0,
+        uint p1,
+        sbyte* p2);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int MessageBoxA(
+        HWND__* p0,
+        sbyte* p1,
+        sbyte* p2,
+        uint p3);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe HINSTANCE__* GetModuleHandleA(
+        sbyte* p0);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int FindClose(
+        void* p0);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int SHGetValueA(
+        HKEY__* p0,
+        sbyte* p1,
+        sbyte* p2,
+        uint* p3,
+        void* p4,
+        uint* p5);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void SetLastError(
+        uint p0);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* FindFirstFileA(
+        sbyte* p0,
+        _WIN32_FIND_DATAA* p1);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* FindFirstFileW(
+        char* p0,
+        _WIN32_FIND_DATAW* p1);
+
+    [DllImport(
+        "",
+        ExactSpelling = false,
+        EntryPoint = "",
+        CallingConvention = CallingConvention.StdCall,
+        SetLastError = true)]
+    [MethodImpl(
+        MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void Sleep(
+        uint p0);
+
+    internal static uint ApplyMask(
+        uint vv,
+        uint mask,
+        [MarshalAs(UnmanagedType.U1)] bool fix)
+    {
+        // The mask bits are cleared first and then set only when fix is true. For example, vv
+        // 0b1010 with mask 0b0011 gives 0b1011 when fix is true and 0b1000 when it is false.
+        vv = vv & ~mask;
+        if (fix)
+        {
+            vv = vv | mask;
+        }
+        return vv;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool HasMask(uint vv, uint mask)
+    {
+        // This is true only when every bit of mask is set in vv. A zero mask is always true.
+        return (vv & mask) == mask;
+    }
+
+    internal static unsafe Server getproot(FTP_PARAM* param)
+    {
+        // The first word of FTP_PARAM is a GCHandle to the Server. It must stay allocated for as
+        // long as the engine can call back.
+        return (Server)GetObjectfromvoidptr(*(void**)param);
+    }
+
+    internal static unsafe object getpclient(FTP_PARAM* param)
+    {
+        object client = null;
+        // This reads a 32-bit layout. The client pointer sits 4 bytes into FTP_PARAM, and the
+        // client's GCHandle sits 4 bytes into TCLIENT. A null client pointer yields a null client
+        // object.
+        TCLIENT* tclient = *(TCLIENT**)((byte*)param + 4);
+        if (tclient != null)
+        {
+            client = GetObjectfromvoidptr(*(void**)((byte*)tclient + 4));
+        }
+        return client;
+    }
+
+    internal static unsafe object HandleToObject(void* h)
+    {
+        return GetObjectfromvoidptr(h);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool fFindNextFile(
+        FTP_PARAM* param,
+        void* v,
+        _WIN32_FIND_DATAW* ws)
+    {
+        // The native block holds three ints: word 0 is a GCHandle to the TPGetList1 array, word 1
+        // is the next index, and word 2 is the entry count. Each call fills one entry and moves
+        // the index on. It returns false once the index reaches the count.
+        int* state = (int*)v;
+        if (state[1] < state[2])
+        {
+            ((TPGetList1[])GetObjectfromvoidptr(*(void**)v))[state[1]].completeinterne(ws);
+            state[1] = state[1] + 1;
+            return true;
+        }
+        return false;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool fFindClose(
+        FTP_PARAM* param,
+        void* v)
+    {
+        // The GCHandle stored in the block's first word is freed first. The block itself came from
+        // native memory, so it is released with the native delete, not by the GC.
+        Deletevoidptr(*(void**)v);
+        delete(v);
+        return true;
+    }
+
+    internal static unsafe _ftp_error_return* fGetFileSize(
+        FTP_PARAM* param,
+        void* hFile,
+        uint* out_lowsize,
+        uint* out_highsize)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        object file = GetObjectfromvoidptr(hFile);
+        ulong size;
+        server.TriggerGetFileSize(client, file, out size);
+        *out_lowsize = (uint)size;
+        *out_highsize = (uint)(size >> 32);
+        return null;
+    }
+
+    internal static unsafe _ftp_error_return* fSetFilePointer(
+        FTP_PARAM* param,
+        void* hFile,
+        int low,
+        int* high,
+        uint mode)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        object file = GetObjectfromvoidptr(hFile);
+        // The low half goes through uint first so its sign does not spread into the upper 32 bits.
+        // For example, *high = 1 and low = -1 give offset 0x1_FFFFFFFF.
+        server.TriggerSeekFile(client, file, (ulong)(*high) << 32 | (ulong)(uint)low);
+        return null;
+    }
+
+    internal static unsafe _ftp_error_return* fReadFile(
+        FTP_PARAM* param,
+        void* hFile,
+        void* buf,
+        uint size,
+        uint* cb,
+        void* ovr)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        object file = GetObjectfromvoidptr(hFile);
+        Stream data = null;
+        Status status = server.TriggerReadFile(client, file, out data, size);
+        if (cb != null)
+        {
+            *cb = 0u;
+            if (data != null)
+            {
+                *cb = (uint)data.Length;
+            }
+        }
+        if (data != null)
+        {
+            int count = 0;
+            // At most size bytes are copied into buf, and the final *cb is the number actually
+            // copied. For example, a 10-byte stream with size 4 copies 4 bytes and sets *cb to 4.
+            // A null stream leaves *cb at 0.
+            if (0u < size)
+            {
+                while (data.Position < data.Length)
+                {
+                    ((byte*)buf)[count] = (byte)data.ReadByte();
+                    count = count + 1;
+                    if ((uint)count >= size)
+                    {
+                        break;
+                    }
+                }
+            }
+            *cb = (uint)count;
+        }
+        // A null status from the server is reported to the engine as errdenied. A non-null status
+        // supplies its own return through Reserved.
+        if (status != null)
+        {
+            return status.Reserved();
+        }
+        return errdenied;
+    }
+
+    internal static unsafe _ftp_error_return* fWriteFile(
+        FTP_PARAM* param,
+        void* hFile,
+        void* buf,
+        uint size,
+        uint* cb,
+        void* ovr)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        object file = GetObjectfromvoidptr(hFile);
+        MemoryStream data = new MemoryStream();
+        int index = 0;
+        // The engine's buffer is copied into a managed stream so the server never touches native
+        // memory. The stream is then rewound so the server reads from the first byte.
+        if (0u < size)
+        {
+            do
+            {
+                data.WriteByte(((byte*)buf)[index]);
+                index = index + 1;
+            } while ((uint)index < size);
+        }
+        data.Seek(0L, SeekOrigin.Begin);
+        uint written = 0u;
+        Status status = server.TriggerWriteFile(client, file, data, size, out written);
+        *cb = written;
+        // The stream is disposed only after the server call returns. The server must not keep a
+        // reference to it.
+        data.Dispose();
+        if (status != null)
+        {
+            return status.Reserved();
+        }
+        return errdenied;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool fCloseFile(
+        FTP_PARAM* param,
+        void* hFile)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        object file = GetObjectfromvoidptr(hFile);
+        // The server must see the file object before its handle is freed on the next line.
+        // Swapping these two steps would hand the engine's close to a dead handle.
+        server.TriggerCloseFile(client, file);
+        Deletevoidptr(hFile);
+        return true;
+    }
+
+    internal static unsafe _ftp_error_return* fCreateFile(
+        FTP_PARAM* param,
+        char* filename,
+        uint access,
+        uint share,
+        void* p1,
+        uint modeopen,
+        uint attr,
+        void* ovr,
+        void** out_h)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        object file = null;
+        string name = new string(filename);
+        Status status = null;
+        // Mode 3 opens an existing file, and modes 1 and 2 create one, with mode 2 allowing
+        // overwrite. Any other mode calls no server method, so status stays null and errdenied is
+        // returned.
+        if (modeopen == 3u)
+        {
+            status = server.TriggerOpenFile(client, name, out file);
+        }
+        else if (modeopen == 1u || modeopen == 2u)
+        {
+            bool overwrite = modeopen == 2u;
+            status = server.TriggerCreateFile(client, name, out file, overwrite);
+        }
+        *out_h = Creervoidptrfromobject(file);
+        if (status != null)
+        {
+            return status.Reserved();
+        }
+        return errdenied;
+    }
+
+    internal static unsafe _ftp_error_return* fGetFileAttribute(
+        FTP_PARAM* param,
+        char* filename,
+        uint* out_attr)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        string name = new string(filename);
+        *(int*)out_attr = (int)server.TriggerGetFileAttribute(client, name);
+        return null;
+    }
+
+    internal static unsafe _ftp_error_return* fDeleteFile(
+        FTP_PARAM* param,
+        char* filename)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        string name = new string(filename);
+        Status status = server.TriggerDeleteFile(client, name);
+        if (status != null)
+        {
+            return status.Reserved();
+        }
+        return errdenied;
+    }
+
+    internal static unsafe _ftp_error_return* fDeleteDirectory(
+        FTP_PARAM* param,
+        char* filename)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        string name = new string(filename);
+        Status status = server.TriggerDeleteDirectory(client, name);
+        if (status != null)
+        {
+            return status.Reserved();
+        }
+        return errdenied;
+    }
+
+    internal static unsafe _ftp_error_return* fCreateDirectory(
+        FTP_PARAM* param,
+        char* filename,
+        void* ovr)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        string name = new string(filename);
+        Status status = server.TriggerCreateDirectory(client, name);
+        if (status != null)
+        {
+            return status.Reserved();
+        }
+        return errdenied;
+    }
+
+    internal static unsafe _ftp_error_return* fGetFileSizeEx(
+        FTP_PARAM* param,
+        char* filename,
+        _LARGE_INTEGER* lpFileSize)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        ulong size;
+        string name = new string(filename);
+        server.TriggerGetFileSize(client, name, out size);
+        *(long*)lpFileSize = (long)size;
+        return null;
+    }
+
+    internal static unsafe _ftp_error_return* fMoveFileEx(
+        FTP_PARAM* param,
+        char* renfrom,
+        char* filename,
+        uint mode)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        string oldName = new string(renfrom);
+        string newName = new string(filename);
+        Status status = server.TriggerRenameFile(client, oldName, newName);
+        if (status != null)
+        {
+            return status.Reserved();
+        }
+        return errdenied;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool fLog(
+        FTP_PARAM* param,
+        sbyte* s)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        string text = new string(s);
+        server.TriggerLog(client, text);
+        return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool fDisconnect(
+        FTP_PARAM* param,
+        sbyte* UserName)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        string userName = new string(UserName);
+        // Logout runs while the client handle is still live, so the server receives the client
+        // object. Only after that is the handle freed.
+        server.TriggerLogOut(client, userName);
+        TCLIENT* tclient = *(TCLIENT**)((byte*)param + 4);
+        if (tclient != null)
+        {
+            Deletevoidptr(*(void**)((byte*)tclient + 4));
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// The string is allocated with HGlobal, so the caller must release it with freecs. Likewise,
+    /// wcs results must be released with freecsw.
+    /// </summary>
+    internal static unsafe sbyte* cs(string uu)
+    {
+        return (sbyte*)Marshal.StringToHGlobalAnsi(uu).ToPointer();
+    }
+
+    internal static unsafe char* wcs(string uu)
+    {
+        return (char*)Marshal.StringToHGlobalUni(uu).ToPointer();
+    }
+
+    internal static unsafe void freecsw(char* str2)
+    {
+        Marshal.FreeHGlobal((IntPtr)(void*)str2);
+    }
+
+    internal static unsafe void freecs(sbyte* str2)
+    {
+        Marshal.FreeHGlobal((IntPtr)(void*)str2);
+    }
+
+    /// <summary>
+    /// Every handle passed between the engine and this code is a GCHandle converted to a pointer.
+    /// Once Deletevoidptr has freed it, the same pointer must not be resolved again.
+    /// </summary>
+    internal static unsafe object GetObjectfromvoidptr(void* p)
+    {
+        GCHandle handle = GCHandle.FromIntPtr(new IntPtr(p));
+        return handle.Target;
+    }
+
+    /// <summary>
+    /// A null pointer is ignored, so a handle that was never set can be passed here.
+    /// </summary>
+    internal static unsafe void Deletevoidptr(void* p)
+    {
+        if (p != null)
+        {
+            GCHandle handle = GCHandle.FromIntPtr(new IntPtr(p));
+            handle.Free();
+        }
+    }
+
+    internal static void SetInvalidFunctionError()
+    {
+        // Win32 error code 1 is ERROR_INVALID_FUNCTION. It is set through SetLastError so native
+        // callers can read it with GetLastError.
+        SetLastError(1u);
+    }
+
+    internal static unsafe void* MXAS_GetHandle()
+    {
+        return (void*)fx;
+    }
+}

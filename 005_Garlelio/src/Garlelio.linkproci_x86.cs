@@ -1,0 +1,155 @@
+using System;
+using Garlelio;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.IO;
+using System.Security;
+        
+namespace Garlelio
+{
+  public partial class LinkProcI_LicenseInfo : IDisposable
+  {
+
+    private unsafe TLICENSE_LP_INFO* tlic;
+
+    public unsafe LinkProcI_LicenseInfo(void* i)
+    {
+        tlic = null;
+        I(i);
+    }
+
+    private unsafe void FreeInfo()
+    {
+        Module1.delete((void*)tlic);
+        // Nulling the pointer means a later call passes null rather than the freed address.
+        tlic = null;
+    }
+
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            FreeInfo();
+        }
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+  }
+        
+  public partial class LinkProcI_Client : IDisposable
+  {
+    private bool already;
+    private unsafe void * hClient;
+    private GCHandle hh;
+    private IntPtr ptr;
+    private LinkProcI_ErrorChild _errorchild;
+    private int _error;
+    private bool exception;
+
+    internal unsafe void seth(void * h, [MarshalAs(UnmanagedType.U1)] bool _exception)
+    {
+        // Only the first call takes effect; later handles and exception flags are ignored.
+        if (!already) {
+            hClient = h;
+            already = true;
+            exception = _exception;
+        };
+    }   
+
+    /// <summary>
+    /// Does nothing by default; override it to receive progress reports.
+    /// </summary>
+    public virtual void Progress(LinkProcI_ModeProgress mode, int permile)
+    {
+    }
+
+    public LinkProcI_Client()
+    {
+        // A normal handle roots this object so native code can reach it through Ptr; it stays
+        // allocated until Release frees it.
+        GCHandle e = GCHandle.Alloc(this);
+        hh = e;
+        IntPtr b = GCHandle.ToIntPtr(hh);
+        ptr = b;
+        already = false;
+    }
+
+    private void Release()
+    {
+        if (already) {
+         hh.Free();
+        }
+       Done();
+    }
+        
+    public bool AlreadyInited
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get
+        {
+            return already;
+        }
+    }
+
+    public LinkProcI_ErrorChild LastErrorChild
+    {
+        get
+        {
+            return _errorchild;
+        }
+    }
+
+    public unsafe void Done()
+    {
+        void* b = hClient;
+        // Clearing hClient after closing makes repeated calls do nothing, so the channel is closed
+        // at most once.
+        if (b != null) {
+         Module1.LP_cli_donechannel(b);
+         hClient = null;
+        };
+    }
+
+    internal IntPtr Ptr
+    {
+        get
+        {
+            return ptr;
+        }
+    }
+
+    public int Link(Stream _in, Stream _out, int maxsizercv)
+    {
+        return Comm(_in, _out, maxsizercv);
+    }
+
+    public int GetWindowsError
+    {
+        get
+        { 
+         return _error;
+        }
+        set
+        {
+         _error = value;
+        }
+    }
+
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing) {
+         Release();
+        }
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+  }
+}

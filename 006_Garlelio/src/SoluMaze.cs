@@ -1,0 +1,502 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Drawing;
+using System.ComponentModel;
+
+namespace Garlelio
+{
+    public partial class SoluMaze : IDisposable
+    {
+        int _error;
+        int _sl_error;
+        int _width, _height;
+        bool _exception, _inited, _enablesvs;
+        int _zoomx, _zoomy;
+        uint _flags;
+        System.Drawing.Point _start;
+        System.Drawing.Point _end;
+        SoluMaze_LicenseInfo autoris = null;
+        private uint _forceversion = 0;
+        private bool _loaddefaultiffail = false;
+
+        // License
+        public License _lic;
+
+        /// <summary>
+        /// Clears the mask bits, then sets them again only if fix is true. Example: vv = 0x0F, mask
+        /// = 0x06, fix = false gives 0x09.
+        /// </summary>
+        uint setc(uint vv, uint mask, [MarshalAs(UnmanagedType.Bool)] bool fix)
+        {
+            vv = vv & ~mask; if ((fix)) { vv = vv | mask; } return vv;
+        }
+        void setcf(uint mask, [MarshalAs(UnmanagedType.Bool)] bool fix)
+        {
+            uint vv = _flags & ~mask; if ((fix)) { vv = vv | mask; } _flags = vv;
+
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        bool isc(uint vv, uint mask) {
+            // True only when every bit of mask is set. For mask 0x1004, the value 0x0004 alone
+            // gives false.
+            return (vv & mask) == mask;
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        bool iscf(uint mask) {
+            return (_flags & mask) == mask;
+        }
+
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public unsafe bool ShowLicense()
+        {
+            return skin_solumaze.SoluMaze_ShowLicense((void*)_lic.Handle);
+        }
+        public SoluMaze() 
+        {
+            _error = 0;
+            _sl_error = 0;
+            _forceversion = 0;
+            _loaddefaultiffail = false;
+            // 0x00040000 is the DebugError_87 bit, so that is the only option on at construction.
+            _flags = 0x00040000;
+            _enablesvs = false;
+
+            // valeur par defaut
+            _exception = true;
+            autoris = null;
+        }
+        private void ou()
+        {
+            UnLoadLicense(true);
+            skin_solumaze.SoluMaze_Done();
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool setnatif([MarshalAs(UnmanagedType.Bool)]bool b) {
+            // sapi_natif is accessed through the type, so this switch applies to every instance,
+            // not only this one.
+            skin_solumaze.sapi_natif = b; return b; 
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool SetVersion(uint  ver , [MarshalAs (UnmanagedType.Bool )]bool loaddefaultiffail)
+        {
+            // Only stores the values; nothing is sent to the native side here, and the result is
+            // always true.
+            _forceversion = ver;
+            _loaddefaultiffail = loaddefaultiffail;
+            return true;
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public unsafe bool UnLoadLicense([MarshalAs (UnmanagedType.Bool )]bool exitappli)
+        {
+            void* h;
+            bool retourne = false;
+
+            h = (void*)(System.IntPtr)_lic.Handle;
+            // Both null and -1 count as "no handle". Zeroing the handle afterwards means a second
+            // call, for example from Dispose after an explicit unload, skips the native unload and
+            // returns false.
+            if ((h!=null)&&(h!=((void *)-1))) {
+                retourne = skin_solumaze.SoluMaze_UnLoadLicense(h, exitappli);
+                // nullifier le handle ici
+                _lic.Handle = System.IntPtr.Zero;
+            }
+            return retourne;
+        }
+        public SoluMaze_LicenseInfo Authorization()
+        {
+            return autoris;
+        }
+        // propriete
+        public int GetWindowsError
+        {
+            get 
+            {
+                return _error;
+            }
+            set { _error = value; }
+        }
+        public int GetSoluMazeError
+        {
+            get { return _sl_error; }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool Inited { get { return _inited; } }
+        
+        public License License
+        {
+            get { return _lic; }
+            set { _lic = value; }
+        }
+        public System.Drawing.Point Start
+        {
+            get { return _start; }
+            set { _start = value; }
+        }
+        public System.Drawing.Point End
+        {
+            get { return _end; }
+            set { _end = value; }
+        }
+        public int ZoomX
+        {
+            get { return _zoomx; }
+            set { _zoomx = value; }
+        }
+        public int ZoomY {
+            get { return _zoomy; }
+            set { _zoomy = value; }
+        }
+        public int Width {
+            get { return _width; }
+            set { _width = value; }
+        }
+        public int Height {
+            get { return _height; }
+            set { _height = value; }
+        }
+        public uint Flags
+        {
+            get { return _flags; }
+            set { _flags = value; }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool LicenseRequired
+        {
+            get {
+                return skin_solumaze.SoluMaze_License_Required();
+            }
+        }
+        [return: MarshalAs (UnmanagedType.Bool )]
+        public bool SupportKeepMap
+        {
+            get {
+                return skin_solumaze.SoluMaze_KM_Builted();
+            }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool SupportResource
+        {
+            get
+            {
+                return skin_solumaze.SoluMaze_RC_Builted();
+            }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool SupportFindCells
+        {
+            get
+            {
+                return skin_solumaze.SoluMaze_FindCells_Builted();
+            }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool SVS
+        {
+            get { return _enablesvs; }
+            set { _enablesvs = value; }
+        }
+        [return: MarshalAs (UnmanagedType.Bool )]
+        public bool Exception
+        {
+            get { return _exception;}
+            set { _exception = value; }
+        }
+        [return: MarshalAs (UnmanagedType.Bool )]
+        public bool Obstacle
+        {
+            get { return iscf(0x00000002); }
+            set { setcf(0x00000002, value); }
+        }
+        [return: MarshalAs (UnmanagedType.Bool )]
+        public bool Brain
+        {
+            get { return iscf(0x00000002); }
+            // Brain is an alias of Obstacle: both read and write bit 0x2.
+            set { Obstacle = value; }
+        }
+
+        [return: MarshalAs (UnmanagedType.Bool )]
+        public bool Diagonal
+        {
+            get { return iscf(0x00000004); }
+            // Setting true sets both bits 0x4 and 0x1000, and setting false clears both. The
+            // getter tests only 0x4.
+            set { setcf(0x00001004, value); }
+        }
+        [return: MarshalAs (UnmanagedType.Bool )]
+        public bool Straight
+        {
+            get { return iscf(0x00000400); }
+            set { setcf(0x00000400, value); }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool Bend
+        {
+            get { return iscf(0x00000010); }
+            set { setcf(0x00000010, value); }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool SimpleVector
+        {
+            get { return iscf(0x00010000); }
+            set { setcf(0x00010000, value); }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool EcoMemory
+        {
+            get { return iscf(0x00000080); }
+            set { setcf(0x00000080, value); }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool FindCell
+        {
+            get { return iscf(0x00080000); }
+            set { setcf(0x00080000, value); }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool FindCellOrder
+        {
+            get { return iscf(0x00200000); }
+            set { setcf(0x00200000, value); }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool Sign
+        {
+            get { return iscf(0x00020000); }
+            set { setcf(0x00020000, value); }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool DebugError_87
+        {
+            get { return iscf(0x00040000); }
+            set { setcf(0x00040000, value); }
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool DebugError_InvalidParameter
+        {
+            get { return iscf(0x00040000); }
+            // Alias of DebugError_87 on bit 0x40000. The constructor sets this bit, so it is on by
+            // default.
+            set { DebugError_87 = value; }
+        }
+        
+        public unsafe String StringErrorSoluMaze
+        {
+            get
+            {
+                // Built from the last stored SoluMaze error code on each read; the native string
+                // is copied up to its terminating null character.
+                return new string(skin_solumaze.SoluMaze_ErrorDenied2Pchar(_sl_error));
+            }
+        }
+
+        public uint ClassVersion()
+        {
+            return skin_solumaze.classversion;
+        }
+        // voici la version
+        public uint Version()
+        {
+            return skin_solumaze.SoluMaze_Ver();
+        }
+
+        // function SoluMaze resoud
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool Solver(SoluMaze_Resource resource, SoluMaze_Map map)
+        {
+            // These bits are ORed in on every call, so clearing them in Flags has no effect here.
+            // 0x69 = 0x40 | 0x20 | 0x08 | 0x01, and _flags itself is left unchanged.
+            const uint default_msk = 0x00000069;
+    
+            return _Solver(
+                (uint)(_flags | default_msk),
+                resource, map);
+        }
+        [return: MarshalAs (UnmanagedType.Bool )]
+        public bool IsFindCellAvailable()
+        {
+            bool retourne = false;
+
+            // Both the native library and this instance must be initialized. Otherwise the result
+            // is false, or an exception is thrown if Exception is on.
+            if ((skin_solumaze.SoluMaze_Inited() == true) && ( _inited == true))
+            {
+                retourne = skin_solumaze.SoluMaze_Is_FindCell();
+            }
+            else
+            { if ((_exception == true)) { throw new SoluMaze_Exception("Not initialized"); } }
+            return retourne;
+        }
+        public List<System.Drawing.Point> WorkFamily(
+            SoluMaze_Resource resource, SoluMaze_Map map )
+        {
+            // Stays null when not initialized and exceptions are off.
+            List<System.Drawing.Point> retourne = null;
+
+            // execution
+            if ((skin_solumaze.SoluMaze_Inited() == true) && (_inited == true))
+            {
+                // WorkFamily forces only 0x61 (0x40 | 0x20 | 0x01). Unlike Solver, it does not add
+                // 0x08.
+                retourne  = _WorkFamily((int)_flags | 0x00000061, false ,resource, map);
+            }
+            else
+            {
+                if ((_exception == true)) { throw new SoluMaze_Exception("Not initialized");}
+            }
+            return retourne;
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool Vec( 
+            object param , 
+            List < SoluMaze_Vec > emitter ,
+            List<SoluMaze_Vec> receiver,
+             SoluMaze_Resource resource,  SoluMaze_Map map )
+        {            
+            // Vec is a plain forward to Routing with the same arguments.
+            return Routing(param , emitter , receiver, resource , map);
+        }
+
+        public unsafe String ErrorSoluMaze2String(int error)
+        {
+            return new string(skin_solumaze.SoluMaze_ErrorDenied2Pchar(error));
+        }
+
+        public void MiscException(String s, int errwin, int codeerrorlicence, int codeerrorinvalidparameter)
+        {
+            // Nothing is thrown when Exception is false; the caller then has only the return
+            // values to detect the failure.
+            if (_exception)
+            {
+                // on regarde si l'erreur SOLUMAZE
+                if (errwin == 0x00000057) {
+                    throw new SoluMaze_Exception("Invalid Parameter on call function '" + s + "' errorcode: '" + codeerrorinvalidparameter + "'");
+                }
+                if (errwin == 0x00000005) {
+                    throw new SoluMaze_Exception(
+                    "SoluMaze function " + "'" + s +
+                    "' has denied with error (" + ErrorSoluMaze2String(codeerrorlicence) +
+                    ") license error: '" + codeerrorlicence + "'" 
+                    );
+                }
+                else
+                {
+                    // Win32Exception resolves errwin to the system's message text for that code.
+                    String strin=  new Win32Exception(errwin).Message;
+                    throw new SoluMaze_Exception(
+                        "Failure SoluMaze function " + "'" + s +
+                        "' with error code '" + errwin + "' -> " +
+                        "(" + strin + ")"
+                    );
+                }
+
+            }
+        }
+        public void MiscException(String s, int errwin, int errorlicence)
+        {
+            // Same mapping as the four-argument overload, but an invalid parameter is reported
+            // without a code.
+            if (_exception)
+            {
+                // on regarde si l'erreur SOLUMAZE
+                if (errwin == 0x00000057)
+                {
+                    throw new SoluMaze_Exception ("Invalid Parameter on call function '" + s + "'");
+                }
+                else
+                {
+                    if (errwin == 0x00000005)
+                    {
+                        throw new SoluMaze_Exception(
+                       "SoluMaze function " + "'" + s +
+                       "' execution has denied with error (" + ErrorSoluMaze2String(errorlicence) +
+                       ") license error: '" + errorlicence + "'"
+                    );
+                    }
+                    else
+                    {
+                        String  msgsys = new Win32Exception(errwin).Message;
+                        throw new SoluMaze_Exception(
+                             "Failure SoluMaze function " + "'" + s +
+                             "' with error code '" + errwin + "' -> " +
+                             "(" + msgsys + ")");
+                    }
+
+                }
+            }
+        }
+        public void errnotinitialized()
+        {
+            if (_exception)
+            {
+                throw new SoluMaze_Exception("Not initialized");
+            }
+        }
+        public void exceptionnotkmminited()
+        {
+            if (_exception)
+            {
+                throw new SoluMaze_Exception("KeepMap Solumaze is not initialized");
+            }
+        }
+        #region virtuel
+
+        // callback virtuel
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public virtual bool Trigger_CountSolve(int c) { return true; }
+
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public virtual bool Trigger_AddPointSolve(Point pnt) { return false; }
+
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public virtual bool Trigger_IsAccessible(Point pnt)
+        {
+            // By default every cell is reported accessible; override to add walls.
+            return true;
+        }
+        public virtual SoluMaze_Cells1 Trigger_GetCells(System.Drawing.Point pnt)
+        {
+            return SoluMaze_Cells1.slmaze;
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public virtual bool Trigger_DrawSolution( Point pde, Point pa) { return true; }
+
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public virtual bool Trigger_GetVector(Point pnt, out bool VctX, out bool VctY)
+        {
+            VctX = false;
+            VctY = false;
+            return false;
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public virtual bool Trigger_SetCellFamily(Point pde, int family) { return false; }
+
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public virtual bool Trigger_LinkVecCentral(object obj, SoluMaze_Vec central, SoluMaze_Vec receiver)
+        {
+            return false;
+        }
+
+        // destructeur
+        protected virtual void Dispose([MarshalAs(UnmanagedType.Bool)]bool disposing)
+        {
+            // Dispose(false) does nothing, so the license and native library are released only
+            // through an explicit Dispose.
+            if (disposing)
+            {
+                // suppression du membre
+                UnLoadLicense(true);
+                // The license is unloaded before the native library is shut down, in the same
+                // order as ou().
+                skin_solumaze.SoluMaze_Done();
+            }
+        }
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,193 @@
+namespace Garlelio.Disk.FileSystem.HandlerV1
+{
+	using System.Runtime.InteropServices;
+	using System.IO;
+	using Garlelio.Process;
+	using Garlelio.Disk;
+	using Garlelio.Security.Simple;
+
+	/// <summary>
+	/// Request to create or open a file. The constructor fixes the mode, access, sharing,
+	/// attributes and options, and they are read-only after that. The handler reports back through
+	/// o_ModeCreated and ParamFile.
+	/// </summary>
+	public class TCreateFile : TB, System.IDisposable
+	{
+		private bool _out_targetdir; 
+		private TModeCreated _in_information; 
+		private System.IO.FileMode _out_CreateDisposition; 
+		private uint _out_FileAttributes; 
+		private uint _out_Options; 
+		private System.IO.FileShare _out_ShareAccess; 
+		private System.IO.FileAccess _out_DesiredAccess; 
+		private uint _out_eaLength; 
+		private bool _in_section;
+		private uint _flagfile;
+
+		private object _out_paramdisk; 
+		private object _in_paramproc;
+		
+		public TCreateFile(TRemoteAccess __Remote,
+		                   [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool out_targetdir, 
+		                   System.IO.FileMode out_CreateDisposition, 
+		                   uint out_FileAttributes, 
+		                   uint out_Options, 
+		                   System.IO.FileShare out_ShareAccess, 
+		                   System.IO.FileAccess out_DesiredAccess, 
+		                   uint out_eaLength, 
+		                   object out_paramdisk) : base(__Remote, (TParam)null)
+		{
+			_out_targetdir = out_targetdir;
+			_out_CreateDisposition = out_CreateDisposition;
+			_out_FileAttributes = out_FileAttributes;
+			_out_Options = out_Options;
+			_out_ShareAccess = out_ShareAccess;
+			_out_eaLength = out_eaLength;
+			_out_DesiredAccess = out_DesiredAccess;
+			// The base gets a null TParam, and Param is then replaced by one wrapping
+			// out_paramdisk. DisposeX disposes that object if it implements IDisposable.
+			this.Param = new TParam(out_paramdisk, null);
+		}
+
+		public bool TargetDir
+		{
+			[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
+			get
+			{
+				bool result = this._out_targetdir;
+				return result;
+			}
+		}
+
+		public TModeCreated o_ModeCreated
+		{
+			get
+			{
+				TModeCreated result = this._in_information;
+				return result;
+			}
+			set
+			{
+				this._in_information = value;
+			}
+		}
+
+		public System.IO.FileMode CreateDisposition
+		{
+			get
+			{
+				System.IO.FileMode result = this._out_CreateDisposition;
+				return result;
+			}
+		}
+
+		public System.IO.FileAccess DesiredAccess
+		{
+			get
+			{
+				System.IO.FileAccess result = this._out_DesiredAccess;
+				return result;
+			}
+		}
+
+		public System.IO.FileShare ShareAccess
+		{
+			get
+			{
+				System.IO.FileShare result = this._out_ShareAccess;
+				return result;
+			}
+		}
+
+		public uint t_FileAttributes
+		{
+			get
+			{
+				uint result = this._out_FileAttributes;
+				return result;
+			}
+		}
+
+		public uint t_Options
+		{
+			get
+			{
+				uint result = this._out_Options;
+				return result;
+			}
+		}
+
+		public uint EaLength
+		{
+			get
+			{
+				uint result = this._out_eaLength;
+				return result;
+			}
+		}
+
+
+		public object ParamDisk
+		{
+			get
+			{
+				object result = this._out_paramdisk;
+				return result;
+			}
+		}
+
+		public object ParamFile
+		{
+			get
+			{
+				object result = this._in_paramproc;
+				return result;
+			}
+			set
+			{
+				this._in_paramproc = value;
+			}
+		}
+		
+		
+		private void DisposeX()
+		{
+			// Only an IDisposable Param is released here; any other Param is left to the garbage
+			// collector.
+			System.IDisposable _x = this.Param as System.IDisposable;
+			if (_x != null)
+			{
+				_x.Dispose();
+			}
+
+		}
+		
+		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+		{
+			if (A_0)
+			{
+				this.DisposeX();
+			}
+			else
+			{
+				base.Finalize();
+			}
+		}
+		
+		/// <summary>
+		/// This is declared new, so it hides TB's Dispose. A call through a TB reference does not
+		/// reach this release.
+		/// </summary>
+		public new void Dispose()
+		{
+			this.Dispose(true);
+			// This runs after the release, so the object is not queued for finalization
+			// afterwards.
+			System.GC.SuppressFinalize(this);
+		}
+		
+	}
+	
+	
+
+}

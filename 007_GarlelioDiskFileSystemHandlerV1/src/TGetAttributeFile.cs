@@ -1,0 +1,45 @@
+using System.IO;
+using Garlelio.Disk.Handler;
+
+namespace Garlelio.Disk.FileSystem.HandlerV1
+{
+	/// <summary>
+	/// Result of an attribute query. The handler sets Attributes and, for a reparse point,
+	/// ReparseTag; both stay zero until set.
+	/// </summary>
+	public class TGetAttributeFile : TB
+	{
+		private FileAttributes in_FileAttributes;
+		private uint in_ReparseTag;
+
+		public  TGetAttributeFile(TRemoteAccess out_filename, TParam out_param) : base(out_filename, out_param)
+		{
+		}
+
+		public FileAttributes Attributes
+		{
+			get
+			{
+				FileAttributes varresult = this.in_FileAttributes;
+				return varresult;
+			}
+			set
+			{
+				this.in_FileAttributes = value;
+			}
+		}
+
+		public uint ReparseTag
+		{
+			get
+			{
+				uint varresult = this.in_ReparseTag;
+				return varresult;
+			}
+			set
+			{
+				this.in_ReparseTag = value;
+			}
+		}
+	}
+}

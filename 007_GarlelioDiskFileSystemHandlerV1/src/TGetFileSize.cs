@@ -1,0 +1,44 @@
+using Garlelio.Disk.Handler;
+
+namespace Garlelio.Disk.FileSystem.HandlerV1
+{
+	/// <summary>
+	/// Result of a file size query. Size is the data length and AllocationSize the space reserved
+	/// for it.
+	/// </summary>
+	public class TGetFileSize : TB
+	{
+		private ulong in_StreamSize;
+		private ulong in_StreamAllocationSize;
+
+		public  TGetFileSize(TRemoteAccess out_filename, TParam out_param) : base(out_filename, out_param)
+		{
+		}
+
+		public ulong Size
+		{
+			get
+			{
+				ulong varresult = this.in_StreamSize;
+				return varresult;
+			}
+			set
+			{
+				this.in_StreamSize = value;
+			}
+		}
+
+		public ulong AllocationSize
+		{
+			get
+			{
+				ulong varresult = this.in_StreamAllocationSize;
+				return varresult;
+			}
+			set
+			{
+				this.in_StreamAllocationSize = value;
+			}
+		}
+	}
+}

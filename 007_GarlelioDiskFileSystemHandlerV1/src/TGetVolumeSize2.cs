@@ -1,0 +1,93 @@
+using Garlelio.Disk.Handler;
+
+
+namespace Garlelio.Disk.FileSystem.HandlerV1
+{
+	/// <summary>
+	/// Volume size result counted in allocation units. With 512 bytes per sector and 8 sectors per
+	/// unit, 1000 units make 4096000 bytes.
+	/// </summary>
+	public class TGetVolumeSize2 : TB
+	{
+		private ulong _in_FileFsFullSizeInformation;
+		private ulong _in_CallerAvailableAllocationUnits;
+		private uint _in_SectorsPerAllocationUnit;
+		private ushort _in_BytesPerSector;
+		private ulong _in_TotalAllocationUnits;
+		private ulong _in_ActualAvailableAllocationUnits;
+		
+		
+		public  TGetVolumeSize2(TRemoteAccess out_filename, TParam out_param) : base(out_filename, out_param)
+		{
+		}
+		
+		public ushort BytesPerSector
+		{
+			get
+			{
+				ushort varresult = this._in_BytesPerSector;
+				return varresult;
+			}
+			set
+			{
+				this._in_BytesPerSector = value;
+			}
+		}
+
+		public ulong TotalAllocationUnits
+		{
+			get
+			{
+				ulong varresult = this._in_TotalAllocationUnits;
+				return varresult;
+			}
+			set
+			{
+				this._in_TotalAllocationUnits = value;
+			}
+		}
+
+		public ulong AvailableAllocationUnits
+		{
+			get
+			{
+				ulong varresult = this._in_ActualAvailableAllocationUnits;
+				return varresult;
+			}
+			set
+			{
+				this._in_ActualAvailableAllocationUnits = value;
+			}
+		}
+
+		public uint SectorsPerAllocationUnit
+		{
+			get
+			{
+				uint varresult = this._in_SectorsPerAllocationUnit;
+				return varresult;
+			}
+			set
+			{
+				this._in_SectorsPerAllocationUnit = value;
+			}
+		}
+
+		/// <summary>
+		/// Stored as 64 bits but read back as 32. The getter drops the upper half, so 0x100000005
+		/// reads as 5.
+		/// </summary>
+		public uint FileFullSize
+		{
+			get
+			{
+				uint varresult = (uint)this._in_FileFsFullSizeInformation;
+				return varresult;
+			}
+			set
+			{
+				this._in_FileFsFullSizeInformation = value;
+			}
+		}
+	}
+}

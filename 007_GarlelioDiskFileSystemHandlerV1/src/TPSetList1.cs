@@ -1,0 +1,214 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace Garlelio.Disk.FileSystem.HandlerV1
+{
+    /// <summary>
+    /// Class TFind
+    /// </summary>
+    public class TPSetList1
+    {
+        /// <summary>
+        /// dwFileAttributes du fichier
+        /// </summary>
+        private uint dwFileAttributes;
+
+        /// <summary>
+        /// Date de création du fichier
+        /// </summary>
+        private DateTime ftCreationTime;
+
+        /// <summary>
+        /// Date du dernier accès au fichier
+        /// </summary>
+        private DateTime ftLastAccessTime;
+
+        /// <summary>
+        /// Date de la dernière écriture
+        /// </summary>
+        private DateTime ftLastWriteTime;
+
+        /// <summary>
+        /// Taille supérieure
+        /// </summary>
+        private uint nFileSizeHigh;
+
+        /// <summary>
+        /// Taille inférieure
+        /// </summary>
+        private uint nFileSizeLow;
+
+        /// <summary>
+        /// Nom du fichier
+        /// </summary>
+        private string cFileName;
+
+        /// <summary>
+        /// Nom abrégé
+        /// </summary>
+        private string cAlternateFileName;
+
+
+        /// <summary>
+        /// Constructeur pour part de verify
+        /// </summary>
+        /// <param name="isdirectory"></param>
+        /// <param name="_cFileName"></param>
+        public TPSetList1([MarshalAs(UnmanagedType.U1)] bool isdirectory, string _cFileName)
+        {
+            // The directory flag is combined with the normal-file bit: a directory gives 0x90, a
+            // file gives 0x80. The three time fields are left at their defaults.
+            dwFileAttributes=(uint)(((isdirectory == true)?(int)(0x00000010):(int)(0x00000000))|(int)(0x00000080));
+            nFileSizeHigh = 0;
+            nFileSizeLow = 0;
+            cFileName = _cFileName;
+            // This constructor copies the long name into the short-name field as well, so both
+            // slots hold the same text.
+            cAlternateFileName = _cFileName;
+        }//TFind2
+
+        /// <summary>
+        /// Constructeur pour readfile
+        /// </summary>
+        /// <param name="isdirectory"></param>
+        /// <param name="_ftCreationTime"></param>
+        /// <param name="_nFileSizeHigh"></param>
+        /// <param name="_nFileSizeLow"></param>
+        /// <param name="_cFileName"></param>
+        public TPSetList1([MarshalAs(UnmanagedType.U1)] bool isdirectory, DateTime _ftCreationTime, uint _nFileSizeHigh, uint _nFileSizeLow, string _cFileName)
+        {
+            // Same attribute rule as above; only the creation time is set, and the short name
+            // stays null, so completeinterne leaves it empty.
+            dwFileAttributes = (uint)(((isdirectory == true) ? (int)(0x00000010) : (int)(0x00000000)) | (int)(0x00000080));
+            ftCreationTime = _ftCreationTime;
+            nFileSizeHigh = _nFileSizeHigh;
+            nFileSizeLow = _nFileSizeLow;
+            cFileName = _cFileName;
+        }//TFind3
+
+        /// <summary>
+        /// Constructeur court
+        /// </summary>
+        /// <param name="_dwFileAttributes"></param>
+        /// <param name="_ftCreationTime"></param>
+        /// <param name="_nFileSizeHigh"></param>
+        /// <param name="_nFileSizeLow"></param>
+        /// <param name="_cFileName"></param>
+        public TPSetList1(uint _dwFileAttributes, DateTime _ftCreationTime, uint _nFileSizeHigh, uint _nFileSizeLow, string _cFileName)
+        {
+            // These attributes are taken as raw bits with no check.
+            dwFileAttributes = _dwFileAttributes;
+            ftCreationTime = _ftCreationTime;
+            nFileSizeHigh = _nFileSizeHigh;
+            nFileSizeLow = _nFileSizeLow;
+            cFileName = _cFileName;
+        }//TFind1
+
+        /// <summary>
+        /// Constructeur complet
+        /// </summary>
+        /// <param name="_dwFileAttributes"></param>
+        /// <param name="_ftCreationTime"></param>
+        /// <param name="_ftLastAccessTime"></param>
+        /// <param name="_ftLastWriteTime"></param>
+        /// <param name="_nFileSizeHigh"></param>
+        /// <param name="_nFileSizeLow"></param>
+        /// <param name="_cFileName"></param>
+        /// <param name="_cAlternateFileName"></param>
+        public TPSetList1(uint _dwFileAttributes, DateTime _ftCreationTime, DateTime _ftLastAccessTime, DateTime _ftLastWriteTime, uint _nFileSizeHigh, uint _nFileSizeLow, string _cFileName, string _cAlternateFileName)
+        {
+            dwFileAttributes = _dwFileAttributes;
+            ftCreationTime = _ftCreationTime;
+            ftLastAccessTime = _ftLastAccessTime;
+            ftLastWriteTime = _ftLastWriteTime;
+            nFileSizeHigh = _nFileSizeHigh;
+            nFileSizeLow = _nFileSizeLow;
+            cFileName = _cFileName;
+            cAlternateFileName = _cAlternateFileName;
+        }//TFind
+
+        /// <summary>
+        /// Constructeur DirectoryInfo (pour LIST)
+        /// </summary>
+        /// <param name="ff"></param>
+        public TPSetList1(DirectoryInfo ff)
+        {
+            // A directory is given a size of 0 and an empty short name, which completeinterne then
+            // skips.
+            dwFileAttributes = (uint)ff.Attributes;
+            ftCreationTime = ff.CreationTimeUtc;
+            ftLastAccessTime = ff.LastAccessTimeUtc;
+            ftLastWriteTime = ff.LastWriteTimeUtc;
+            nFileSizeHigh = 0;
+            nFileSizeLow = 0;
+            cFileName = ff.Name;
+            cAlternateFileName = "";
+        }//TFind
+
+        /// <summary>
+        /// Constructeur FileInfo (pour LIST)
+        /// </summary>
+        /// <param name="ff"></param>
+        public TPSetList1(FileInfo ff)
+        {
+            dwFileAttributes = (uint)ff.Attributes;
+            ftCreationTime = ff.CreationTimeUtc;
+            ftLastAccessTime = ff.LastAccessTimeUtc;
+            ftLastWriteTime = ff.LastWriteTimeUtc;
+            // The 64-bit length is split into two halves. Example: 5,000,000,000 bytes gives High
+            // = 1 and Low = 705,032,704.
+            nFileSizeHigh = (uint)(ff.Length >> 32);
+            nFileSizeLow = (uint)(ff.Length);
+            cFileName = ff.Name;
+            cAlternateFileName ="";
+        }//TFind
+
+        /// <summary>
+        /// ToString
+        /// </summary>
+        /// <returns>String</returns>
+        public override string ToString()
+        {
+            // Returns the long name, which may be null.
+            return cFileName;
+        }//ToString
+
+        /// <summary>
+        /// WIN32_FIND_DATA
+        /// </summary>
+        /// <param name="out"></param>
+        public unsafe void completeinterne(_WIN32_FIND_DATAW* @out)
+        {
+            // The whole record is zeroed first so that any field not written below, including any
+            // name that is skipped, reads as zero. 592 bytes is the size of the wide record.
+            Module1.memset(@out, 0, 592u);
+            // A null or empty name is skipped and keeps the zeroed buffer. The native copy is
+            // freed only after wcscpy, because the record keeps its own copy.
+            if (cFileName != string.Empty && cFileName != null)
+            {
+                // wcscpy does no length check, so a name must fit the fixed cFileName array
+                // including its terminator.
+                char* rStrW = Module1.wcs(cFileName);
+                Module1.wcscpy(@out->cFileName, rStrW);
+                Module1.freecsw(rStrW);
+            }//if
+            if (cAlternateFileName != string.Empty && cAlternateFileName != null)
+            {
+                // The same copy-then-free order applies; a short name longer than its small fixed
+                // array would overrun it.
+                char* rStrW = Module1.wcs(cAlternateFileName);
+                Module1.wcscpy(@out->cAlternateFileName, rStrW);
+                Module1.freecsw(rStrW);
+            }//if
+            @out->dwFileAttributes = dwFileAttributes;
+            @out->nFileSizeHigh = nFileSizeHigh;
+            @out->nFileSizeLow = nFileSizeLow;
+            // Times that were never set are still converted, so default(DateTime) values are
+            // passed to transtime as they stand.
+            Module1.transtime(ftCreationTime, (_FILETIME*)(&@out->ftCreationTime));
+            Module1.transtime(ftLastAccessTime, (_FILETIME*)(&@out->ftLastAccessTime));
+            Module1.transtime(ftLastWriteTime, (_FILETIME*)(&@out->ftLastWriteTime));
+        }//completeinterne
+    }//TPSetList
+}//Namespace

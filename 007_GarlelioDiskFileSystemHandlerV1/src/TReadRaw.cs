@@ -1,0 +1,149 @@
+using System;
+using Garlelio.Process;
+using Garlelio.Disk;
+using Garlelio.Envirenement;
+using Garlelio.Security.Simple;
+using System.Runtime.InteropServices;
+
+namespace Garlelio.Disk.FileSystem.HandlerV1
+{
+    /// <summary>
+    /// Read request. Seek and Length give the range asked for. The handler supplies bytes with
+    /// SetData, and the caller takes them from unmanaged memory through GetPtr.
+    /// </summary>
+    public class TReadRaw : TB, IDisposable
+    {
+        private uint _out_len;
+        private uint _in_nbreadded;
+        private bool _out_isio;
+        private ulong _out_seek;
+        private unsafe byte* _out_buffer;
+
+        public unsafe TReadRaw(
+            TRemoteAccess out_filename,
+            TParam out_param,
+            uint out_len,
+            [MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool out_isio,
+            ulong out_seek) : base(out_filename, out_param)
+        {
+            this._out_len = out_len;
+            this._out_isio = out_isio;
+            this._out_seek = out_seek;
+
+            // IsSetted stays false until SetData runs with a non-zero size.
+            this._in_nbreadded = 0;
+            this._out_buffer = null;
+        }
+
+        private unsafe void DisposeX()
+        {
+            if (this._out_buffer != null)
+            {
+                Module1.delete((void*)_out_buffer);
+            }
+        }
+
+        public uint Length
+        {
+            get
+            {
+                uint varresult = this._out_len;
+                return varresult;
+            }
+            set
+            {
+                this._out_len = value;
+            }
+        }
+
+        public bool IOMap
+        {
+            [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+            get
+            {
+                bool varresult = this._out_isio;
+                return varresult;
+            }
+        }
+
+
+        public ulong Seek
+        {
+            get
+            {
+                ulong varresult = this._out_seek;
+                return varresult;
+            }
+        }
+
+        public bool IsSetted
+        {
+            [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+            get
+            {
+                bool varresult = ((uint)(this._in_nbreadded)) != 0;
+                return varresult;
+            }
+        }
+
+        public unsafe void SetData(byte[] buf, uint size)
+        {
+            // Each call frees the earlier buffer first, so only the latest data is kept.
+            if (this._out_buffer != null)
+            {
+                Module1.delete((void*)_out_buffer);
+            }
+
+            byte* num1 = (byte*)Module1.newun(size);
+            this._out_buffer = num1;
+            this._in_nbreadded = size;
+
+            // buf must hold at least size bytes, or the copy throws after the new buffer is
+            // already in place.
+            for (int i = 0; i < size; ++i)
+            {
+                *(_out_buffer + i) = buf[i];
+            }
+        }
+
+        /// <summary>
+        /// Writes to *ret the smaller of the bytes supplied and Length. For example, 4096 bytes
+        /// supplied for a 1000-byte request gives 1000. The pointer is null if SetData never ran.
+        /// </summary>
+        public unsafe void* GetPtr(uint* ret)
+        {
+            uint num1 = this._in_nbreadded;
+            if (num1 < this._out_len)
+            {
+                *(((int*)ret)) = (int)(num1);
+            }
+            else
+            {
+                *(((int*)ret)) = (int)(this._out_len);
+            }
+            void* varresult = (void*)this._out_buffer;
+            return varresult;
+
+        }
+
+
+        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+        {
+            if (A_0)
+            {
+                this.DisposeX();
+            }
+            else
+            {
+                base.Finalize();
+            }
+        }
+
+        public new void Dispose()
+        {
+            this.Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using Garlelio.Security.Simple;
+using Garlelio.Disk;
+
+namespace Garlelio.Disk.FileSystem.HandlerV1
+{
+	using System.Runtime.InteropServices;
+	using Garlelio.Envirenement;
+
+	/// <summary>
+	/// Write request carrying its bytes in data. Length reports how many bytes were written.
+	/// </summary>
+	public class TWriteRaw : TB, IDisposable
+	{
+		private uint _out_len; 
+		private uint _in_nbwritted; 
+		private bool _out_isio; 
+		private ulong _out_seek; 
+
+		private byte[] buf;
+
+		public TWriteRaw(
+			TRemoteAccess out_filename, 
+			TParam out_param, 
+			uint out_len, 
+			[MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool out_isio, 
+			ulong out_seek, 
+			byte[] out_buf ) : base(out_filename,out_param)
+		{
+			this._out_len = out_len;
+			this._out_isio = out_isio;
+			this._out_seek = out_seek;
+
+			// Until the handler sets Length, the whole request counts as written. So IsSetted is
+			// true for any non-zero request.
+			this._in_nbwritted = out_len;
+			this.buf = out_buf;
+		}
+
+		
+		private void DisposeX()
+		{
+			if(this.buf != null)
+			{
+				// This only drops the reference; the array itself is left to the garbage
+				// collector.
+				this.buf = null;
+			}
+		}
+		
+		public uint Length 
+		{
+			get 
+			{
+				uint varresult = this._in_nbwritted;
+				return varresult;
+			}
+			set 
+			{
+				this._in_nbwritted = value;
+			}
+		}
+		
+		public bool IOMap 
+		{
+			[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
+			get 
+			{
+				bool varresult = this._out_isio;
+				return varresult;
+			}
+		}
+	
+	
+		public ulong Seek 
+		{
+			get 
+			{
+				ulong varresult = this._out_seek;
+				return varresult;
+			}
+		}
+
+		public bool IsSetted 
+		{
+			[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
+			get 
+			{
+				bool varresult = ((uint) (this._in_nbwritted)) != 0;
+				return varresult;
+			}
+		}
+
+		public byte[] data
+		{
+			get
+			{
+				byte[] varresult = this.buf;
+				return varresult;
+			}
+		}
+		
+		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+		{
+			if (A_0)
+			{
+				this.DisposeX();
+			}
+			else
+			{
+				base.Finalize();
+			}
+		}
+
+		public new void Dispose()
+		{
+			this.Dispose(true);
+			System.GC.SuppressFinalize(this);
+		}
+
+	}
+}

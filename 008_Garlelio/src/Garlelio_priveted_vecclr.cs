@@ -1,0 +1,1425 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using System.Runtime.InteropServices;
+
+namespace Garlelio
+{
+	public class Class_VEC_Version
+	{
+		public static uint Version()
+		{
+			uint num = Module1.classversion;
+			return num;
+		}
+	}
+
+	public partial class VEC_LicenseInfo : IDisposable
+	{
+		private unsafe TLICENSE_V4_VEC* tlic;
+
+		public unsafe VEC_LicenseInfo(void* i)
+		{
+			tlic = null;
+			I(i);
+		}
+
+		private unsafe void FreeLicense()
+		{
+			Module1.delete((void*)tlic);
+			// Nulling the pointer makes the getters return defaults after Dispose.
+			tlic = null;
+		}
+
+		public unsafe int NumberCharWidth
+		{
+			get
+			{
+				int bonus;
+				if (tlic != null)
+				{
+					// Each limit is read at a fixed byte offset into the native licence block, so
+					// these offsets must follow that block's layout exactly. Once the block has
+					// been freed, every getter returns 0 or false.
+					bonus = *(int*)((byte*)tlic + 4);
+				}
+				else
+				{
+					bonus = 0;
+				}
+				return bonus;
+			}
+		}
+
+		public unsafe int NumberCharHeight
+		{
+			get
+			{
+				int bonus;
+				if (tlic != null)
+				{
+					bonus = *(int*)((byte*)tlic + 8);
+				}
+				else
+				{
+					bonus = 0;
+				}
+				return bonus;
+			}
+		}
+
+		public unsafe bool ModeText_8x8
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				if (tlic != null)
+				{
+					sbyte bonus = *(sbyte*)((byte*)tlic + 12);
+					flag = bonus != 0;
+				}
+				else
+				{
+					flag = false;
+				}
+				return flag;
+			}
+		}
+
+		public unsafe bool ModeText_8x16
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				if (tlic != null)
+				{
+					sbyte bonus = *(sbyte*)((byte*)tlic + 13);
+					flag = bonus != 0;
+				}
+				else
+				{
+					flag = false;
+				}
+				return flag;
+			}
+		}
+
+		public unsafe bool InsideHWND
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				if (tlic != null)
+				{
+					sbyte inhwnd = *(sbyte*)((byte*)tlic + 14);
+					flag = inhwnd != 0;
+				}
+				else
+				{
+					flag = false;
+				}
+				return flag;
+			}
+		}
+
+		public unsafe bool DirectBuffer
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				if (tlic != null)
+				{
+					sbyte inhwnd = *(sbyte*)((byte*)tlic + 15);
+					flag = inhwnd != 0;
+				}
+				else
+				{
+					flag = false;
+				}
+				return flag;
+			}
+		}
+
+		public unsafe bool InputMouse
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				if (tlic != null)
+				{
+					sbyte inhwnd = *(sbyte*)((byte*)tlic + 45);
+					flag = inhwnd != 0;
+				}
+				else
+				{
+					flag = false;
+				}
+				return flag;
+			}
+		}
+
+		public unsafe bool InputKeyboard
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				if (tlic != null)
+				{
+					// Keyboard sits at offset 44 and mouse at 45, which is the reverse of the
+					// order of these properties.
+					sbyte inhwnd = *(sbyte*)((byte*)tlic + 44);
+					flag = inhwnd != 0;
+				}
+				else
+				{
+					flag = false;
+				}
+				return flag;
+			}
+		}
+
+		public unsafe bool InputClipBoard
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				if (tlic != null)
+				{
+					sbyte inhwnd = *(sbyte*)((byte*)tlic + 46);
+					flag = inhwnd != 0;
+				}
+				else
+				{
+					flag = false;
+				}
+				return flag;
+			}
+		}
+
+		public unsafe bool Color
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				if (tlic != null)
+				{
+					sbyte inhwnd = *(sbyte*)((byte*)tlic + 17);
+					flag = inhwnd != 0;
+				}
+				else
+				{
+					flag = false;
+				}
+				return flag;
+			}
+		}
+
+		public unsafe bool ModifyPalette
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				if (tlic != null)
+				{
+					sbyte inhwnd = *(sbyte*)((byte*)tlic + 18);
+					flag = inhwnd != 0;
+				}
+				else
+				{
+					flag = false;
+				}
+				return flag;
+			}
+		}
+
+		public unsafe int NumberPage
+		{
+			get
+			{
+				int bonus;
+				if (tlic != null)
+				{
+					bonus = *(int*)((byte*)tlic + 24);
+				}
+				else
+				{
+					bonus = 0;
+				}
+				return bonus;
+			}
+		}
+
+		public unsafe int NumberConsole
+		{
+			get
+			{
+				int bonus;
+				if (tlic != null)
+				{
+					bonus = *(int*)((byte*)tlic + 28);
+				}
+				else
+				{
+					bonus = 0;
+				}
+				return bonus;
+			}
+		}
+
+		public unsafe bool GiveConsole
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				if (tlic != null)
+				{
+					sbyte ofvec = *(sbyte*)((byte*)tlic + 36);
+					flag = ofvec != 0;
+				}
+				else
+				{
+					flag = false;
+				}
+				return flag;
+			}
+		}
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				FreeLicense();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+
+	public class VEC_Exception : Exception
+	{
+		public VEC_Exception(string str) : base(str)
+		{
+		}
+
+		public VEC_Exception()
+		{
+		}
+	}
+
+	public class VEC_Init : IDisposable
+	{
+		private VEC_LicenseInfo autoris;
+
+		private unsafe sbyte* _nameconsole;
+
+		private bool _exception;
+
+		private int _error;
+
+		private bool _inited;
+
+		private License _lic;
+
+		private uint _forceversion;
+
+		private bool _loaddefaultiffail;
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool SetVersion(uint ver, [MarshalAs(UnmanagedType.U1)] bool loaddefaultiffail)
+		{
+			_forceversion = ver;
+			_loaddefaultiffail = loaddefaultiffail;
+			bool flag = true;
+			return flag;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool setnatif([MarshalAs(UnmanagedType.U1)] bool b)
+		{
+			Module1.sapi_natif = b;
+			// Init first asks the runtime to load the version given to SetVersion, falling back as
+			// set there, so SetVersion has to be called before Init. With Exception off, every
+			// failure below returns false and leaves _inited false.
+			bool b2 = b;
+			return b2;
+		}
+
+		public uint ClassVersion()
+		{
+			uint num = Module1.classversion;
+			return num;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool Init()
+		{
+			int num;
+			bool flag = false;
+			string msg = null;
+			flag = Module1.VEC_InitByMxAS(_forceversion, _loaddefaultiffail, false);
+			if (flag)
+			{
+				uint ver = Module1.VEC_GetVersion();
+				// A runtime that loads but reports a version below 516 is refused. _inited stays
+				// false even though the load itself succeeded.
+				if (ver < 516u)
+				{
+					if (_exception)
+					{
+						throw new VEC_Exception("C# supported but rejected by the class 'VEC' which require version 2.4");
+					}
+					return false;
+				}
+			}
+			else
+			{
+				// The Windows error is kept for GetWindowsError whether or not an exception is
+				// thrown. Code 2 is reported as the runtime not being installed.
+				_error = (int)Module1.GetLastError();
+				if (_exception)
+				{
+					msg = null;
+					if (_error == 2)
+					{
+						msg = "API Runtime/VEC not installed";
+					}
+					else
+					{
+						num = _error;
+						msg = "API Runtime/VEC initialization failure with error code:" + num.ToString();
+					}
+					VEC_Exception ex = new VEC_Exception(msg);
+					throw ex;
+				}
+			}
+			_inited = flag;
+			return flag;
+		}
+
+		public uint Version()
+		{
+			uint num = Module1.VEC_GetVersion();
+			return num;
+		}
+
+		public string ErrorVEC2String(uint error)
+		{
+			string result = null;
+			return result;
+		}
+
+		public void MiscException(int err, uint flags)
+		{
+		}
+
+		public void errnotinitialized()
+		{
+			if (((_exception ? 1 : 0) & 1) != 0)
+			{
+				throw new VEC_Exception("API/Runtime not initialized");
+			}
+		}
+
+		public VEC_LicenseInfo Authorization()
+		{
+			VEC_LicenseInfo result = autoris;
+			return result;
+		}
+
+		public unsafe VEC_Init()
+		{
+			_nameconsole = null;
+			_exception = true;
+			_error = 0;
+			_inited = false;
+		}
+
+		private void Release()
+		{
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool ShowLicense()
+		{
+			// License must be set first, because its Handle is read unconditionally.
+			bool result = Module1.VEC_ShowLicense((void*)_lic.Handle);
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public virtual bool Trigger_ErrorLicense(uint error, string pnt)
+		{
+			bool result = true;
+			return result;
+		}
+
+		public bool Exception
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool exception = _exception;
+				return exception;
+			}
+			[param: MarshalAs(UnmanagedType.U1)]
+			set
+			{
+				_exception = value;
+			}
+		}
+
+		public int GetWindowsError
+		{
+			get
+			{
+				int error = _error;
+				return error;
+			}
+		}
+
+		public License License
+		{
+			get
+			{
+				License licence = _lic;
+				return licence;
+			}
+			set
+			{
+				_lic = value;
+			}
+		}
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				Release();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+
+	public partial class VEC_Control : IDisposable
+	{
+		private unsafe HWND__* hConsole;
+
+		private License _lic;
+
+		private int _error;
+
+		private int _page;
+
+		private unsafe HINSTANCE__* _hInst;
+
+		private bool _exception;
+
+		private bool _installedinput;
+
+		private VEC_InputType _typeinput;
+
+		private bool _silentrefresh;
+
+		private bool _lock;
+
+		private uint _flags;
+
+		private GCHandle hh;
+
+		private GCHandle hhcontrol;
+
+		private Control _ctr;
+
+		private bool _isref;
+
+		private bool _installedref;
+
+		private int _nbpageforref;
+
+		private byte textcolor;
+
+		private byte textbackground;
+
+		/// <summary>
+		/// Clears every bit of mask in vv, then sets them all again only when fix is true. For
+		/// example, vv 0b1011 with mask 0b0010 gives 0b1001 when fix is false and 0b1011 when it is
+		/// true.
+		/// </summary>
+		private uint setc(uint vv, uint mask, [MarshalAs(UnmanagedType.U1)] bool fix)
+		{
+			vv &= ~mask;
+			if (fix)
+			{
+				vv |= mask;
+			}
+			uint nv = vv;
+			return nv;
+		}
+
+		private void setcf(uint mask, [MarshalAs(UnmanagedType.U1)] bool fix)
+		{
+			// _flags is overwritten with the value the console returns, not the value just
+			// computed, so it mirrors whatever the native side accepted.
+			_flags = setc(_flags, mask, fix);
+			_flags = setflags(_flags);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		private bool isc(uint vv, uint mask)
+		{
+			int result;
+			// Requires every bit of mask, not just one, so a multi-bit mask tests as true only
+			// when all of its bits are set.
+			if ((vv & mask) == mask)
+			{
+				result = 1;
+			}
+			else
+			{
+				result = 0;
+			}
+			bool rt = result != 0;
+			return rt;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		private bool iscf(uint mask)
+		{
+			bool rt = isc(_flags, mask);
+			return rt;
+		}
+
+		private unsafe uint setflags(uint flags)
+		{
+			uint num = (uint)Module1.SendMessage(hConsole, 1066u, 0u, (int)flags);
+			return num;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		private unsafe bool initconsole(int numberpage)
+		{
+			// Page numbers are passed as bytes, so a count above 256 wraps around. A page that
+			// fails to be created is skipped, and the method returns true regardless.
+			for (int i = 0; i < numberpage; i++)
+			{
+				if (Module1.VEC_CreatePage(hConsole, (byte)i))
+				{
+					Module1.VEC_SwitchMode(hConsole, (byte)i, VECMODE.TEXT_8X16);
+					Module1.VEC_TextColor(hConsole, (byte)i, 7);
+					Module1.VEC_SetColorMode(hConsole, (byte)i, VECCONSOLECOLOR.COLOR);
+					Module1.VEC_ClearScreen(hConsole, (byte)i);
+					// Page 0 is made active again after each page is set up, so page 0 is the one
+					// visible when this finishes.
+					Module1.VEC_ActivePage(hConsole, 0);
+				}
+			}
+			bool flag = true;
+			return flag;
+		}
+
+		private VECMODE modetext_msiltonatif(VEC_TextMode mode)
+		{
+			// A mode with no match returns default(VECMODE), which SetMode treats as "do not
+			// switch".
+			VECMODE value = default(VECMODE);
+			if (mode == VEC_TextMode.c8x16)
+			{
+				value = VECMODE.TEXT_8X16;
+			}
+			if (mode == VEC_TextMode.c8x8)
+			{
+				value = VECMODE.TEXT_8X8;
+			}
+			VECMODE num = value;
+			return num;
+		}
+
+		public unsafe VEC_Control()
+		{
+			_hInst = Module1.GetModuleHandleA(null);
+			hConsole = null;
+			_exception = true;
+			_silentrefresh = false;
+			_typeinput = VEC_InputType.@string;
+			_ctr = null;
+			_page = 0;
+			_flags = 0u;
+			_isref = false;
+			_installedref = false;
+			_installedinput = false;
+			_nbpageforref = 1;
+		}
+
+		private unsafe void DestroyConsole()
+		{
+			if (hConsole != null)
+			{
+				// The control-hosted console is unregistered before the GC handles are released
+				// and the window is destroyed.
+				if (_ctr != null)
+				{
+					Module1.unrefhwndanddestroy(hConsole);
+				}
+				hh.Free();
+				hhcontrol.Free();
+				Module1.DestroyWindow(hConsole);
+				hConsole = null;
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool SetCtrl(Control c, int nbpage)
+		{
+			bool result;
+			// _lic must be set before this call, because its Handle is read unconditionally. The
+			// control and page count are stored only when VEC_InitCtrl returns non-null. If they
+			// are not stored, _ctr stays null and RefCtrl and RefCtrlForView report "Please use
+			// method SetCtrl".
+			void* licwindows = (void*)_lic.Handle;
+			sbyte* sb = Module1.VEC_InitCtrl(_hInst, licwindows, 0u);
+			if (sb != null)
+			{
+				_nbpageforref = nbpage;
+				_ctr = c;
+			}
+			result = true;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool RefCtrlForView()
+		{
+			bool flag = false;
+			bool created = false;
+			bool result;
+			if (_ctr != null)
+			{
+				HWND__* hwnd = (HWND__*)(void*)_ctr.Handle;
+				// refhwnd is called only once per instance. Pages are created only on the call
+				// that actually registered the window, not when a registration already exists.
+				if (!_installedref)
+				{
+					created = Module1.refhwnd(hwnd);
+					flag = created;
+					_installedref = flag;
+				}
+				else
+				{
+					flag = true;
+				}
+				if (flag)
+				{
+					hConsole = hwnd;
+					if (created)
+					{
+						initconsole(_nbpageforref);
+						setcf(16u, true);
+					}
+				}
+				result = flag;
+			}
+			else
+			{
+				if (((_exception ? 1 : 0) & 1) != 0)
+				{
+					throw new VEC_Exception("Please use method SetCtrl");
+				}
+				result = flag;
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool RefCtrl()
+		{
+			bool flag = false;
+			bool created = false;
+			int res = 0;
+			Delegate m = null;
+			bool result;
+			if (_ctr != null)
+			{
+				HWND__* hwnd = (HWND__*)(void*)_ctr.Handle;
+				if (!_installedref)
+				{
+					created = Module1.refhwnd(hwnd);
+					flag = created;
+					_installedref = flag;
+				}
+				else
+				{
+					flag = true;
+				}
+				if (flag)
+				{
+					hConsole = hwnd;
+					res = Module1.di;
+					m = new delegWndprocConsole(Module1.WindowProcConsole1);
+					IntPtr t = Marshal.GetFunctionPointerForDelegate(m);
+					// Index -4 swaps the window procedure. The previous procedure is kept so that
+					// it can be handed to the console here and put back in UnrefCtrl.
+					ref_oldwndproc = Module1.SetWindowLongA(hConsole, -4, (void*)t);
+					Module1.SendMessage(hConsole, 1068u, 0u, ref_oldwndproc);
+					if (created)
+					{
+						initconsole(_nbpageforref);
+					}
+					_isref = flag;
+				}
+			}
+			else if (((_exception ? 1 : 0) & 1) != 0)
+			{
+				throw new VEC_Exception("Please use method SetCtrl");
+			}
+			result = flag;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool UnrefCtrl()
+		{
+			bool flag = false;
+			if (_ctr != null)
+			{
+				if (_installedref)
+				{
+					flag = true;
+				}
+				if (flag)
+				{
+					if (ref_oldwndproc != null)
+					{
+						// Restores the saved window procedure and clears the console's copy of it,
+						// then redraws the window.
+						Module1.SetWindowLongA(hConsole, -4, ref_oldwndproc);
+						Module1.SendMessage(hConsole, 1068u, 0u, 0);
+						Module1.RedrawWindow(hConsole, null, null, 263u);
+					}
+					ref_oldwndproc = null;
+					_isref = false;
+				}
+			}
+			bool result = flag;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Window_Resize(int width, int height)
+		{
+			bool flag = false;
+			if (IsC())
+			{
+				byte b;
+				// Flag 2 keeps the current position, so only width and height take effect.
+				if (Module1.SetWindowPos(hConsole, null, 0, 0, width, height, 2u) != 0)
+				{
+					b = 1;
+				}
+				else
+				{
+					b = 0;
+				}
+				flag = b != 0;
+			}
+			bool result = flag;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Window_SetPosition(int left, int top)
+		{
+			bool flag = false;
+			if (IsC())
+			{
+				byte b;
+				// Flag 1 keeps the current size, so the zero width and height are ignored.
+				if (Module1.SetWindowPos(hConsole, null, left, top, 0, 0, 1u) != 0)
+				{
+					b = 1;
+				}
+				else
+				{
+					b = 0;
+				}
+				flag = b != 0;
+			}
+			bool result = flag;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Write(string s)
+		{
+			bool result;
+			if (IsC())
+			{
+				// The converted native string is released right after the write. A refresh is
+				// pumped unless SilentRefresh is set.
+				sbyte* x = Module1.gs(s);
+				Module1.VEC_WriteString(hConsole, (byte)_page, x);
+				Module1.gt(x);
+				if (!_silentrefresh)
+				{
+					Module1.VEC_ProcessMessage(false);
+				}
+				result = true;
+			}
+			else
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		public unsafe int SetMode(VEC_TextMode vt)
+		{
+			// Returns -1 when the console is missing or the mode is unknown. The screen is cleared
+			// only when the switch reports 1.
+			int num = -1;
+			if (IsC())
+			{
+				VECMODE e = modetext_msiltonatif(vt);
+				if (e != default(VECMODE))
+				{
+					num = Module1.VEC_SwitchMode(hConsole, (byte)_page, e);
+				}
+				if (num == 1)
+				{
+					Module1.VEC_ClearScreen(hConsole, (byte)_page);
+				}
+			}
+			int result = num;
+			return result;
+		}
+
+		public unsafe void ClearScreen()
+		{
+			if (IsC())
+			{
+				Module1.VEC_ClearScreen(hConsole, (byte)_page);
+			}
+		}
+
+		public void Loop([MarshalAs(UnmanagedType.U1)] bool take)
+		{
+			Module1.VEC_ProcessMessage(false);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Focus()
+		{
+			bool flag = false;
+			if (IsC())
+			{
+				Module1.SetFocus(hConsole);
+				flag = true;
+			}
+			bool result = flag;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool HaltLoopInputKey([MarshalAs(UnmanagedType.U1)] bool b)
+		{
+			bool flag;
+			bool rt = false;
+			if (IsC())
+			{
+				Module1.SendMessage(hConsole, 1065u, 0u, (!b) ? 0 : 1);
+			}
+			flag = rt;
+			return flag;
+		}
+
+		[return: MarshalAs(UnmanagedType.U2)]
+		public unsafe char ReadKey()
+		{
+			// The key passes through sbyte, so codes above 127 sign-extend. For example, 0xE9
+			// becomes -23 and then char 0xFFE9.
+			sbyte ch1 = 0;
+			ch1 = (sbyte)Module1.VEC_ReadKeyChar(hConsole);
+			char ch = (char)ch1;
+			return ch;
+		}
+
+		[return: MarshalAs(UnmanagedType.U2)]
+		public unsafe char BufferReadKey()
+		{
+			sbyte ch1 = 0;
+			if (!_silentrefresh)
+			{
+				Module1.VEC_ProcessMessage(false);
+			}
+			ch1 = (sbyte)Module1.VEC_BufferReadKey(hConsole);
+			char ch = (char)ch1;
+			return ch;
+		}
+
+		public unsafe Point ReadMouse(VEC_Msg_Input vi)
+		{
+			uint Mouse = Module1.VEC_InputMouse(hConsole, (int)vi);
+			Point pt = default(Point);
+			pt.X = 0;
+			pt.Y = 0;
+			// uint.MaxValue means there is no mouse data, and the point stays (0,0). X is taken
+			// from the low byte only and Y from the high 16 bits; for example, 0x00050012 gives X
+			// 18 and Y 5.
+			if (Mouse != uint.MaxValue)
+			{
+				pt.X = (int)(Mouse & 0xFFu);
+				pt.Y = (int)(Mouse >> 16);
+			}
+			Point result = pt;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool GotoXY(int x, int y)
+		{
+			bool flag = false;
+			if (IsC())
+			{
+				Module1.VEC_GotoXY(hConsole, (byte)_page, x, y);
+				flag = true;
+			}
+			bool result = flag;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool DefineCursor(int begin, int end)
+		{
+			bool flag = false;
+			if (IsC())
+			{
+				Module1.VEC_DefineCursor(hConsole, (byte)_page, (byte)begin, (byte)end);
+				flag = true;
+			}
+			bool result = flag;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool IsC()
+		{
+			int c;
+			// With Exception on, a missing console throws here. With it off, callers get false,
+			// and the methods above return false or -1.
+			if (hConsole != null)
+			{
+				c = 1;
+			}
+			else
+			{
+				c = 0;
+			}
+			bool rt = c != 0;
+			if (!rt && ((_exception ? 1 : 0) & 1) != 0)
+			{
+				throw new VEC_Exception("VEC-Control not initialized, please passed by method Create");
+			}
+			bool result = rt;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool ActivePage(int page)
+		{
+			bool result;
+			if (IsC())
+			{
+				bool chk;
+				bool flag = false;
+				chk = (flag = Module1.VEC_ActivePage(hConsole, (byte)page));
+				result = chk;
+			}
+			else
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool WriteChar(int x, int y, int color, [MarshalAs(UnmanagedType.U2)] char ch)
+		{
+			bool flag = false;
+			if (IsC())
+			{
+				// Coordinates are passed as given, but the character and the colour are cut to a
+				// byte each.
+				Module1.VEC_PutChar2(hConsole, (byte)_page, x, y, (byte)ch, (byte)color);
+				flag = true;
+			}
+			bool result = flag;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool ResetRGBPalette([MarshalAs(UnmanagedType.U1)] bool toreset)
+		{
+			bool flag = false;
+			flag = Module1.VEC_LoadDefaultRGBPalette(hConsole, (byte)_page);
+			bool result = flag;
+			return result;
+		}
+
+		public unsafe int CtrlConsole(int message, IntPtr wParam, IntPtr lParam)
+		{
+			// wParam and lParam are cut to 32 bits before they are passed on.
+			int num = Module1.GiveConsole(hConsole, (uint)message, (uint)wParam.ToInt64(), (int)lParam.ToInt64());
+			return num;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool InstallMouseInput([MarshalAs(UnmanagedType.U1)] bool mouseinput)
+		{
+			bool rt;
+			bool flag;
+			// Installation happens only once. Later calls return true without sending anything
+			// again, and passing false leaves it uninstalled and returns false.
+			if (_installedinput)
+			{
+				flag = true;
+			}
+			else
+			{
+				rt = false;
+				if (mouseinput)
+				{
+					_installedinput = true;
+					// The GC handle lets the native side refer back to this object. It is released
+					// in DestroyConsole.
+					GCHandle t = GCHandle.Alloc(this);
+					hhcontrol = t;
+					IntPtr i = GCHandle.ToIntPtr(hhcontrol);
+					void* p = (void*)i;
+					int num;
+					if (Module1.SendMessage(hConsole, 1064u, p, Module1.dk) == 1)
+					{
+						num = 1;
+					}
+					else
+					{
+						num = 0;
+					}
+					rt = num != 0;
+				}
+				flag = rt;
+			}
+			return flag;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public virtual bool Trigger_Input1(int page, VEC_Msg_Input msg, Point petrue, Point pepos)
+		{
+			bool result = true;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public virtual bool Trigger_OnReSize(int page, Point pepos)
+		{
+			bool result = true;
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public virtual bool Trigger_InputWheelMouse(int page, uint param)
+		{
+			bool result = true;
+			return result;
+		}
+
+		public unsafe IntPtr Handle
+		{
+			get
+			{
+				IntPtr result = (IntPtr)(void*)hConsole;
+				return result;
+			}
+		}
+
+		public unsafe byte NumberX
+		{
+			get
+			{
+				byte two;
+				// The reply packs the width in the low byte and the height in the high 16 bits,
+				// each cut to a byte. For example, 0x00190050 gives 80 columns and 25 rows.
+				uint nb = (uint)Module1.SendMessage(hConsole, 1047u, (uint)_page, 0);
+				two = (byte)(nb & 0xFFu);
+				return two;
+			}
+		}
+
+		public unsafe byte NumberY
+		{
+			get
+			{
+				byte two;
+				uint nb = (uint)Module1.SendMessage(hConsole, 1047u, (uint)_page, 0);
+				two = (byte)(nb >> 16);
+				return two;
+			}
+		}
+
+		public unsafe byte X
+		{
+			get
+			{
+				byte two;
+				// The cursor position is packed the same way as NumberX/NumberY: X in the low
+				// byte, Y in the high 16 bits.
+				uint nb = (uint)Module1.SendMessage(hConsole, 1069u, (uint)_page, 0);
+				two = (byte)(nb & 0xFFu);
+				return two;
+			}
+		}
+
+		public unsafe byte Y
+		{
+			get
+			{
+				byte two;
+				uint nb = (uint)Module1.SendMessage(hConsole, 1069u, (uint)_page, 0);
+				two = (byte)(nb >> 16);
+				return two;
+			}
+		}
+
+		public unsafe byte TextColor
+		{
+			get
+			{
+				byte coul = textcolor;
+				return coul;
+			}
+			set
+			{
+				// The cached value is stored before the native call and without the IsC check, so
+				// the getter returns the last value set, not a value read back from the console.
+				textcolor = value;
+				Module1.VEC_TextColor(hConsole, (byte)_page, textcolor);
+			}
+		}
+
+		public unsafe byte TextBackGroundColor
+		{
+			get
+			{
+				byte coul = textbackground;
+				return coul;
+			}
+			set
+			{
+				textbackground = value;
+				Module1.VEC_TextBackGround(hConsole, (byte)_page, textbackground);
+			}
+		}
+
+		public bool ClipBoard
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool b = iscf(4u);
+				return b;
+			}
+			[param: MarshalAs(UnmanagedType.U1)]
+			set
+			{
+				setcf(4u, value);
+			}
+		}
+
+		public bool InputMouseWheel
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool b = iscf(8u);
+				return b;
+			}
+			[param: MarshalAs(UnmanagedType.U1)]
+			set
+			{
+				setcf(8u, value);
+			}
+		}
+
+		public bool InputMouse
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool b = iscf(2u);
+				return b;
+			}
+			[param: MarshalAs(UnmanagedType.U1)]
+			set
+			{
+				setcf(2u, value);
+			}
+		}
+
+		public bool InputKeyboard
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool b = iscf(1u);
+				return b;
+			}
+			[param: MarshalAs(UnmanagedType.U1)]
+			set
+			{
+				setcf(1u, value);
+			}
+		}
+
+		public bool IsInsided
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool b = _isref;
+				return b;
+			}
+		}
+
+		public unsafe bool Lock
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool xl = _lock;
+				return xl;
+			}
+			[param: MarshalAs(UnmanagedType.U1)]
+			set
+			{
+				if (IsC())
+				{
+					Module1.VEC_LockScreen(hConsole, (byte)_page, value);
+					// _lock changes only when the console exists, so the getter keeps the old
+					// value if IsC fails.
+					_lock = value;
+				}
+			}
+		}
+
+		public bool Exception
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool exception = _exception;
+				return exception;
+			}
+			[param: MarshalAs(UnmanagedType.U1)]
+			set
+			{
+				_exception = value;
+			}
+		}
+
+		public bool SilentRefresh
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool b = _silentrefresh;
+				return b;
+			}
+			[param: MarshalAs(UnmanagedType.U1)]
+			set
+			{
+				_silentrefresh = value;
+			}
+		}
+
+		public VEC_InputType InputType
+		{
+			get
+			{
+				VEC_InputType it = _typeinput;
+				return it;
+			}
+			set
+			{
+				_typeinput = value;
+			}
+		}
+
+		public int GetWindowsError
+		{
+			get
+			{
+				int b = _error;
+				return b;
+			}
+		}
+
+		public int Page
+		{
+			get
+			{
+				int tv = _page;
+				return tv;
+			}
+			set
+			{
+				// The page is not checked here. It is cut to a byte wherever it is used.
+				_page = value;
+			}
+		}
+
+		public License License
+		{
+			get
+			{
+				License licence = _lic;
+				return licence;
+			}
+			set
+			{
+				_lic = value;
+			}
+		}
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				DestroyConsole();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}
