@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System;
 using System.Drawing;
+using static Module1;
+using Constants = Module1;
 namespace Garlelio
 {
     public partial class PToP : IDisposable
@@ -145,9 +147,8 @@ namespace Garlelio
             // WinExec takes an ANSI string, so the file name is copied to unmanaged memory and
             // freed right after the call.
             var ptrstr = Marshal.StringToHGlobalAnsi(_filename);
-            // WinExec returns a value above 31 on success, so this returns true only when its
-            // result is exactly zero. 5 is SW_SHOW.
-            bool Func = WinExec(ptrstr, 5u) == 0;
+            // WinExec returns a value above 31 on success. 5 is SW_SHOW.
+            bool Func = WinExec(ptrstr, 5u) > 31;
             Marshal.FreeHGlobal(ptrstr);
             return Func;
         }

@@ -1,0 +1,37 @@
+// Stand-in for the MxAS runtime loader and licence manager that every part's native runtime
+// shares. Loading a runtime always succeeds. No licence can be had here: none opens, a licence
+// is always required, and showing or unloading a licence that is not there answers false.
+using System;
+
+internal static class Mxas
+{
+    // Version that every stand-in runtime reports.
+    internal const uint Version = 1024u;
+
+    internal static bool Load()
+    {
+        Module1.SetLastError(0);
+        return true;
+    }
+
+    internal static bool LicenseRequired()
+    {
+        return true;
+    }
+
+    internal static IntPtr OpenLicense()
+    {
+        Module1.SetLastError(5u); // ERROR_ACCESS_DENIED
+        return IntPtr.Zero;
+    }
+
+    internal static bool ShowLicense(IntPtr handle)
+    {
+        return false;
+    }
+
+    internal static bool UnLoadLicense(IntPtr handle)
+    {
+        return false;
+    }
+}
