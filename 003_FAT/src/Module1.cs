@@ -75,14 +75,6 @@ internal partial class Module1
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern uint GetLastError();
-    [System.Runtime.InteropServices.DllImport("USER32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
-    [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int MessageBoxA(HWND__* p0, sbyte* p1, sbyte* p2, uint p3);
-    [System.Runtime.InteropServices.DllImport("KERNEL32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
-    [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe HINSTANCE__* GetModuleHandleA(sbyte* p0);
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity]
@@ -92,10 +84,6 @@ internal partial class Module1
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int SHGetValueA(HKEY__* p0, sbyte* p1, sbyte* p2, uint* p3, void* p4, uint* p5);
-    [System.Runtime.InteropServices.DllImport("KERNEL32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
-    [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern void SetLastError(uint p0);
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
@@ -179,12 +167,6 @@ internal partial class Module1
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static extern unsafe bool fFATS_GetMaxSize(void* p0, void* p1, _ULARGE_INTEGER* p2);
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void delete(void* p0);
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* @new(uint p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -317,14 +299,6 @@ internal partial class Module1
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static extern unsafe bool fFATS_CreateDirectoryW(void* p0, void* p1, char* p2, _SECURITY_ATTRIBUTES* p3);
-    [System.Runtime.InteropServices.DllImport("msvcr100.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-    [System.Security.SuppressUnmanagedCodeSecurity]
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
-    internal static extern unsafe void free(void* p0);
-    [System.Runtime.InteropServices.DllImport("msvcr100.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-    [System.Security.SuppressUnmanagedCodeSecurity]
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
-    internal static extern unsafe void* malloc(uint p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -368,13 +342,6 @@ internal partial class Module1
     [System.Security.SuppressUnmanagedCodeSecurity]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
-    /// <summary>
-    /// Sets the thread's last error to 1 for callers that read GetLastError.
-    /// </summary>
-    internal static void SetInvalidFunctionError()
-    {
-        SetLastError(1);
-    }
 
     internal static unsafe void* MXAS_GetHandle()
     {
@@ -406,49 +373,6 @@ internal partial class Module1
     internal static unsafe int AppendPath(d.bv* _Destination, sbyte* _Source)
     {
         return strcat_s((sbyte*)_Destination, 260, _Source);
-    }
-
-    /// <summary>
-    /// Clears the mask bits, then sets them all again when fix is true. ApplyMask(0b1010, 0b0011,
-    /// true) gives 0b1011, and with false it gives 0b1000.
-    /// </summary>
-    internal static uint ApplyMask(uint vv, uint mask, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool fix)
-    {
-        vv = vv & ~mask;
-        if (fix)
-        {
-            vv = vv | mask;
-        }
-        return vv;
-    }
-
-    /// <summary>
-    /// True only when every bit of mask is set. A zero mask always gives true.
-    /// </summary>
-    [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static bool HasMask(uint vv, uint mask)
-    {
-        return ((vv & mask) == mask) ? true : false;
-    }
-
-    /// <summary>
-    /// Frees a string from the global heap. Null is ignored, so a pointer that was never allocated
-    /// can be passed.
-    /// </summary>
-    internal static unsafe void freecsw(char* str2)
-    {
-        if (str2 != null)
-        {
-            System.Runtime.InteropServices.Marshal.FreeHGlobal((System.IntPtr)(void*)str2);
-        }
-    }
-
-    internal static unsafe void freecs(sbyte* str2)
-    {
-        if (str2 != null)
-        {
-            System.Runtime.InteropServices.Marshal.FreeHGlobal((System.IntPtr)(void*)str2);
-        }
     }
 
     /// <summary>

@@ -24,102 +24,6 @@ internal unsafe partial class Module1
     private const int NodeLast = 12;
     private const uint NodeSize = 16u;
 
-    [DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void* malloc(uint size);
-
-    [DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void* memset(void* destination, int value, uint size);
-
-    [DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void free(void* memory);
-
-    [DllImport("msvcrt.dll", EntryPoint = "??3@YAXPAX@Z", CallingConvention = CallingConvention.Cdecl)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void delete(void* memory);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern uint GetLastError();
-
-    [DllImport("user32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int MessageBoxA(HWND__* hWnd, sbyte* text, sbyte* caption, uint type);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void SetLastError(uint errorCode);
-
-    [DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int strcat_s(sbyte* destination, uint size, sbyte* source);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern uint GetSystemWow64DirectoryA(sbyte* buffer, uint size);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern HINSTANCE__* LoadLibraryA(sbyte* fileName);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern uint GetSystemDirectoryA(sbyte* buffer, uint size);
-
-    [DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int strcpy_s(sbyte* destination, uint size, sbyte* source);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern HINSTANCE__* GetModuleHandleA(sbyte* moduleName);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int FindClose(void* findHandle);
-
-    [DllImport("shlwapi.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int SHGetValueA(HKEY__* key, sbyte* subKey, sbyte* value, uint* type, void* data, uint* dataSize);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void* FindFirstFileA(sbyte* fileName, _WIN32_FIND_DATAA* findData);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void* FindFirstFileW(char* fileName, _WIN32_FIND_DATAW* findData);
-
-    [DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern uint strlen(sbyte* text);
-
-    [DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern uint wcslen(char* text);
-
-    [DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern char* wcscpy(char* destination, char* source);
-
-    [DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void* memcpy(void* destination, void* source, uint size);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int FileTimeToSystemTime(_FILETIME* fileTime, _SYSTEMTIME* systemTime);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int SystemTimeToFileTime(_SYSTEMTIME* systemTime, _FILETIME* fileTime);
-
-    [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void Sleep(uint milliseconds);
-
     private static byte* At(void* structure, int offset)
     {
         return (byte*)structure + offset;
@@ -433,33 +337,6 @@ internal unsafe partial class Module1
             *ver = (ushort)version;
         }
         return version != 65535u;
-    }
-
-    internal static void SetInvalidFunctionError()
-    {
-        SetLastError(1u);
-    }
-
-    /// <summary>
-    /// Clears the mask bits, then sets them again only when fix is true. For example, vv 0b1011
-    /// with mask 0b0011: fix false gives 0b1000, fix true gives 0b1011.
-    /// </summary>
-    internal static uint ApplyMask(uint vv, uint mask, bool fix)
-    {
-        vv &= ~mask;
-        if (fix)
-        {
-            vv |= mask;
-        }
-        return vv;
-    }
-
-    /// <summary>
-    /// True only when every mask bit is set. A mask of 0 is always true.
-    /// </summary>
-    internal static bool HasMask(uint vv, uint mask)
-    {
-        return (vv & mask) == mask;
     }
 
     /// <summary>
@@ -989,29 +866,4 @@ internal unsafe partial class Module1
         return reported;
     }
 
-    /// <summary>
-    /// Allocates with StringToHGlobalAnsi; the caller must release the result with freecs.
-    /// </summary>
-    internal static sbyte* cs(string uu)
-    {
-        return (sbyte*)Marshal.StringToHGlobalAnsi(uu).ToPointer();
-    }
-
-    /// <summary>
-    /// Allocates with StringToHGlobalUni; the caller must release the result with freecsw.
-    /// </summary>
-    internal static char* wcs(string uu)
-    {
-        return (char*)Marshal.StringToHGlobalUni(uu).ToPointer();
-    }
-
-    internal static void freecsw(char* str2)
-    {
-        Marshal.FreeHGlobal((IntPtr)str2);
-    }
-
-    internal static void freecs(sbyte* str2)
-    {
-        Marshal.FreeHGlobal((IntPtr)str2);
-    }
 }
