@@ -126,4 +126,10 @@ internal unsafe partial class Module1
         Console.Error.WriteLine("{0}: {1}", new string(p2), new string(p1));
         return 1;
     }
+
+    // For callers that name the pointer's type, as in delete<sbyte>(p).
+    internal static void delete<T>(T* p0) where T : unmanaged
+    {
+        delete((void*)p0);
+    }
 }

@@ -104,6 +104,86 @@ namespace Garlelio
             return Module1.LP_UnLoad();
         }
 
+        /// <summary>
+        /// Starts the runtime with the version given to SetVersion. The Windows error of a failed
+        /// start is kept for GetWindowsError.
+        /// </summary>
+        unsafe public bool Init()
+        {
+            if (_inited)
+            {
+                if (_exception)
+                {
+                    throw new LinkProcI_Exception("API already initialized");
+                }
+                return true;
+            }
+            bool b = Module1.LP_Init(_forceversion, _loaddefaultiffail);
+            if (b)
+            {
+                // The licence information block that Free releases.
+                lic_lp = (TLICENSE_LP_INFO*)Module1.@new((uint)sizeof(TLICENSE_LP_INFO));
+                Module1.memset(lic_lp, 0, (uint)sizeof(TLICENSE_LP_INFO));
+            }
+            else
+            {
+                _error = (int)Module1.GetLastError();
+                if (_exception)
+                {
+                    if (_error == 2)
+                    {
+                        throw new LinkProcI_Exception("API Runtime/LinkProcI not installed");
+                    }
+                    throw new LinkProcI_Exception("API Runtime/LinkProcI initialization failure with error code:" + _error.ToString());
+                }
+            }
+            _inited = b;
+            return b;
+        }
+
+        /// <summary>
+        /// Opens the named channel on which server answers the requests of the clients.
+        /// </summary>
+        unsafe public bool OpenServer(LinkProcI_Server server, string channel)
+        {
+            sbyte* name = Module1.cs(channel);
+            void* h = Module1.LP_srv_openchannel(name, server.Ptr);
+            Module1.freecs(name);
+            if (h == null)
+            {
+                return ChannelFailure("Open", channel);
+            }
+            server.seth(h);
+            return true;
+        }
+
+        /// <summary>
+        /// Connects client to the server behind the named channel.
+        /// </summary>
+        unsafe public bool Connect(LinkProcI_Client client, string channel)
+        {
+            sbyte* name = Module1.cs(channel);
+            void* h = Module1.LP_cli_openchannel(name, client.Ptr);
+            Module1.freecs(name);
+            if (h == null)
+            {
+                return ChannelFailure("Connection", channel);
+            }
+            client.seth(h, _exception);
+            return true;
+        }
+
+        bool ChannelFailure(string what, string channel)
+        {
+            _error = (int)Module1.GetLastError();
+            _errorchild = LinkProcI_ErrorChild.Channel;
+            if (_exception)
+            {
+                throw new LinkProcI_Exception(what + " of channel '" + channel + "' failed with error code:" + _error.ToString());
+            }
+            return false;
+        }
+
 
 
         /// <summary>

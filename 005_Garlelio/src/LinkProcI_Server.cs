@@ -51,14 +51,23 @@ namespace Garlelio
 
         void Free()
         {
+            Done();
             if (already == true)
             {
                 hh.Free();
             }
         }
 
-        public void Done()
+        /// <summary>
+        /// Closes the server's channel; later calls do nothing.
+        /// </summary>
+        public unsafe void Done()
         {
+            if (hServer != null)
+            {
+                Module1.LP_srv_donechannel(hServer);
+                hServer = null;
+            }
         }
 
 
