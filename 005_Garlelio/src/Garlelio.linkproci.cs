@@ -55,7 +55,7 @@ namespace Garlelio
         /// Sends what is left of _in to the server, writes at most maxsizercv bytes of its reply to
         /// _out and returns the server's result, or -1 when the exchange fails.
         /// </summary>
-        public unsafe int Comm(Stream _in, Stream _out, int maxsizercv)
+        private unsafe int Comm(Stream _in, Stream _out, int maxsizercv)
         {
             var data = new MemoryStream();
             _in.CopyTo(data);
