@@ -35,3 +35,18 @@ internal static class Mxas
         return false;
     }
 }
+
+internal unsafe partial class Module1
+{
+    // Every runtime counts as installed: the stand-ins are always there.
+    internal static bool MXAS_IsAPIInstalled(bool natif, sbyte* uuid, uint version)
+    {
+        SetLastError(0);
+        return true;
+    }
+
+    internal static int MXAS_GetWin32Error(nint handle)
+    {
+        return (int)GetLastError();
+    }
+}

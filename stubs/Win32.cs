@@ -126,4 +126,17 @@ internal unsafe partial class Module1
         Console.Error.WriteLine("{0}: {1}", new string(p2), new string(p1));
         return 1;
     }
+
+    internal static void GetSystemTime(_SYSTEMTIME* p0)
+    {
+        DateTime now = DateTime.UtcNow;
+        p0->wYear = (ushort)now.Year;
+        p0->wMonth = (ushort)now.Month;
+        p0->wDayOfWeek = (ushort)now.DayOfWeek;
+        p0->wDay = (ushort)now.Day;
+        p0->wHour = (ushort)now.Hour;
+        p0->wMinute = (ushort)now.Minute;
+        p0->wSecond = (ushort)now.Second;
+        p0->wMilliseconds = (ushort)now.Millisecond;
+    }
 }

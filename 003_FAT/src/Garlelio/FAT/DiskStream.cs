@@ -148,7 +148,7 @@ namespace Garlelio.FAT
 		{
 		}
 		/// <summary>
-		/// From End the offset is subtracted: length 1000 and pos 10 gives 990, not 1010. The
+		/// From End the offset is added to the length: length 1000 and pos -10 gives 990. The
 		/// result is not range-checked.
 		/// </summary>
 		public override long Seek(long pos,SeekOrigin m)
@@ -169,7 +169,7 @@ namespace Garlelio.FAT
 			}
 			if (m==System.IO.SeekOrigin.End)
 			{
-				ret = (long) (len-pos);
+				ret = (long) (len+pos);
 			}
 			position = ret;
 			return ret;

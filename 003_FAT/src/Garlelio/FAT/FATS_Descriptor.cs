@@ -124,7 +124,7 @@ public partial class FATS_Descriptor : IDisposable
 		// gives 130560. buf must hold at least that many bytes, or the copy throws
 		// IndexOutOfRangeException.
 		int size = number << 9;
-		byte* buffer = (byte*)(void*)Module1.lo((uint)size);
+		byte* buffer = (byte*)(void*)Module1.@new((uint)size);
 		bool success = Module1.fFATS_ReadSector(getHMF(triggerexceptiononerreur: true), getFAT(triggerexceptiononerreur: true), sector, number, buffer);
 		// The copy runs even when the read failed, so check the return value before using buf.
 		int index = 0;
@@ -147,7 +147,7 @@ public partial class FATS_Descriptor : IDisposable
 		// buf must hold at least number * 512 bytes. It is copied into native memory before the
 		// write starts.
 		int size = number << 9;
-		byte* buffer = (byte*)(void*)Module1.lo((uint)size);
+		byte* buffer = (byte*)(void*)Module1.@new((uint)size);
 		int index = 0;
 		if (0 < size)
 		{
@@ -209,8 +209,6 @@ public partial class FATS_Descriptor : IDisposable
 		if (value != null && value != (void*)-1)
 		{
 			result = Module1.FATS_ShowSplash(getHMF(triggerexceptiononerreur: true), value);
-			// This also clears the handle, so a later UnLoadLicense returns false.
-			_lic.Handle = IntPtr.Zero;
 		}
 		return result;
 	}

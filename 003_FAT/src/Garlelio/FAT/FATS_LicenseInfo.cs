@@ -6,7 +6,7 @@ namespace Garlelio.FAT;
 public partial class FATS_LicenseInfo : IDisposable
 {
 	/// <summary>
-	/// Both pointers stay null until set, and every getter checks tlic for null first, so a missing
+	/// Both pointers stay null until set, and every getter checks its block for null, so a missing
 	/// licence reads as a default instead of failing.
 	/// </summary>
 	private unsafe TFATS_AUTHORIZATION* tlic;
@@ -131,7 +131,7 @@ public partial class FATS_LicenseInfo : IDisposable
 			{
 				return false;
 			}
-			return tlic->Runtime_Extra1 != 0;
+			return tlic->Runtime_Extra2 != 0;
 		}
 	}
 
@@ -179,7 +179,7 @@ public partial class FATS_LicenseInfo : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			if (tlic != null)
+			if (tfat != null)
 			{
 				return tfat->FAT_Reever != 0;
 			}
@@ -192,7 +192,7 @@ public partial class FATS_LicenseInfo : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			if (tlic != null)
+			if (tfat != null)
 			{
 				return tfat->FAT_Roover != 0;
 			}
@@ -205,7 +205,7 @@ public partial class FATS_LicenseInfo : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			if (tlic != null)
+			if (tfat != null)
 			{
 				return tfat->FAT_Rooxster != 0;
 			}
@@ -218,7 +218,7 @@ public partial class FATS_LicenseInfo : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			if (tlic != null)
+			if (tfat != null)
 			{
 				return tfat->FAT_IgMa != 0;
 			}
