@@ -297,7 +297,9 @@ internal unsafe partial class Module1
             {
                 b[v.ext + 7 + i] = label[i];
             }
-            if (!FatsSectors(v, 0, 1, b, true))
+            // FAT32 keeps a backup of the boot sector, at the sector its BPB names.
+            uint backup = v.fatBits == 32 ? *(ushort*)(b + 50) : 0u;
+            if (!FatsSectors(v, 0, 1, b, true) || (backup != 0 && !FatsSectors(v, backup, 1, b, true)))
             {
                 return false;
             }
