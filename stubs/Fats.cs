@@ -12,8 +12,10 @@ using System.Text;
 internal unsafe partial class Module1
 {
     // The runtime's error codes; fFATS_Error2WinError gives their Windows codes.
-    private const uint FATS_NOT_FAT = 0x101, FATS_BAD_SECTOR = 0x102, FATS_IO = 0x103, FATS_BAD_HANDLE = 0x104, FATS_BAD_NAME = 0x105, FATS_NO_CIPHER = 0x106;
+    private const uint FATS_NOT_FAT = 0x101, FATS_BAD_SECTOR = 0x102, FATS_IO = 0x103;
+    private const uint FATS_BAD_HANDLE = 0x104, FATS_BAD_NAME = 0x105, FATS_NO_CIPHER = 0x106;
 
+    // A loaded runtime, and (below) an open volume; each keeps its last error.
     private class FatsRuntime
     {
         internal uint error;
