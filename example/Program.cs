@@ -16,8 +16,9 @@ namespace Example
             {
                 case "ptop": return PToPExample.Run(rest);
                 case "link": return LinkExample.Run(rest);
+                case "fat": return FatExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe ptop <program>");
+                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text>");
                     return 2;
             }
         }
