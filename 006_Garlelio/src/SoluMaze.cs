@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using System.ComponentModel;
+using skin_solumaze = Module1;
 
 namespace Garlelio
 {
@@ -440,6 +441,139 @@ namespace Garlelio
                 throw new SoluMaze_Exception("KeepMap Solumaze is not initialized");
             }
         }
+        // demarrage du runtime
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public bool Init()
+        {
+            // Already started: the runtime is not started a second time.
+            if (_inited == true) { return true; }
+
+            // The version asked for with SetVersion is loaded, falling back as set there, so
+            // SetVersion must come before Init.
+            bool b = skin_solumaze.SoluMaze_Init(_forceversion, _loaddefaultiffail);
+            if (b == false)
+            {
+                _error = (int)skin_solumaze.SoluMaze_GetWin32Error();
+                MiscException("SoluMaze_Init", _error, 0);
+            }
+            _inited = b;
+            return b;
+        }
+
+        // carte gardee de Width x Height cellules ouvertes
+        public unsafe SoluMaze_Map KM_Create()
+        {
+            SoluMaze_Map retourne = null;
+            if ((skin_solumaze.SoluMaze_Inited() == true) && (_inited == true))
+            {
+                void* h = skin_solumaze.SoluMaze_KM_Create(_width, _height);
+                echec(h != null, "SoluMaze_KM_Create");
+                if (h != null) { retourne = new SoluMaze_Map(this, (IntPtr)h); }
+            }
+            else { errnotinitialized(); }
+            return retourne;
+        }
+
+        // The engine calls back into the Trigger_* methods through Module1's sl* callbacks, with a
+        // GCHandle to this object as their param.
+        [return: MarshalAs(UnmanagedType.Bool)]
+        unsafe bool _Solver(uint flags, SoluMaze_Resource resource, SoluMaze_Map map)
+        {
+            bool retourne = false;
+            if ((skin_solumaze.SoluMaze_Inited() == true) && (_inited == true))
+            {
+                GCHandle h = GCHandle.Alloc(this);
+                try
+                {
+                    retourne = skin_solumaze.SoluMaze_Solver((void*)GCHandle.ToIntPtr(h), flags, _width, _height,
+                        _start.X, _start.Y, _end.X, _end.Y, hrc(resource), hkm(map));
+                }
+                finally { h.Free(); }
+                echec(retourne, "SoluMaze_Solver");
+            }
+            else { errnotinitialized(); }
+            return retourne;
+        }
+
+        // nocells: the engine returns one point per family without numbering the cells.
+        unsafe List<System.Drawing.Point> _WorkFamily(int flags, [MarshalAs(UnmanagedType.Bool)] bool nocells,
+            SoluMaze_Resource resource, SoluMaze_Map map)
+        {
+            List<System.Drawing.Point> retourne = null;
+            int count = 0;
+            SOLUMAZE_VEC* pts;
+            GCHandle h = GCHandle.Alloc(this);
+            try
+            {
+                pts = skin_solumaze.SoluMaze_WorkFamily((void*)GCHandle.ToIntPtr(h), (uint)flags, nocells, _width, _height,
+                    hrc(resource), hkm(map), &count);
+            }
+            finally { h.Free(); }
+            echec(pts != null, "SoluMaze_WorkFamily");
+            if (pts != null)
+            {
+                retourne = new List<System.Drawing.Point>(count);
+                for (int i = 0; i < count; i++) { retourne.Add(new System.Drawing.Point(pts[i].X, pts[i].Y)); }
+                skin_solumaze.delete(pts);
+            }
+            return retourne;
+        }
+
+        object _vecparam;
+        List<SoluMaze_Vec> _vecemitter, _vecreceiver;
+
+        // Each receiver is linked to an emitter of its family through Trigger_LinkVecCentral, and
+        // every emitter and receiver gets its family in FamilySource (0 on a closed cell).
+        [return: MarshalAs(UnmanagedType.Bool)]
+        unsafe bool Routing(object param, List<SoluMaze_Vec> emitter, List<SoluMaze_Vec> receiver,
+            SoluMaze_Resource resource, SoluMaze_Map map)
+        {
+            bool retourne = false;
+            if ((skin_solumaze.SoluMaze_Inited() == true) && (_inited == true))
+            {
+                SOLUMAZE_VEC* pe = tovec(emitter), pr = tovec(receiver);
+                _vecparam = param; _vecemitter = emitter; _vecreceiver = receiver;
+                GCHandle h = GCHandle.Alloc(this);
+                try
+                {
+                    retourne = skin_solumaze.SoluMaze_Vec((void*)GCHandle.ToIntPtr(h), _flags, _width, _height,
+                        pe, emitter.Count, pr, receiver.Count, hrc(resource), hkm(map));
+                }
+                finally { h.Free(); _vecparam = null; _vecemitter = _vecreceiver = null; }
+                for (int i = 0; i < emitter.Count; i++) { emitter[i].FamilySource = pe[i].Family; }
+                for (int i = 0; i < receiver.Count; i++) { receiver[i].FamilySource = pr[i].Family; }
+                skin_solumaze.delete(pe);
+                skin_solumaze.delete(pr);
+                echec(retourne, "SoluMaze_Vec");
+            }
+            else { errnotinitialized(); }
+            return retourne;
+        }
+        [return: MarshalAs(UnmanagedType.Bool)]
+        internal bool linkvec(int central, int receiver)
+        {
+            return Trigger_LinkVecCentral(_vecparam, _vecemitter[central], _vecreceiver[receiver]);
+        }
+        static unsafe SOLUMAZE_VEC* tovec(List<SoluMaze_Vec> l)
+        {
+            SOLUMAZE_VEC* v = (SOLUMAZE_VEC*)skin_solumaze.@new((uint)(l.Count * sizeof(SOLUMAZE_VEC)));
+            for (int i = 0; i < l.Count; i++) { v[i].X = l[i].X; v[i].Y = l[i].Y; v[i].Family = 0; }
+            return v;
+        }
+        static unsafe void* hrc(SoluMaze_Resource r) { return (r != null && r.IsResource1) ? r.Handle.ToPointer() : null; }
+        static unsafe void* hkm(SoluMaze_Map m) { return (m != null && m.IsMapTaked) ? m.Handle.ToPointer() : null; }
+
+        // After a failed engine call: keeps its errors and reports them through MiscException.
+        void echec([MarshalAs(UnmanagedType.Bool)] bool ok, String s)
+        {
+            if (ok == false)
+            {
+                _error = (int)skin_solumaze.SoluMaze_GetWin32Error();
+                _sl_error = skin_solumaze.SoluMaze_GetError();
+                MiscException(s, _error, _sl_error);
+            }
+        }
+
         #region virtuel
 
         // callback virtuel

@@ -21,6 +21,16 @@ namespace Garlelio
             }
         }
 
+        // Keeps its own copy of the engine's licence block, released by ReleaseLicense.
+        private unsafe void I( void* i )
+        {
+            if ( null != i )
+            {
+                tlic = ( TLICENSE_SOLUMAZE* )Module1.@new( ( uint )sizeof( TLICENSE_SOLUMAZE ) );
+                *tlic = *( TLICENSE_SOLUMAZE* )i;
+            }
+        }
+
         // Destructors
         private void ReleaseLicense( )
         {

@@ -252,6 +252,25 @@ namespace Garlelio
             }
         }
 
+        [return: MarshalAs( UnmanagedType.U1 )]
+        private bool _SetResource1( Int32 flags, SoluMaze_Wait wait, Int32 coef )
+        {
+            unsafe
+            {
+                // A resource already held is released first: the new one replaces it.
+                Done( );
+
+                _hrc = Module1.SoluMaze_RC_Create( flags, ( Int32 )wait, coef );
+
+                if ( null == _hrc )
+                {
+                    ( ( SoluMaze )_sol ).MiscException( "SoluMaze_RC_Create", ( Int32 )Module1.SoluMaze_GetWin32Error( ), 0 );
+                }
+
+                return null != _hrc;
+            }
+        }
+
         public void exceptnohrc( )
         {
             // Throws only when Exception is set; otherwise the caller sees just its false result.
