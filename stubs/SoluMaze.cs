@@ -393,13 +393,16 @@ internal unsafe partial class Module1
         return open;
     }
 
+    // The four straight moves, then the four diagonal ones.
+    private static readonly int[] slmovex = { 1, -1, 0, 0, 1, 1, -1, -1 }, slmovey = { 0, 0, 1, -1, 1, -1, 1, -1 };
+
     private static IEnumerable<int> slneighbours(int c, uint flags, int width, int height)
     {
         int x = c % width, y = c / width;
         int moves = (flags & 0x00000004) != 0 ? 8 : 4;
         for (int k = 0; k < moves; k++)
         {
-            int nx = x + new[] { 1, -1, 0, 0, 1, 1, -1, -1 }[k], ny = y + new[] { 0, 0, 1, -1, 1, -1, 1, -1 }[k];
+            int nx = x + slmovex[k], ny = y + slmovey[k];
             if (slin(nx, ny, width, height))
             {
                 yield return ny * width + nx;
