@@ -17,8 +17,9 @@ namespace Example
                 case "ptop": return PToPExample.Run(rest);
                 case "link": return LinkExample.Run(rest);
                 case "fat": return FatExample.Run(rest);
+                case "maze": return MazeExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text>");
+                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text> | maze [file]");
                     return 2;
             }
         }
