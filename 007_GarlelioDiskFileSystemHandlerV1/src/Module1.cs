@@ -9,29 +9,27 @@ using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
 using Garlelio.Disk;
 using Garlelio.Disk.FileSystem;
-using Garlelio.Function;
-using Garlelio.Tool;
-using Garlelio.Tool.File;
-using Garlelio.Tool.Library;
 using HandlerV1 = Garlelio.Disk.FileSystem.HandlerV1;
 
 internal unsafe partial class Module1
 {
-    // Layout of a list node: data, next, previous, last (x86 pointers).
+    // Layout of a list node: data, next, previous, last (x86 pointers, scaled by At).
     private const int NodeData = 0;
     private const int NodeNext = 4;
     private const int NodePrev = 8;
     private const int NodeLast = 12;
-    private const uint NodeSize = 16u;
+    private static readonly uint NodeSize = (uint)At(null, 16);
 
-    private static byte* At(void* structure, int offset)
+    // The blocks are laid out at x86 offsets, pointers 4 bytes apart: each 4-byte slot is scaled
+    // to pointer size, so the same offsets hold on a 64-bit runtime.
+    internal static byte* At(void* structure, int offset)
     {
-        return (byte*)structure + offset;
+        return (byte*)structure + offset / 4 * IntPtr.Size + offset % 4;
     }
 
-    private static void** Slot(void* structure, int offset)
+    internal static void** Slot(void* structure, int offset)
     {
-        return (void**)((byte*)structure + offset);
+        return (void**)At(structure, offset);
     }
 
     private static void DisposeOf(object value)
@@ -340,12 +338,11 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// The native side carries a GCHandle to the managed disk object in a 64-bit field. On x86 only
-    /// the low 32 bits hold the handle, hence the int cast.
+    /// The native side carries a GCHandle to the managed disk object in a 64-bit field.
     /// </summary>
     internal static HD Recup(long param)
     {
-        GCHandle handle = GCHandle.FromIntPtr(new IntPtr((int)param));
+        GCHandle handle = GCHandle.FromIntPtr(new IntPtr(param));
         return (HD)handle.Target;
     }
 
@@ -361,7 +358,7 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// A zero file parameter means no file object, so the target stays null. Otherwise, the first
-    /// int of the file block is a GCHandle.
+    /// slot of the file block is a GCHandle.
     /// </summary>
     internal static HandlerV1.TParam MakeR1(_TPARAM_VDFS* vp)
     {
@@ -369,8 +366,8 @@ internal unsafe partial class Module1
         long paramFile = *(long*)vp;
         if (paramFile != 0L)
         {
-            TPARAMFILE* file = (TPARAMFILE*)(int)paramFile;
-            GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)file));
+            TPARAMFILE* file = (TPARAMFILE*)paramFile;
+            GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(void**)file));
             target = handle.Target;
         }
         return new HandlerV1.TParam(null, target);
@@ -563,7 +560,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Shares the request type and the same handler call as the allocation-size case above.
+    /// Shares the request type of the allocation-size case above; the handler has its own call.
     /// </summary>
     internal static int pSetEndOfFileInformation(PROC_TALLOCINFORMATION* cfile)
     {
@@ -571,7 +568,7 @@ internal unsafe partial class Module1
         HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 32));
         HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TSetSize request = new HandlerV1.TSetSize(remote, param, (ulong)*(long*)At(cfile, 24));
-        int result = (int)disk.TriggerSetSizeFile(request);
+        int result = (int)disk.TriggerSetEndOfFile(request);
         DisposeOf(remote);
         DisposeOf(param);
         DisposeOf(request);
@@ -756,7 +753,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// On success, the file size goes to both offset 0 and offset 8.
+    /// On success, the file size goes to offset 0 and the allocation size to offset 8.
     /// </summary>
     internal static int pQueryStreamInformation(_PROC_TStream* cfile)
     {
@@ -766,7 +763,7 @@ internal unsafe partial class Module1
         int result = (int)disk.TriggerQuerySizeFile(request);
         if (result == 0)
         {
-            *(long*)At(cfile, 8) = (long)request.Size;
+            *(long*)At(cfile, 8) = (long)request.AllocationSize;
             *(long*)cfile = (long)request.Size;
         }
         DisposeOf(param);
@@ -866,4 +863,235 @@ internal unsafe partial class Module1
         return reported;
     }
 
+    // Handle of the disk runtime in the runtime loader; the loader stand-in needs none.
+    private static void* fp;
+
+    // Short names of the HD flag properties for ApplyMask and HasMask.
+    internal static uint mz(uint vv, uint mask, bool fix) => ApplyMask(vv, mask, fix);
+
+    internal static bool na(uint vv, uint mask) => HasMask(vv, mask);
+
+    /// <summary>
+    /// True when data is in the list, compared by pointer.
+    /// </summary>
+    internal static bool Stack_Is(void* x, void* data)
+    {
+        for (TSTACK* node = (TSTACK*)x; node != null; node = (TSTACK*)*Slot(node, NodeNext))
+        {
+            if (*Slot(node, NodeData) == data)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Writes t as a FILETIME: 100 ns units since 1601 in UTC, a local time being converted first.
+    /// A time before 1601, such as default(DateTime), gives 0.
+    /// </summary>
+    internal static void transtime(DateTime t, _FILETIME* ft)
+    {
+        DateTime utc = t.Kind == DateTimeKind.Local ? t.ToUniversalTime() : t;
+        *(long*)ft = utc.Year < 1601 ? 0L : utc.ToFileTimeUtc();
+    }
+
+    /// <summary>
+    /// Remote at 4, target-directory flag at 20, disposition 24, attributes 28, options 32, share
+    /// 36, access 40, EA length 44, parameters at 48, creation mode written back at 64. On success,
+    /// the file object that the handler set in ParamFile is kept behind a GCHandle in a new file
+    /// block, whose address goes to the file parameter; pCloseFile frees it.
+    /// </summary>
+    internal static int pCreateFile(_PROC_TCREATEFILE* cfile)
+    {
+        HD disk = Recup(*(long*)At(cfile, 56));
+        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HandlerV1.TCreateFile request = new HandlerV1.TCreateFile(remote, *At(cfile, 20) != 0, (System.IO.FileMode)(*(int*)At(cfile, 24)), (uint)*(int*)At(cfile, 28), (uint)*(int*)At(cfile, 32), (System.IO.FileShare)(*(int*)At(cfile, 36)), (System.IO.FileAccess)(*(int*)At(cfile, 40)), (uint)*(int*)At(cfile, 44), disk);
+        int result = (int)disk.TriggerCreateFile(request);
+        if (result == 0)
+        {
+            *(int*)At(cfile, 64) = (int)request.o_ModeCreated;
+            if (request.ParamFile != null)
+            {
+                TPARAMFILE* file = (TPARAMFILE*)@new((uint)At(null, 4));
+                *(void**)file = GCHandle.ToIntPtr(GCHandle.Alloc(request.ParamFile)).ToPointer();
+                *(long*)At(cfile, 48) = (long)file;
+            }
+        }
+        DisposeOf(remote);
+        DisposeOf(request);
+        return result;
+    }
+
+    /// <summary>
+    /// The last request on a file. After the handler's close, the file block that pCreateFile made
+    /// and its GCHandle are freed, and the file parameter is cleared.
+    /// </summary>
+    internal static int pCloseFile(_PROC_TFLUSHCLOSEFILE* cfile)
+    {
+        HD disk = Recup(*(long*)At(cfile, 32));
+        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 24));
+        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HandlerV1.TClose request = new HandlerV1.TClose(remote, param, *At(cfile, 20) != 0);
+        int result = (int)disk.TriggerClose(request);
+        TPARAMFILE* file = (TPARAMFILE*)*(long*)At(cfile, 24);
+        if (file != null)
+        {
+            Deletevoidptr(*(void**)file);
+            delete(file);
+            *(long*)At(cfile, 24) = 0L;
+        }
+        DisposeOf(remote);
+        DisposeOf(param);
+        DisposeOf(request);
+        return result;
+    }
+
+    /// <summary>
+    /// Laid out as the write blocks: remote at 4, length 20, count read written back at 24, flag
+    /// 28, offset 32, buffer 40, parameters at 48.
+    /// </summary>
+    internal static int pReadFile(_PROC_TREADFILE* cfile)
+    {
+        HD disk = Recup(*(long*)At(cfile, 56));
+        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 48));
+        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HandlerV1.TReadFile request = new HandlerV1.TReadFile(remote, param, (uint)*(int*)At(cfile, 20), *At(cfile, 28) != 0, (ulong)*(long*)At(cfile, 32));
+        int result = (int)disk.TriggerReadFile(request);
+        readback(cfile, request);
+        DisposeOf(remote);
+        DisposeOf(param);
+        DisposeOf(request);
+        return result;
+    }
+
+    /// <summary>
+    /// The same block as pReadFile; raw reads always pass false for the flag.
+    /// </summary>
+    internal static int pReadRaw(_PROC_TREADRAW* craw)
+    {
+        HD disk = Recup(*(long*)At(craw, 56));
+        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(craw, 48));
+        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(craw, 4));
+        HandlerV1.TReadRaw request = new HandlerV1.TReadRaw(remote, param, (uint)*(int*)At(craw, 20), false, (ulong)*(long*)At(craw, 32));
+        int result = (int)disk.TriggerReadRaw(request);
+        readback(craw, request);
+        DisposeOf(remote);
+        DisposeOf(param);
+        DisposeOf(request);
+        return result;
+    }
+
+    /// <summary>
+    /// Copies the bytes that the handler supplied with SetData, at most the length asked for, to
+    /// the buffer at 40 and their count to 24.
+    /// </summary>
+    private static void readback(void* block, HandlerV1.TReadRaw request)
+    {
+        uint count;
+        void* data = request.GetPtr(&count);
+        memcpy(*Slot(block, 40), data, count);
+        *(int*)At(block, 24) = (int)count;
+    }
+
+    /// <summary>
+    /// Remote at 4, serial number 20, object-support flag 24, name buffer 28 and its size in
+    /// characters 32, disk 40. Filled only when the handler returns 0.
+    /// </summary>
+    internal static int pQueryVolumeInformation(_PROC_TVOLUMEINFORMATION* cfile)
+    {
+        HD disk = Recup(*(long*)At(cfile, 40));
+        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HandlerV1.TGetVolumeInformation1 request = new HandlerV1.TGetVolumeInformation1(remote, null);
+        int result = (int)disk.TriggerQueryVolumeInfo(request);
+        if (result == 0)
+        {
+            *(int*)At(cfile, 20) = (int)request.SerialNumber;
+            *At(cfile, 24) = (byte)(request.SupportObject ? 1 : 0);
+            copyname(request.Name, cfile);
+        }
+        DisposeOf(remote);
+        DisposeOf(request);
+        return result;
+    }
+
+    /// <summary>
+    /// Remote at 4, file system attributes 20, longest name component 24, file system name buffer
+    /// 28 and its size in characters 32, disk 40. Filled only when the handler returns 0.
+    /// </summary>
+    internal static int pQueryAttributeInformation(_PROC_TATTRIBUTEINFORMATION* cfile)
+    {
+        HD disk = Recup(*(long*)At(cfile, 40));
+        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HandlerV1.TGetVolumeInformation2 request = new HandlerV1.TGetVolumeInformation2(remote, null);
+        int result = (int)disk.TriggerQueryVolumeAttribute(request);
+        if (result == 0)
+        {
+            *(int*)At(cfile, 20) = (int)request.FileSystemAttributes;
+            *(int*)At(cfile, 24) = (int)request.MaximumComponentLength;
+            copyname(request.FileSystemName, cfile);
+        }
+        DisposeOf(remote);
+        DisposeOf(request);
+        return result;
+    }
+
+    /// <summary>
+    /// Copies name into the buffer at 28, cut to the size at 32 less the closing NUL.
+    /// </summary>
+    private static void copyname(string name, void* block)
+    {
+        char* buffer = (char*)*Slot(block, 28);
+        int count = Math.Min((name ?? "").Length, *(int*)At(block, 32) - 1);
+        for (int i = 0; i < count; i++)
+        {
+            buffer[i] = name[i];
+        }
+        buffer[count] = '\0';
+    }
+
+    /// <summary>
+    /// Remote at 4 (its full name is the directory), find block written back at 20, parameters at
+    /// 24. Each entry that the handler added becomes a _WIN32_FIND_DATAW on a list; the find block
+    /// holds the list and a cursor for pFindNextFile, and pFindClose frees both.
+    /// </summary>
+    internal static int pFindFirstFile(_PROC_TFINDFILE* cfind)
+    {
+        HD disk = Recup(*(long*)At(cfind, 32));
+        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfind, 24));
+        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfind, 4));
+        HandlerV1.TGetList1 request = new HandlerV1.TGetList1(remote, param, (char*)*Slot(cfind, 16));
+        int result = (int)disk.TriggerQueryListFiles1(request);
+        if (result == 0)
+        {
+            void* list = null;
+            foreach (HandlerV1.TPSetList1 entry in request.Entries)
+            {
+                _WIN32_FIND_DATAW* data = (_WIN32_FIND_DATAW*)malloc((uint)sizeof(_WIN32_FIND_DATAW));
+                entry.completeinterne(data);
+                list = Stack_Push(list, data);
+            }
+            TFINDFILE* find = (TFINDFILE*)@new((uint)At(null, 8));
+            *Slot(find, 0) = list;
+            *Slot(find, 4) = list;
+            *Slot(cfind, 20) = find;
+        }
+        DisposeOf(remote);
+        DisposeOf(param);
+        return result;
+    }
+
+    /// <summary>
+    /// Copies the entry under the cursor of the find block x and moves on; false past the last.
+    /// </summary>
+    internal static bool pFindNextFile(_TPARAM_VDFS* param, void* hProcessId, void* x, _WIN32_FIND_DATAW* data)
+    {
+        void* entry = Stack_Next(Slot(x, 4), true);
+        if (entry == null)
+        {
+            return false;
+        }
+        memcpy(data, entry, (uint)sizeof(_WIN32_FIND_DATAW));
+        return true;
+    }
 }

@@ -2,9 +2,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 {
 	using System.Runtime.InteropServices;
 	using System.IO;
-	using Garlelio.Process;
 	using Garlelio.Disk;
-	using Garlelio.Security.Simple;
 
 	/// <summary>
 	/// Request to create or open a file. The constructor fixes the mode, access, sharing,
@@ -44,6 +42,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			_out_ShareAccess = out_ShareAccess;
 			_out_eaLength = out_eaLength;
 			_out_DesiredAccess = out_DesiredAccess;
+			_out_paramdisk = out_paramdisk;
 			// The base gets a null TParam, and Param is then replaced by one wrapping
 			// out_paramdisk. DisposeX disposes that object if it implements IDisposable.
 			this.Param = new TParam(out_paramdisk, null);
@@ -170,7 +169,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			}
 			else
 			{
-				base.Finalize();
+				// Nothing to release: the base finalizer does nothing and may not be called here.
 			}
 		}
 		

@@ -1,5 +1,4 @@
 using System.IO;
-using Garlelio.Disk.Handler;
 
 namespace Garlelio.Disk.FileSystem.HandlerV1
 {

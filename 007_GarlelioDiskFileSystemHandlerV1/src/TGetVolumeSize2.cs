@@ -1,4 +1,3 @@
-using Garlelio.Disk.Handler;
 
 
 namespace Garlelio.Disk.FileSystem.HandlerV1

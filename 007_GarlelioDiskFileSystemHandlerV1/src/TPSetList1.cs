@@ -178,7 +178,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         /// WIN32_FIND_DATA
         /// </summary>
         /// <param name="out"></param>
-        public unsafe void completeinterne(_WIN32_FIND_DATAW* @out)
+        internal unsafe void completeinterne(_WIN32_FIND_DATAW* @out)
         {
             // The whole record is zeroed first so that any field not written below, including any
             // name that is skipped, reads as zero. 592 bytes is the size of the wide record.

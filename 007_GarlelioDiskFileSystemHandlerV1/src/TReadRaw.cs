@@ -1,8 +1,5 @@
 using System;
-using Garlelio.Process;
 using Garlelio.Disk;
-using Garlelio.Envirenement;
-using Garlelio.Security.Simple;
 using System.Runtime.InteropServices;
 
 namespace Garlelio.Disk.FileSystem.HandlerV1
@@ -94,7 +91,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
                 Module1.delete((void*)_out_buffer);
             }
 
-            byte* num1 = (byte*)Module1.newun(size);
+            byte* num1 = (byte*)Module1.@new(size);
             this._out_buffer = num1;
             this._in_nbreadded = size;
 
@@ -135,7 +132,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             }
             else
             {
-                base.Finalize();
+                // Nothing to release: the base finalizer does nothing and may not be called here.
             }
         }
 

@@ -24,13 +24,25 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         private DateTime _LastWriteTime;
 
         /// <summary>
+        /// Constructeur: the three times arrive as FILETIMEs (UTC), the attributes as raw bits.
+        /// </summary>
+        internal unsafe TSetInformation(TRemoteAccess out_filename, TParam out_param, _FILETIME* creation, _FILETIME* access, _FILETIME* write, uint attributes)
+            : base(out_filename, out_param)
+        {
+            _CreateTime = DateTime.FromFileTimeUtc(*(long*)creation);
+            _LastAccessTime = DateTime.FromFileTimeUtc(*(long*)access);
+            _LastWriteTime = DateTime.FromFileTimeUtc(*(long*)write);
+            out_FileAttributes = (FileAttributes)attributes;
+        }
+
+        /// <summary>
         /// Property CreationTime
         /// </summary>
         /// <returns>DateTime</returns>
         public DateTime CreationTime
         {
-            // Only CreationTime has a setter; the other two times and the attributes have none and
-            // are never assigned here, so they read as default(DateTime) and no attribute flags.
+            // Only CreationTime has a setter; the other two times and the attributes are set by the
+            // constructor.
             get { return _CreateTime; }
             set { _CreateTime = value; }
         }
@@ -41,8 +53,6 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         /// <returns>DateTime</returns>
         public DateTime LastAccessTime
         {
-            // LastAccessTime is read-only and never assigned in this class, so it returns
-            // DateTime.MinValue.
             get { return _LastAccessTime; }
         }
 
@@ -52,8 +62,6 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         /// <returns>DateTime</returns>
         public DateTime LastWriteTime
         {
-            // LastWriteTime is also read-only and never assigned here, so it returns
-            // DateTime.MinValue.
             get { return _LastWriteTime; }
         }
 
@@ -68,8 +76,6 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         /// <returns>FileAttributes</returns>
         public FileAttributes Attributes
         {
-            // The attributes field is never assigned here, so this returns the value 0, with no
-            // flags set.
             get { return out_FileAttributes; }
         }
 

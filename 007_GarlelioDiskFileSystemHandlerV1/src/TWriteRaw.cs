@@ -1,11 +1,9 @@
 using System;
-using Garlelio.Security.Simple;
 using Garlelio.Disk;
 
 namespace Garlelio.Disk.FileSystem.HandlerV1
 {
 	using System.Runtime.InteropServices;
-	using Garlelio.Envirenement;
 
 	/// <summary>
 	/// Write request carrying its bytes in data. Length reports how many bytes were written.
@@ -108,7 +106,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			}
 			else
 			{
-				base.Finalize();
+				// Nothing to release: the base finalizer does nothing and may not be called here.
 			}
 		}
 

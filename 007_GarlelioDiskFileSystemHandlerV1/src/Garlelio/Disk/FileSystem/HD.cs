@@ -70,9 +70,12 @@ namespace Garlelio.Disk.FileSystem
 
 		private unsafe void pm()
 		{
-			// Unmounting runs before the native license buffers are released. Each buffer is
-			// deleted only when its pointer is non-null.
-			UnMount();
+			// A mounted disk is unmounted before the native license buffers are released, so a
+			// second Dispose does not throw. Each buffer is deleted only when its pointer is non-null.
+			if (IsMounted())
+			{
+				UnMount();
+			}
 			if (lfi != default(TVDRS_LICENSE_GLOBAL*))
 			{
 				Module1.delete((void *) lfi);
@@ -303,6 +306,7 @@ namespace Garlelio.Disk.FileSystem
 			uint num2 = errorwin;
 			num = errorparam;
 			str_ = exception + " errorparam:" + num.ToString() + " errorwindows:" + num2.ToString();
+			InvokeException(str_);
 		}
 
 		public void InvokeException(string exception)
@@ -327,12 +331,59 @@ namespace Garlelio.Disk.FileSystem
 			return mounted;
 		}
 
+		/// <summary>
+		/// Mounts this disk with the driver under the DOS name asked for (such as "X:"), with its
+		/// options and licence; the driver then sends it the file requests. On failure,
+		/// LastErrorParam and LastErrorWindows tell why and InvokeException reports it.
+		/// </summary>
+		public unsafe bool Mount(string name)
+		{
+			uint size = (uint) Module1.At(null, 56);
+			void * v = Module1.memset(Module1.@new(size), 0, size);
+			TIN_VDFS * options = (TIN_VDFS *) Module1.At(v, 8);
+			ggch = GCHandle.Alloc(this);
+			*(long *) v = (long) GCHandle.ToIntPtr(ggch);
+			*(int *) Module1.At(options, 0) = timeoutcommand;
+			*(int *) Module1.At(options, 4) = timeoutdisk;
+			*(int *) Module1.At(options, 8) = (int) _numberthread;
+			*(int *) Module1.At(options, 12) = (int) Flags;
+			*Module1.Slot(options, 16) = Module1.wcs(name);
+			*Module1.Slot(options, 20) = Module1.wcs(tag);
+			*Module1.Slot(options, 24) = (void *) _lic.Handle;
+			uint errorparam = 0;
+			hDisk = Module1.VDFS_MountFileDisk((_TVDFS *) v, &errorparam);
+			Module1.freecsw((char *) *Module1.Slot(options, 16));
+			Module1.freecsw((char *) *Module1.Slot(options, 20));
+			bool ret = IsMounted();
+			if (ret)
+			{
+				id = *(ushort *) Module1.At(v, 36);
+				flagsmounted = (uint) *(int *) Module1.At(v, 40);
+				drivername = new string((char *) *Module1.Slot(v, 44));
+				volume = new string((char *) *Module1.Slot(v, 48));
+				dosname = new string((char *) *Module1.Slot(v, 52));
+			}
+			else
+			{
+				hDisk = (void *) unchecked((int) 0xFFFFFFFF);
+				ggch.Free();
+				lasterrorparam = errorparam;
+				lasterrorwindows = Module1.GetLastError();
+			}
+			Module1.delete(v);
+			if (!ret)
+			{
+				InvokeException("Disk VDFS not mounted", lasterrorparam, lasterrorwindows);
+			}
+			return ret;
+		}
+
 		public unsafe bool UnMount()
 		{
 			bool ret = default(bool);
 			if (IsMounted())
 			{
-				Module1.VDFS_UnMountFileDisk((void *) hDisk);
+				ret = Module1.VDFS_UnMountFileDisk((void *) hDisk);
 				hDisk = (void *) unchecked((int) 0xFFFFFFFF);
 				// The free happens only on the mounted path, after hDisk is reset, so a second
 				// UnMount call reaches InvokeException and never frees the handle twice.
