@@ -39,8 +39,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         public TException1(TRemoteAccess out_filename, TParam out_param, ushort _function, uint _index, uint _addr, uint _exceptioncode):
             base(out_filename, out_param)
         {
-            // All four values are kept as given; addr is stored but the Addr property below does
-            // not read it.
+            // All four values are kept as given.
             function = _function;
             index = _index;
             addr = _addr;
@@ -80,8 +79,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         /// <returns>IntPtr Addr of program</returns>
         public IntPtr Addr
         {
-            // Addr always returns IntPtr.Zero, whatever address was passed to the constructor.
-            get { return IntPtr.Zero; }
+            get { return new IntPtr(addr); }
         }//Addr
     }//TException
 }//Namespace

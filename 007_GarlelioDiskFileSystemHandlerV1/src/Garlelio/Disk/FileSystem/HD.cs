@@ -749,8 +749,8 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				// This always reports true, whatever license is set.
-				bool out_ = true;
+				// The licence manager answers; no licence set changes it.
+				bool out_ = Module1.VDFS_IsLicenseRequired();
 				return out_;
 			}
 		}
