@@ -18,8 +18,9 @@ namespace Example
                 case "link": return LinkExample.Run(rest);
                 case "fat": return FatExample.Run(rest);
                 case "maze": return MazeExample.Run(rest);
+                case "disk": return DiskExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text> | maze [file]");
+                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text> | maze [file] | disk <folder>");
                     return 2;
             }
         }

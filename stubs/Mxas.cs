@@ -45,8 +45,33 @@ internal unsafe partial class Module1
         return true;
     }
 
-    internal static int MXAS_GetWin32Error(nint handle)
+    internal static int MXAS_GetWin32Error(void* runtime)
     {
         return (int)GetLastError();
+    }
+
+    internal static uint MXAS_GetVersion(void* runtime)
+    {
+        return Mxas.Version;
+    }
+
+    internal static bool MXAS_IsLicenseRequired(void* runtime)
+    {
+        return Mxas.LicenseRequired();
+    }
+
+    internal static void* MXAS_OpenLicense1(void* runtime, ushort sizemaster, byte* master, ushort sizechild, byte* child, sbyte* password, void* info, uint* errmaster, uint* errchild, bool show)
+    {
+        return Mxas.OpenLicense().ToPointer();
+    }
+
+    internal static bool MXAS_UnLoadLicense(void* runtime, void* licence, bool general)
+    {
+        return Mxas.UnLoadLicense(new IntPtr(licence));
+    }
+
+    internal static bool MXAS_Done(void* runtime)
+    {
+        return true;
     }
 }

@@ -57,7 +57,7 @@ namespace Garlelio.FAT
 				// Cleared first so the error read afterwards belongs to this check only.
 				Module1.SetLastError(0);
 				ret = Module1.MXAS_IsAPIInstalled(natif,_uuid,version);
-				Int32 error = Module1.MXAS_GetWin32Error(0);
+				Int32 error = Module1.MXAS_GetWin32Error(null);
 				if (_uuid != null)
 					System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_uuid);
 				// Not installed (error 2) returns false; any other failure throws.
