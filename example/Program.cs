@@ -15,6 +15,7 @@ namespace Example
             switch (part)
             {
                 case "ptop": return PToPExample.Run(rest);
+                case "ftp": return FtpExample.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: Example.exe ptop <program>");
                     return 2;

@@ -29,7 +29,7 @@ internal struct _SYSTEMTIME
 }
 
 [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-internal unsafe struct _WIN32_FIND_DATAW
+public unsafe struct _WIN32_FIND_DATAW
 {
     internal uint dwFileAttributes;
     internal _FILETIME ftCreationTime;

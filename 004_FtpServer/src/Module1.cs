@@ -4,18 +4,10 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 using Garlelio.FtpServer;
+using TPGetList1 = Garlelio.Disk.FileSystem.HandlerV1.TPSetList1;
 
 internal unsafe partial class Module1
 {
-    [MethodImpl(
-        MethodImplOptions.Unmanaged |
-        MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern unsafe bool FTPS_UnLoadLicenseV4(
-        void* p0,
-        [MarshalAs(UnmanagedType.U1)] bool p1);
-
     [MethodImpl(
         MethodImplOptions.Unmanaged |
         MethodImplOptions.PreserveSig)]
@@ -33,49 +25,6 @@ internal unsafe partial class Module1
         uint* p9,
         uint* p10);
 
-    [MethodImpl(
-        MethodImplOptions.Unmanaged |
-        MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern unsafe bool FTPS_Done(void* p0);
-
-    [MethodImpl(
-        MethodImplOptions.Unmanaged |
-        MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* FTPS_Init(_FTP_HEADER* p0);
-
-    [MethodImpl(
-        MethodImplOptions.Unmanaged |
-        MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern uint FTPS_Version();
-
-    [MethodImpl(
-        MethodImplOptions.Unmanaged |
-        MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern bool FTPS_UnLoad();
-
-    [MethodImpl(
-        MethodImplOptions.Unmanaged |
-       MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern bool FTPS_Load(
-        uint p0,
-        [MarshalAs(UnmanagedType.U1)] bool p1,
-        [MarshalAs(UnmanagedType.U1)] bool p2);
-
-    [MethodImpl(
-        MethodImplOptions.Unmanaged |
-        MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern bool FTPS_LicenseIsRequired();
-
     internal static unsafe Server getproot(FTP_PARAM* param)
     {
         // The first word of FTP_PARAM is a GCHandle to the Server. It must stay allocated for as
@@ -86,13 +35,12 @@ internal unsafe partial class Module1
     internal static unsafe object getpclient(FTP_PARAM* param)
     {
         object client = null;
-        // This reads a 32-bit layout. The client pointer sits 4 bytes into FTP_PARAM, and the
-        // client's GCHandle sits 4 bytes into TCLIENT. A null client pointer yields a null client
-        // object.
-        TCLIENT* tclient = *(TCLIENT**)((byte*)param + 4);
+        // The client pointer sits one pointer into FTP_PARAM, and the client's GCHandle sits one
+        // pointer into TCLIENT. A null client pointer yields a null client object.
+        TCLIENT* tclient = *(TCLIENT**)((byte*)param + IntPtr.Size);
         if (tclient != null)
         {
-            client = GetObjectfromvoidptr(*(void**)((byte*)tclient + 4));
+            client = GetObjectfromvoidptr(*(void**)((byte*)tclient + IntPtr.Size));
         }
         return client;
     }
@@ -108,10 +56,10 @@ internal unsafe partial class Module1
         void* v,
         _WIN32_FIND_DATAW* ws)
     {
-        // The native block holds three ints: word 0 is a GCHandle to the TPGetList1 array, word 1
-        // is the next index, and word 2 is the entry count. Each call fills one entry and moves
-        // the index on. It returns false once the index reaches the count.
-        int* state = (int*)v;
+        // The native block holds three words: word 0 is a GCHandle to the TPGetList1 array (one
+        // pointer wide), word 1 is the next index, and word 2 is the entry count (ints). Each call
+        // fills one entry and moves the index on. It returns false once the index reaches the count.
+        int* state = (int*)((byte*)v + IntPtr.Size) - 1;
         if (state[1] < state[2])
         {
             ((TPGetList1[])GetObjectfromvoidptr(*(void**)v))[state[1]].completeinterne(ws);
@@ -416,10 +364,10 @@ internal unsafe partial class Module1
         // Logout runs while the client handle is still live, so the server receives the client
         // object. Only after that is the handle freed.
         server.TriggerLogOut(client, userName);
-        TCLIENT* tclient = *(TCLIENT**)((byte*)param + 4);
+        TCLIENT* tclient = *(TCLIENT**)((byte*)param + IntPtr.Size);
         if (tclient != null)
         {
-            Deletevoidptr(*(void**)((byte*)tclient + 4));
+            Deletevoidptr(*(void**)((byte*)tclient + IntPtr.Size));
         }
         return true;
     }
@@ -427,5 +375,76 @@ internal unsafe partial class Module1
     internal static unsafe void* MXAS_GetHandle()
     {
         return (void*)fx;
+    }
+
+    // Handle of the loaded MXAS runtime module; the managed stand-in has no module, so it stays zero.
+    internal static IntPtr fx;
+
+    // The reply that a callback gives when the server hands back no status.
+    internal static unsafe _ftp_error_return* errdenied
+    {
+        get { return Status.Denied.Reserved(); }
+    }
+
+    /// <summary>
+    /// The reverse of GetObjectfromvoidptr: a new GCHandle to the object (null included), which
+    /// Deletevoidptr frees.
+    /// </summary>
+    internal static unsafe void* Creervoidptrfromobject(object o)
+    {
+        return GCHandle.ToIntPtr(GCHandle.Alloc(o)).ToPointer();
+    }
+
+    internal static unsafe _ftp_error_return* fFindFirstFile(
+        FTP_PARAM* param,
+        char* filename,
+        void** out_v)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        string name = new string(filename);
+        TPGetList1[] list = null;
+        Status status = server.TriggerGetList(client, name, out list);
+        // Builds the block that fFindNextFile walks and fFindClose frees: a GCHandle to the list,
+        // then the next index and the entry count.
+        void* v = @new((uint)IntPtr.Size + 8u);
+        *(void**)v = Creervoidptrfromobject(list);
+        int* state = (int*)((byte*)v + IntPtr.Size) - 1;
+        state[1] = 0;
+        state[2] = list != null ? list.Length : 0;
+        *out_v = v;
+        if (status != null)
+        {
+            return status.Reserved();
+        }
+        return errdenied;
+    }
+
+    internal static unsafe _ftp_error_return* fLogin(
+        FTP_PARAM* param,
+        sbyte* UserName,
+        sbyte* Password)
+    {
+        Server server = getproot(param);
+        object client = getpclient(param);
+        Status status = server.TriggerLogin(client, new string(UserName), new string(Password));
+        if (status != null)
+        {
+            return status.Reserved();
+        }
+        return errdenied;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool fConnect(
+        FTP_PARAM* param,
+        sbyte* address)
+    {
+        // The server's object for this client is kept in TCLIENT until fDisconnect frees it.
+        Server server = getproot(param);
+        object client = server.TriggerConnect(new string(address));
+        TCLIENT* tclient = *(TCLIENT**)((byte*)param + IntPtr.Size);
+        *(void**)((byte*)tclient + IntPtr.Size) = Creervoidptrfromobject(client);
+        return true;
     }
 }

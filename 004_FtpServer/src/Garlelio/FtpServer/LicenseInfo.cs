@@ -6,6 +6,12 @@ namespace Garlelio.FtpServer
   public partial class LicenseInfo : IDisposable
   {   unsafe TFTPS_AUTHORIZATION* tlic; public unsafe LicenseInfo(void * i) {tlic = null; I(i);}
     /// <summary>
+    /// Keeps its own copy of the engine's authorisation block; null leaves the defaults.
+    /// </summary>
+    unsafe void I(void* i) { if (i != null) {
+        tlic = (TFTPS_AUTHORIZATION*)Module1.@new((uint)sizeof(TFTPS_AUTHORIZATION));
+        Module1.memcpy(tlic, i, (uint)sizeof(TFTPS_AUTHORIZATION));}}
+    /// <summary>
     /// Nulls the pointer after deleting, so every getter then returns its default instead of
     /// reading freed memory.
     /// </summary>

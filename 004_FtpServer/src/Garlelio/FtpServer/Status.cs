@@ -7,6 +7,18 @@ namespace Garlelio.FtpServer
   {
     private int _code;
     private string _error;
+
+    /// <summary>
+    /// A reply for the engine: code and text are what the FTP client receives.
+    /// </summary>
+    public unsafe Status(int code, string text)
+    {
+      this._code = code;
+      this._error = text;
+      errt = (_ftp_error_return*)Module1.@new((uint)sizeof(_ftp_error_return));
+      errt->code = code;
+      errt->text = Module1.cs(text);
+    }
     
     public string Error
     {
@@ -38,7 +50,7 @@ namespace Garlelio.FtpServer
 
     unsafe _ftp_error_return* errt;
     private unsafe void jv()
-    {Module1.freecs(*(int*)((byte*)errt + 4));
+    {Module1.freecs(*(sbyte**)((byte*)errt + IntPtr.Size));
       Module1.delete((void*)errt);
     }
     public unsafe _ftp_error_return* Reserved() {return errt;}

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Garlelio.Disk.FileSystem.HandlerV1;
+using Garlelio.FtpServer;
+using Xunit;
+
+public class FtpServerTests : IDisposable
+{
+    // A host's server over a folder, as a program would write one; user "u", password "p".
+    private class Folder : Server
+    {
+        internal static readonly Status Missing = new Status(550, "No such file here.");
+        internal readonly List<string> Log = new List<string>();
+        internal string Root;
+        internal Status DeleteAnswer;
+        private static readonly Status Done = new Status(250, "Done.");
+
+        private string L(string name) => Path.Combine(Root, name.TrimStart('/'));
+        public override object TriggerConnect(string address) => "client " + address;
+        public override Status TriggerLogin(object client, string user, string password) =>
+            user == "u" && password == "p" ? Status.Default : new Status(530, "Who are you?");
+        public override void TriggerLog(object client, string text) { lock (Log) Log.Add(client + ": " + text); }
+        public override void TriggerLogOut(object client, string userName) { lock (Log) Log.Add(client + " out " + userName); }
+        public override uint TriggerGetFileAttribute(object client, string name) =>
+            File.Exists(L(name)) || Directory.Exists(L(name)) ? (uint)File.GetAttributes(L(name)) : 0xFFFFFFFFu;
+        public override void TriggerGetFileSize(object client, string name, out ulong size) => size = (ulong)new FileInfo(L(name)).Length;
+        public override Status TriggerGetList(object client, string path, out TPSetList1[] list)
+        {
+            list = new DirectoryInfo(L(path)).GetFileSystemInfos().Select(i => i is FileInfo f ? new TPSetList1(f) : new TPSetList1((DirectoryInfo)i)).ToArray();
+            return Status.SuccessTransfert;
+        }
+        public override Status TriggerOpenFile(object client, string name, out object file)
+        {
+            file = File.Exists(L(name)) ? File.OpenRead(L(name)) : null;
+            return file == null ? Missing : Status.SuccessCommand;
+        }
+        public override Status TriggerCreateFile(object client, string name, out object file, bool overwrite)
+        {
+            file = new FileStream(L(name), overwrite ? FileMode.Create : FileMode.CreateNew);
+            return Status.SuccessCommand;
+        }
+        public override Status TriggerReadFile(object client, object file, out Stream data, uint size)
+        {
+            var b = new byte[size];
+            data = new MemoryStream(b, 0, ((Stream)file).Read(b, 0, b.Length));
+            return Status.SuccessTransfert;
+        }
+        public override Status TriggerWriteFile(object client, object file, Stream data, uint size, out uint written)
+        {
+            data.CopyTo((Stream)file);
+            written = size;
+            return Status.SuccessTransfert;
+        }
+        public override void TriggerCloseFile(object client, object file) => ((Stream)file).Dispose();
+        public override Status TriggerDeleteFile(object client, string name)
+        {
+            if (DeleteAnswer != null) return DeleteAnswer;
+            File.Delete(L(name));
+            return Done;
+        }
+        public override Status TriggerCreateDirectory(object client, string name) { Directory.CreateDirectory(L(name)); return new Status(257, "Made."); }
+        public override Status TriggerDeleteDirectory(object client, string name) { Directory.Delete(L(name)); return Done; }
+        public override Status TriggerRenameFile(object client, string oldName, string newName) { File.Move(L(oldName), L(newName)); return Done; }
+    }
+
+    private static readonly Encoding Raw = Encoding.GetEncoding("iso-8859-1");
+    private readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+    private readonly Folder server;
+
+    public FtpServerTests()
+    {
+        Directory.CreateDirectory(dir);
+        server = new Folder { Root = dir, Port = FreePort() };
+        Assert.True(server.Start());
+    }
+
+    public void Dispose()
+    {
+        server.Dispose();
+        Directory.Delete(dir, true);
+    }
+
+    private static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    // One request of a real FTP client; answers the body (or the status line) it got back.
+    private string Ftp(string path, string method, byte[] upload = null, string user = "u", string renameTo = null, int port = 0)
+    {
+        var req = (FtpWebRequest)WebRequest.Create("ftp://127.0.0.1:" + (port == 0 ? server.Port : port) + "/" + path);
+        req.Method = method;
+        req.Credentials = new NetworkCredential(user, "p");
+        req.KeepAlive = false;
+        req.Proxy = null;
+        if (renameTo != null) req.RenameTo = renameTo;
+        if (upload != null)
+        {
+            using (var s = req.GetRequestStream())
+            {
+                s.Write(upload, 0, upload.Length);
+            }
+        }
+        using (var resp = (FtpWebResponse)req.GetResponse())
+        using (var body = new MemoryStream())
+        {
+            resp.GetResponseStream().CopyTo(body);
+            return method == WebRequestMethods.Ftp.DownloadFile || method.StartsWith("LIST") || method == "NLST"
+                ? Raw.GetString(body.ToArray()) : resp.StatusDescription;
+        }
+    }
+
+    private FtpWebResponse Refused(string path, string method, string user = "u", int port = 0)
+    {
+        var e = Assert.Throws<WebException>(() => Ftp(path, method, user: user, port: port));
+        return (FtpWebResponse)e.Response;
+    }
+
+    [Fact]
+    public void AFolderIsServedToARealClient()
+    {
+        var data = Enumerable.Range(0, 200000).Select(i => (byte)(i * 7)).ToArray();
+        Ftp("big.bin", WebRequestMethods.Ftp.UploadFile, data);
+        Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "big.bin")));
+        Assert.Equal(Raw.GetString(data), Ftp("big.bin", WebRequestMethods.Ftp.DownloadFile));
+        Assert.Contains("213 200000", Ftp("big.bin", WebRequestMethods.Ftp.GetFileSize));
+        Ftp("sub", WebRequestMethods.Ftp.MakeDirectory);
+        Assert.True(Directory.Exists(Path.Combine(dir, "sub")));
+        Ftp("big.bin", WebRequestMethods.Ftp.Rename, renameTo: "moved.bin");
+        string details = Ftp("", WebRequestMethods.Ftp.ListDirectoryDetails);
+        Assert.Contains("-rw-r--r-- 1 owner group       200000", details);
+        Assert.Contains("moved.bin", details);
+        Assert.Matches("(?m)^d.* sub\r$", details);
+        Assert.Equal(new[] { "moved.bin", "sub" }, Ftp("", WebRequestMethods.Ftp.ListDirectory).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).OrderBy(n => n));
+        Ftp("moved.bin", WebRequestMethods.Ftp.DeleteFile);
+        Ftp("sub", WebRequestMethods.Ftp.RemoveDirectory);
+        Assert.Empty(Directory.GetFileSystemEntries(dir));
+        lock (server.Log)
+        {
+            Assert.Contains("client 127.0.0.1: PASS ****", server.Log);
+            Assert.Contains("client 127.0.0.1: QUIT", server.Log);
+            Assert.Contains("client 127.0.0.1 out u", server.Log);
+        }
+    }
+}
