@@ -17,7 +17,7 @@ public class FtpServerTests : IDisposable
         internal static readonly Status Missing = new Status(550, "No such file here.");
         internal readonly List<string> Log = new List<string>();
         internal string Root;
-        internal Status DeleteAnswer;
+        internal Func<Status> OnDelete;
         private static readonly Status Done = new Status(250, "Done.");
 
         private string L(string name) => Path.Combine(Root, name.TrimStart('/'));
@@ -59,7 +59,7 @@ public class FtpServerTests : IDisposable
         public override void TriggerCloseFile(object client, object file) => ((Stream)file).Dispose();
         public override Status TriggerDeleteFile(object client, string name)
         {
-            if (DeleteAnswer != null) return DeleteAnswer;
+            if (OnDelete != null) return OnDelete();
             File.Delete(L(name));
             return Done;
         }
@@ -97,7 +97,7 @@ public class FtpServerTests : IDisposable
     // One request of a real FTP client; answers the body (or the status line) it got back.
     private string Ftp(string path, string method, byte[] upload = null, string user = "u", string renameTo = null, int port = 0)
     {
-        var req = (FtpWebRequest)WebRequest.Create("ftp://127.0.0.1:" + (port == 0 ? server.Port : port) + "/" + path);
+        var req = (FtpWebRequest)WebRequest.Create("ftp://" + server.Address + ":" + (port == 0 ? server.Port : port) + "/" + path);
         req.Method = method;
         req.Credentials = new NetworkCredential(user, "p");
         req.KeepAlive = false;
@@ -134,7 +134,9 @@ public class FtpServerTests : IDisposable
         Assert.Equal(Raw.GetString(data), Ftp("big.bin", WebRequestMethods.Ftp.DownloadFile));
         Assert.Contains("213 200000", Ftp("big.bin", WebRequestMethods.Ftp.GetFileSize));
         Ftp("sub", WebRequestMethods.Ftp.MakeDirectory);
-        Assert.True(Directory.Exists(Path.Combine(dir, "sub")));
+        Ftp("sub/in.txt", WebRequestMethods.Ftp.UploadFile, new byte[] { 42 });
+        Assert.Equal(new byte[] { 42 }, File.ReadAllBytes(Path.Combine(dir, "sub", "in.txt")));
+        Ftp("sub/in.txt", WebRequestMethods.Ftp.DeleteFile);
         Ftp("big.bin", WebRequestMethods.Ftp.Rename, renameTo: "moved.bin");
         string details = Ftp("", WebRequestMethods.Ftp.ListDirectoryDetails);
         Assert.Contains("-rw-r--r-- 1 owner group       200000", details);
@@ -144,11 +146,94 @@ public class FtpServerTests : IDisposable
         Ftp("moved.bin", WebRequestMethods.Ftp.DeleteFile);
         Ftp("sub", WebRequestMethods.Ftp.RemoveDirectory);
         Assert.Empty(Directory.GetFileSystemEntries(dir));
-        lock (server.Log)
+        string c = "client " + server.Address;
+        bool Has(string line) { lock (server.Log) return server.Log.Contains(line); }
+        for (int i = 0; i < 100 && !Has(c + " out u"); i++) System.Threading.Thread.Sleep(20);
+        Assert.True(Has(c + ": PASS ****") && Has(c + ": QUIT") && Has(c + " out u"));
+    }
+
+    // Only the login is answered: every other trigger keeps its default.
+    private class LoginOnly : Server
+    {
+        public override Status TriggerLogin(object client, string user, string password) => Status.Default;
+    }
+
+    [Fact]
+    public void RefusalsMissingFilesAndDefaultTriggersAnswerTheirErrors()
+    {
+        var r = Refused("", WebRequestMethods.Ftp.ListDirectory, user: "eve");
+        Assert.Equal(FtpStatusCode.NotLoggedIn, r.StatusCode);
+        Assert.Contains("Who are you?", r.StatusDescription);
+        r = Refused("none.txt", WebRequestMethods.Ftp.DownloadFile);
+        Assert.Equal(FtpStatusCode.ActionNotTakenFileUnavailable, r.StatusCode);
+        Assert.Contains("No such file here.", r.StatusDescription);
+        using (var bare = new LoginOnly { Port = FreePort() })
         {
-            Assert.Contains("client 127.0.0.1: PASS ****", server.Log);
-            Assert.Contains("client 127.0.0.1: QUIT", server.Log);
-            Assert.Contains("client 127.0.0.1 out u", server.Log);
+            Assert.True(bare.Start());
+            foreach (string method in new[] { WebRequestMethods.Ftp.MakeDirectory, WebRequestMethods.Ftp.DownloadFile, WebRequestMethods.Ftp.ListDirectory })
+            {
+                r = Refused("x", method, port: bare.Port);
+                Assert.True(r.StatusCode == FtpStatusCode.CommandNotImplemented, method + " " + r.StatusDescription);
+                Assert.Contains("Function not implemented", r.StatusDescription);
+            }
+        }
+    }
+
+    [Fact]
+    public void StartFailsTwiceOrOnABusyPortAndStopFreesThePort()
+    {
+        Assert.False(server.Start());
+        Assert.Equal(1247, server.GetWindowsError);
+        using (var other = new Folder { Root = dir, Port = server.Port })
+        {
+            Assert.False(other.Start());
+            Assert.Equal(10048, other.GetWindowsError);
+            Assert.True(server.Stop());
+            Assert.False(server.Stop());
+            Assert.Equal(WebExceptionStatus.ConnectFailure, Assert.Throws<WebException>(() => Ftp("", WebRequestMethods.Ftp.ListDirectory)).Status);
+            Assert.True(other.Start());
+            Assert.Equal("", Ftp("", WebRequestMethods.Ftp.ListDirectory));
+        }
+    }
+
+    [Fact]
+    public void StatusesReachTheClientAsWrittenAndANullOneIsDenied()
+    {
+        File.WriteAllText(Path.Combine(dir, "f"), "");
+        server.OnDelete = () => new Status(451, "Disk on fire");
+        var r = Refused("f", WebRequestMethods.Ftp.DeleteFile);
+        Assert.Equal((FtpStatusCode)451, r.StatusCode);
+        Assert.StartsWith("451 Disk on fire", r.StatusDescription);
+        server.OnDelete = () => null;
+        r = Refused("f", WebRequestMethods.Ftp.DeleteFile);
+        Assert.StartsWith("550 Access Denied", r.StatusDescription);
+        Assert.Equal(0, (int)Status.Default.Code);
+        Assert.Null(Status.Default.Error);
+    }
+
+    [Fact]
+    public unsafe void LicenceIsRefusedAndLicenseInfoGivesItsDefaults()
+    {
+        Assert.True(server.LicenseRequired);
+        Assert.Null(server.Authorization());
+        server.License = new Garlelio.License { Handle = new IntPtr(1234) };
+        Assert.False(server.UnLoadLicense(true));
+        Assert.Equal(IntPtr.Zero, server.License.Handle);
+        using (var none = new LicenseInfo(null))
+        {
+            Assert.False(none.Log || none.Login || none.Write || none.CreateDirectory || none.DeleteDirectory || none.DeleteFile
+                || none.SupportDirectory || none.WANAccess || none.MultipleStringWelcomeConnect || none.MultipleStringWelcomeLogin);
+            Assert.Equal(new[] { -1, -1, -1 }, new[] { none.MaxConnection, none.MaxSendKb, none.MaxReceiveKb });
+        }
+        var block = new byte[36];
+        block[9] = block[35] = 1;
+        block[20] = 7;
+        fixed (byte* b = block)
+        using (var info = new LicenseInfo(b))
+        {
+            block[9] = 0;
+            Assert.True(info.Login && info.MultipleStringWelcomeLogin && !info.Log);
+            Assert.Equal(7, info.MaxSendKb);
         }
     }
 }
