@@ -19,8 +19,9 @@ namespace Example
                 case "fat": return FatExample.Run(rest);
                 case "maze": return MazeExample.Run(rest);
                 case "disk": return DiskExample.Run(rest);
+                case "ftp": return FtpExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text> | maze [file] | disk <folder>");
+                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text> | maze [file] | disk <folder> | ftp <folder> [port]");
                     return 2;
             }
         }

@@ -863,8 +863,8 @@ internal unsafe partial class Module1
         return reported;
     }
 
-    // Handle of the disk runtime in the runtime loader; the loader stand-in needs none.
-    private static void* fp;
+    // Handle of the runtime loader (Module1.gy, which MXAS_GetHandle hands out).
+    private static void* fp => (void*)gy;
 
     // Short names of the HD flag properties for ApplyMask and HasMask.
     internal static uint mz(uint vv, uint mask, bool fix) => ApplyMask(vv, mask, fix);
