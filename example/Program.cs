@@ -15,8 +15,9 @@ namespace Example
             switch (part)
             {
                 case "ptop": return PToPExample.Run(rest);
+                case "vec": return VecExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe ptop <program>");
+                    Console.Error.WriteLine("usage: Example.exe ptop <program> | vec [png]");
                     return 2;
             }
         }

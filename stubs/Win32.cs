@@ -126,4 +126,185 @@ internal unsafe partial class Module1
         Console.Error.WriteLine("{0}: {1}", new string(p2), new string(p1));
         return 1;
     }
+
+    // Window calls act on the WinForms control whose handle they are given. A message is handed
+    // to the procedure that RefCtrl put in place, else to the control's own WndProc.
+    private static readonly System.Reflection.MethodInfo controlWndProc = typeof(System.Windows.Forms.Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+    private static System.Windows.Forms.Control Window(HWND__* hwnd)
+    {
+        System.Windows.Forms.Control c = hwnd == null ? null : System.Windows.Forms.Control.FromHandle((IntPtr)hwnd);
+        if (c == null)
+        {
+            SetLastError(1400); // ERROR_INVALID_WINDOW_HANDLE
+        }
+        return c;
+    }
+
+    private static IntPtr SendMessage(HWND__* hwnd, uint msg, IntPtr wParam, IntPtr lParam)
+    {
+        System.Windows.Forms.Control c = Window(hwnd);
+        if (c == null)
+        {
+            return IntPtr.Zero;
+        }
+        if (subclasses.TryGetValue((IntPtr)hwnd, out WindowSubclass sub))
+        {
+            return sub.proc(hwnd, msg, wParam, lParam);
+        }
+        object[] args = { System.Windows.Forms.Message.Create((IntPtr)hwnd, (int)msg, wParam, lParam) };
+        controlWndProc.Invoke(c, args);
+        return ((System.Windows.Forms.Message)args[0]).Result;
+    }
+
+    internal static int SendMessage(HWND__* hwnd, uint msg, uint wParam, int lParam)
+    {
+        return (int)SendMessage(hwnd, msg, (IntPtr)wParam, (IntPtr)lParam);
+    }
+
+    internal static int SendMessage(HWND__* hwnd, uint msg, uint wParam, void* lParam)
+    {
+        return (int)SendMessage(hwnd, msg, (IntPtr)wParam, (IntPtr)lParam);
+    }
+
+    internal static int SendMessage(HWND__* hwnd, uint msg, void* wParam, int lParam)
+    {
+        return (int)SendMessage(hwnd, msg, (IntPtr)wParam, (IntPtr)lParam);
+    }
+
+    // Flags: 1 keeps the size, 2 keeps the position.
+    internal static int SetWindowPos(HWND__* hwnd, HWND__* after, int x, int y, int cx, int cy, uint flags)
+    {
+        System.Windows.Forms.Control c = Window(hwnd);
+        if (c == null)
+        {
+            return 0;
+        }
+        if ((flags & 2u) == 0)
+        {
+            c.Location = new System.Drawing.Point(x, y);
+        }
+        if ((flags & 1u) == 0)
+        {
+            c.Size = new System.Drawing.Size(cx, cy);
+        }
+        return 1;
+    }
+
+    // A replaced window procedure: every message of the window goes to proc; original hands one
+    // on to the control's own procedure.
+    private sealed class WindowSubclass : System.Windows.Forms.NativeWindow
+    {
+        internal delegWndprocConsole proc;
+        internal delegWndprocConsole original;
+
+        protected override void WndProc(ref System.Windows.Forms.Message m)
+        {
+            m.Result = proc((HWND__*)m.HWnd, (uint)m.Msg, m.WParam, m.LParam);
+        }
+
+        internal IntPtr CallOriginal(HWND__* hwnd, uint msg, IntPtr wParam, IntPtr lParam)
+        {
+            System.Windows.Forms.Message m = System.Windows.Forms.Message.Create((IntPtr)hwnd, (int)msg, wParam, lParam);
+            base.WndProc(ref m);
+            return m.Result;
+        }
+    }
+
+    private static readonly System.Collections.Generic.Dictionary<IntPtr, WindowSubclass> subclasses = new System.Collections.Generic.Dictionary<IntPtr, WindowSubclass>();
+
+    // Only index -4, the window procedure, is kept. Putting back the procedure that was returned
+    // ends the replacement.
+    internal static void* SetWindowLongA(HWND__* hwnd, int index, void* value)
+    {
+        if (index != -4 || Window(hwnd) == null || value == null)
+        {
+            SetLastError(87); // ERROR_INVALID_PARAMETER
+            return null;
+        }
+        subclasses.TryGetValue((IntPtr)hwnd, out WindowSubclass sub);
+        void* old = sub == null ? null : (void*)Marshal.GetFunctionPointerForDelegate(sub.proc);
+        if (sub != null && (IntPtr)value == Marshal.GetFunctionPointerForDelegate(sub.original))
+        {
+            subclasses.Remove((IntPtr)hwnd);
+            sub.ReleaseHandle();
+            return old;
+        }
+        if (sub == null)
+        {
+            sub = new WindowSubclass();
+            sub.original = sub.CallOriginal;
+            sub.AssignHandle((IntPtr)hwnd);
+            subclasses[(IntPtr)hwnd] = sub;
+            old = (void*)Marshal.GetFunctionPointerForDelegate(sub.original);
+        }
+        sub.proc = Marshal.GetDelegateForFunctionPointer<delegWndprocConsole>((IntPtr)value);
+        return old;
+    }
+
+    // Calls a window procedure given by its pointer, as SetWindowLongA returned it.
+    internal static IntPtr CallWindowProc(void* proc, HWND__* hwnd, uint msg, IntPtr wParam, IntPtr lParam)
+    {
+        return Marshal.GetDelegateForFunctionPointer<delegWndprocConsole>((IntPtr)proc)(hwnd, msg, wParam, lParam);
+    }
+
+    internal static int DestroyWindow(HWND__* hwnd)
+    {
+        System.Windows.Forms.Control c = Window(hwnd);
+        if (c == null)
+        {
+            return 0;
+        }
+        c.Dispose();
+        return 1;
+    }
+
+    internal static void SetFocus(HWND__* hwnd)
+    {
+        Window(hwnd)?.Focus();
+    }
+
+    // Flag 1 invalidates the window, 0x100 paints it at once.
+    internal static int RedrawWindow(HWND__* hwnd, void* rect, void* region, uint flags)
+    {
+        System.Windows.Forms.Control c = Window(hwnd);
+        if (c == null)
+        {
+            return 0;
+        }
+        if ((flags & 1u) != 0)
+        {
+            c.Invalidate();
+        }
+        if ((flags & 0x100u) != 0)
+        {
+            c.Update();
+        }
+        return 1;
+    }
+
+    // The handle of the program's module for a null name, else of the loaded assembly of that
+    // file name.
+    internal static HINSTANCE__* GetModuleHandleA(sbyte* name)
+    {
+        System.Reflection.Module module = (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(Module1).Assembly).ManifestModule;
+        if (name != null)
+        {
+            string file = new string(name);
+            module = null;
+            foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (string.Equals(a.ManifestModule.Name, file, StringComparison.OrdinalIgnoreCase) || string.Equals(Path.GetFileNameWithoutExtension(a.ManifestModule.Name), file, StringComparison.OrdinalIgnoreCase))
+                {
+                    module = a.ManifestModule;
+                }
+            }
+            if (module == null)
+            {
+                SetLastError(126); // ERROR_MOD_NOT_FOUND
+                return null;
+            }
+        }
+        return (HINSTANCE__*)Marshal.GetHINSTANCE(module);
+    }
 }

@@ -680,8 +680,16 @@ namespace Garlelio
 				{
 					Module1.unrefhwndanddestroy(hConsole);
 				}
-				hh.Free();
-				hhcontrol.Free();
+				// Each GC handle is freed only if it was allocated: hhcontrol is taken by
+				// InstallMouseInput alone.
+				if (hh.IsAllocated)
+				{
+					hh.Free();
+				}
+				if (hhcontrol.IsAllocated)
+				{
+					hhcontrol.Free();
+				}
 				Module1.DestroyWindow(hConsole);
 				hConsole = null;
 			}
@@ -875,9 +883,9 @@ namespace Garlelio
 			{
 				// The converted native string is released right after the write. A refresh is
 				// pumped unless SilentRefresh is set.
-				sbyte* x = Module1.gs(s);
+				sbyte* x = Module1.cs(s);
 				Module1.VEC_WriteString(hConsole, (byte)_page, x);
-				Module1.gt(x);
+				Module1.freecs(x);
 				if (!_silentrefresh)
 				{
 					Module1.VEC_ProcessMessage(false);
@@ -954,11 +962,11 @@ namespace Garlelio
 		[return: MarshalAs(UnmanagedType.U2)]
 		public unsafe char ReadKey()
 		{
-			// The key passes through sbyte, so codes above 127 sign-extend. For example, 0xE9
-			// becomes -23 and then char 0xFFE9.
+			// The key passes through sbyte and is read back as a byte, so codes above 127 keep
+			// their value. For example, 0xE9 gives char 0xE9.
 			sbyte ch1 = 0;
 			ch1 = (sbyte)Module1.VEC_ReadKeyChar(hConsole);
-			char ch = (char)ch1;
+			char ch = (char)(byte)ch1;
 			return ch;
 		}
 
@@ -971,7 +979,7 @@ namespace Garlelio
 				Module1.VEC_ProcessMessage(false);
 			}
 			ch1 = (sbyte)Module1.VEC_BufferReadKey(hConsole);
-			char ch = (char)ch1;
+			char ch = (char)(byte)ch1;
 			return ch;
 		}
 
