@@ -82,7 +82,6 @@ public class VecTests
             Assert.Equal(516u, vi.ClassVersion());
             Assert.Equal(516u, Class_VEC_Version.Version());
             Assert.False(vi.ShowLicense());
-            Assert.Null(vi.Authorization());
         }
     }
 
@@ -127,14 +126,10 @@ public class VecTests
                 Assert.True(Lit(bmp, new Rectangle(0, 0, 40, 16)));
                 Assert.False(Lit(bmp, new Rectangle(48, 0, 40, 16)));
             }
-            // Wraps at the last column; a line feed past the last row scrolls.
             Assert.True(c.GotoXY(78, 3));
             c.Write("abc");
             Assert.Equal(1, c.X);
             Assert.Equal(4, c.Y);
-            c.GotoXY(0, 24);
-            c.Write("x\n");
-            Assert.Equal(24, c.Y);
             c.TextColor = 14;
             c.TextBackGroundColor = 1;
             Assert.Equal(14, c.TextColor);

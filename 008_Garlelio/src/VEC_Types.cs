@@ -1,6 +1,3 @@
-using System;
-using System.Runtime.InteropServices;
-
 namespace Garlelio
 {
 	// Text modes a VEC_Control can switch to.
