@@ -20,8 +20,9 @@ namespace Example
                 case "maze": return MazeExample.Run(rest);
                 case "disk": return DiskExample.Run(rest);
                 case "ftp": return FtpExample.Run(rest);
+                case "vec": return VecExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text> | maze [file] | disk <folder> | ftp <folder> [port]");
+                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text> | maze [file] | disk <folder> | ftp <folder> [port] | vec [png]");
                     return 2;
             }
         }
