@@ -71,6 +71,8 @@ public class FatTests
             Assert.Equal(2847L * 512, fat.CapacityBytes);
             Assert.Equal(3L * 512, fat.UsedBytes);
             Assert.Equal(2844L * 512, fat.FreeBytes);
+            fat.Close();
+            Assert.False(fat.Opened());
         }
     }
 

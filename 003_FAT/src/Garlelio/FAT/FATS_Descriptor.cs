@@ -430,11 +430,14 @@ public partial class FATS_Descriptor : IDisposable
 	public unsafe void Close()
 	{
 		Module1.fFATS_Close(((IntPtr)HMF).ToPointer(), ((IntPtr)hFat).ToPointer());
-		// The GCHandle is freed only for an image opened from a stream.
+		// The GCHandle is freed only for an image opened from a stream, and only once: a closed
+		// image is no longer open, so a later Close or Dispose does nothing more.
 		if (isstream)
 		{
 			ggch.Free();
 		}
+		hFat = IntPtr.Zero;
+		isstream = false;
 	}
 
 	public unsafe void UpdateError()
