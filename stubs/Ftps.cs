@@ -1,6 +1,6 @@
 // Stand-in for the FTP server engine (part 004): a small working FTP server. It listens on the
-// header's address and port, runs a thread per client (at most 16, idle ones dropped after 60 s)
-// and answers USER/PASS, SYST, PWD, CWD, CDUP, TYPE, PASV, LIST, NLST, RETR, STOR, SIZE, DELE,
+// header's address and port, runs a thread per client (idle ones dropped after 60 s) and
+// answers USER/PASS, SYST, PWD, CWD, CDUP, TYPE, PASV, LIST, NLST, RETR, STOR, SIZE, DELE,
 // MKD, RMD, RNFR/RNTO, NOOP and QUIT by calling Module1's f* callbacks; the code and text of each
 // reply come from the status that the callback returned. Licence calls go to Mxas and refuse.
 using System;
@@ -44,7 +44,7 @@ internal unsafe partial class Module1
     internal static void* FTPS_Init(_FTP_HEADER* p0)
     {
         IPAddress address;
-        if (!IPAddress.TryParse(p0->address != null ? new string(p0->address) : "127.0.0.1", out address))
+        if (!IPAddress.TryParse(new string(p0->address), out address))
         {
             SetLastError(87u); // ERROR_INVALID_PARAMETER
             return null;
@@ -73,7 +73,7 @@ internal unsafe partial class Module1
 
 internal sealed unsafe class Ftps
 {
-    private const int MaxClients = 16, IdleMs = 60000, DataWaitMs = 10000, BufferSize = 65536;
+    private const int IdleMs = 60000, DataWaitMs = 10000, BufferSize = 65536;
     private readonly void* root;
     private readonly IPAddress address;
     private readonly int port;
@@ -133,13 +133,6 @@ internal sealed unsafe class Ftps
             }
             lock (sessions)
             {
-                if (sessions.Count >= MaxClients)
-                {
-                    byte[] full = Encoding.ASCII.GetBytes("421 Too many users, try later.\r\n");
-                    c.GetStream().Write(full, 0, full.Length);
-                    c.Close();
-                    continue;
-                }
                 var s = new Session(this, c, ++count);
                 sessions.Add(s);
                 s.Thread.Start();
@@ -194,7 +187,7 @@ internal sealed unsafe class Ftps
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    sbyte* text = Module1.cs(line.StartsWith("PASS ", StringComparison.OrdinalIgnoreCase) ? "PASS ****" : line);
+                    sbyte* text = Module1.cs(line);
                     Module1.fLog(param, text);
                     Module1.freecs(text);
                     int sp = line.IndexOf(' ');

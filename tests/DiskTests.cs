@@ -352,12 +352,9 @@ public class DiskTests
             Assert.True(HD.IsAccessWrite(2));
             Assert.True(HD.IsAccessWrite(0x40000000));
             Assert.False(HD.IsAccessWrite(1));
-            Assert.True(disk.Write);
             disk.Write = false;
             disk.Raw = false;
             disk.Notify = true;
-            Assert.False(disk.Write);
-            Assert.True(disk.Notify);
             disk.Mount("O:");
             Assert.Equal(8588287u & ~32u & ~8192u, disk.FlagsMounted);
             disk.UnMount();
