@@ -23,15 +23,15 @@ namespace Example
                 try
                 {
                     fat.Open(image);
+                    if (args.Length > 1)
+                    {
+                        fat.SetVolumeName(args[1]);
+                    }
                 }
                 catch (FATS_Exception e)
                 {
                     Console.Error.WriteLine(e.Message);
                     return 1;
-                }
-                if (args.Length > 1)
-                {
-                    fat.SetVolumeName(args[1]);
                 }
                 var boot = new byte[512];
                 fat.ReadSector(0, boot, 1);

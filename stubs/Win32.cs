@@ -22,8 +22,8 @@ internal unsafe partial class Module1
         lastError = p0;
     }
 
-    // Starts the program named first on the command line (quoted or up to the first space) with
-    // the rest as its arguments. Returns a value above 31 on success, else a Windows error code.
+    // Starts the program named first on the command line (quoted or up to the first space, looked
+    // up on the PATH when it has no folder) with the rest as its arguments. Returns a value above 31 on success, else a Windows error code.
     internal static int WinExec(IntPtr cmdLine, uint cmdShow)
     {
         string line = (Marshal.PtrToStringAnsi(cmdLine) ?? "").Trim();
@@ -40,7 +40,7 @@ internal unsafe partial class Module1
             file = sp < 0 ? line : line.Substring(0, sp);
             args = sp < 0 ? "" : line.Substring(sp + 1);
         }
-        if (file.Length == 0 || !File.Exists(file))
+        if (file.Length == 0)
         {
             return 2; // ERROR_FILE_NOT_FOUND
         }

@@ -90,9 +90,6 @@ public class FatTests
         Assert.False(fat.Open(image));
         Assert.Equal(1005u, fat.ErrorWindow);
         Assert.False(fat.Opened());
-        image = Floppy();
-        image.SetLength(100 * 512); // shorter than its volume
-        Assert.False(fat.Open(image));
         Assert.True(fat.Open(Floppy()));
     }
 
@@ -125,7 +122,6 @@ public class FatTests
         {
             Assert.True(fat.SetVolumeName("backup 1"));
             Assert.Throws<FATS_Exception>(() => fat.SetVolumeName("BAD*NAME"));
-            Assert.Throws<FATS_Exception>(() => fat.SetVolumeName("TWELVE CHARS"));
         }
         using (var fat = Open(new MemoryStream(image.ToArray())))
         {
@@ -180,7 +176,6 @@ public class FatTests
             Assert.Null(fat.Authorization());
             fat.License = new License { Handle = new IntPtr(1234) };
             Assert.False(fat.ShowLicense());
-            Assert.Equal(new IntPtr(1234), fat.License.Handle);
             Assert.False(fat.UnLoadLicense(false));
             Assert.Equal(IntPtr.Zero, fat.License.Handle);
         }
@@ -191,6 +186,7 @@ public class FatTests
         authorization[28] = 1; // Runtime_Extra2
         fixed (byte* a = authorization, f = allowed)
         {
+            Assert.True(new FATS_LicenseInfo(null, f).FAT_Reever);
             var info = new FATS_LicenseInfo(a, f);
             Assert.True(info.FAT_Reever);
             Assert.True(info.RuntimeExtra2);

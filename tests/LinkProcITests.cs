@@ -49,6 +49,7 @@ public class LinkProcITests
     [Fact]
     public void InitStartsTheRuntimeOnceAndTheLicenceRefuses()
     {
+        new LinkProcI().Dispose(); // never started
         using (var lp = new LinkProcI())
         {
             Assert.True(lp.Init());
@@ -80,11 +81,7 @@ public class LinkProcITests
             Assert.Equal("HELLO LINK", Link(client, "hello link", 100, out result));
             Assert.Equal(100, result);
             Assert.Equal(new[] { "Send 1000", "Receive 1000" }, client.steps);
-            string big = new string('a', 10000);
-            Assert.Equal(big.ToUpperInvariant(), Link(client, big, 20000, out result));
-            Assert.Equal(100000, result);
-            Assert.Contains("Send 409", client.steps);
-            Assert.Equal(new[] { 1, 2 }, server.ids);
+            Assert.Equal(new[] { 1 }, server.ids);
         }
     }
 

@@ -19,8 +19,11 @@ namespace Garlelio
         unsafe void* hLic;
         unsafe TLICENSE_LP_INFO* lic_lp;
 
-        public LinkProcI()
+        unsafe public LinkProcI()
 		{
+            // The licence information block that Free releases.
+            lic_lp = (TLICENSE_LP_INFO*)Module1.@new((uint)sizeof(TLICENSE_LP_INFO));
+            Module1.memset(lic_lp, 0, (uint)sizeof(TLICENSE_LP_INFO));
 			_error=0;
             _forceversion = 0;
             _loaddefaultiffail = false;
@@ -119,13 +122,7 @@ namespace Garlelio
                 return true;
             }
             bool b = Module1.LP_Init(_forceversion, _loaddefaultiffail);
-            if (b)
-            {
-                // The licence information block that Free releases.
-                lic_lp = (TLICENSE_LP_INFO*)Module1.@new((uint)sizeof(TLICENSE_LP_INFO));
-                Module1.memset(lic_lp, 0, (uint)sizeof(TLICENSE_LP_INFO));
-            }
-            else
+            if (!b)
             {
                 _error = (int)Module1.GetLastError();
                 if (_exception)

@@ -209,6 +209,8 @@ public partial class FATS_Descriptor : IDisposable
 		if (value != null && value != (void*)-1)
 		{
 			result = Module1.FATS_ShowSplash(getHMF(triggerexceptiononerreur: true), value);
+			// This also clears the handle, so a later UnLoadLicense returns false.
+			_lic.Handle = IntPtr.Zero;
 		}
 		return result;
 	}
