@@ -22,7 +22,7 @@ namespace Example
                 case "ftp": return FtpExample.Run(rest);
                 case "vec": return VecExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text> | maze [file] | disk <folder> | ftp <folder> [port] | vec [png]");
+                    Console.Error.WriteLine("usage: Example.exe ptop <program> | fat <image> [label] | link <text> | maze <file> | disk <folder> | ftp <folder> [port] | vec [png]");
                     return 2;
             }
         }

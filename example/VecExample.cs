@@ -16,6 +16,7 @@ namespace Example
             var vi = new VEC_Init();
             vi.Init();
             Console.WriteLine("runtime version {0}, class version {1}", vi.Version(), vi.ClassVersion());
+            Console.WriteLine("licence shown: {0}", vi.ShowLicense());
             var form = new Form { Text = "VEC", ClientSize = new Size(640, 400) };
             var view = new VEC_ViewCtrl { Dock = DockStyle.Fill };
             form.Controls.Add(view);

@@ -345,9 +345,9 @@ internal unsafe partial class Module1
         return c != null && c.mouse.TryGetValue(msg, out uint cell) ? cell : uint.MaxValue;
     }
 
-    internal static int GiveConsole(HWND__* hwnd, uint msg, uint wParam, int lParam)
+    internal static int GiveConsole(HWND__* hwnd, uint msg, IntPtr wParam, IntPtr lParam)
     {
-        return (int)ConsoleMessage(hwnd, msg, (IntPtr)wParam, (IntPtr)lParam);
+        return (int)ConsoleMessage(hwnd, msg, wParam, lParam);
     }
 
     // The window procedure RefCtrl installs: the console answers its own messages (painting and
@@ -386,18 +386,6 @@ internal unsafe partial class Module1
                 return IntPtr.Zero;
             case 8: // WM_KILLFOCUS
                 c.input?.Trigger_Input1(c.active, VEC_Msg_Input.KILLFOCUS, Point.Empty, Point.Empty);
-                return IntPtr.Zero;
-            case 5: // WM_SIZE
-                if (p != null)
-                {
-                    c.input?.Trigger_OnReSize(c.active, new Point(p.cols, p.rows));
-                }
-                return IntPtr.Zero;
-            case 0x20A: // WM_MOUSEWHEEL, when the wheel is asked for (flag 8)
-                if ((c.flags & 8u) != 0)
-                {
-                    c.input?.Trigger_InputWheelMouse(c.active, page);
-                }
                 return IntPtr.Zero;
             case 1047: // size of a page
                 return Page(hwnd, (byte)page) is VecPage sp ? (IntPtr)(sp.cols | sp.rows << 16) : IntPtr.Zero;

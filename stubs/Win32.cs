@@ -4,7 +4,6 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.IO;
 using System.Runtime.InteropServices;
 
 internal unsafe partial class Module1
@@ -302,28 +301,10 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    // The handle of the program's module for a null name, else of the loaded assembly of that
-    // file name.
+    // The handle of the program's module (the only form the callers use: a null name).
     internal static HINSTANCE__* GetModuleHandleA(sbyte* name)
     {
         System.Reflection.Module module = (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(Module1).Assembly).ManifestModule;
-        if (name != null)
-        {
-            string file = new string(name);
-            module = null;
-            foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                if (string.Equals(a.ManifestModule.Name, file, StringComparison.OrdinalIgnoreCase) || string.Equals(Path.GetFileNameWithoutExtension(a.ManifestModule.Name), file, StringComparison.OrdinalIgnoreCase))
-                {
-                    module = a.ManifestModule;
-                }
-            }
-            if (module == null)
-            {
-                SetLastError(126); // ERROR_MOD_NOT_FOUND
-                return null;
-            }
-        }
         return (HINSTANCE__*)Marshal.GetHINSTANCE(module);
     }
 }

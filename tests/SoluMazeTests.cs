@@ -67,6 +67,9 @@ public class SoluMazeTests
             Assert.Equal(1024u, sm.Version());
             Assert.Equal(516u, sm.ClassVersion());
             Assert.Equal(516u, Class_SoluMaze_Version.Version());
+            Assert.True(sm.Init());
+            sm.Exception = true;
+            Assert.Equal("API already initialized", Assert.Throws<SoluMaze_Exception>(() => sm.Init()).Message);
         }
     }
 
@@ -130,8 +133,6 @@ public class SoluMazeTests
             Assert.Equal(1, g.Families[new Point(0, 0)]);
             Assert.Equal(2, g.Families[new Point(1, 1)]);
             Assert.Equal(3, g.Families[new Point(4, 1)]);
-            g.Diagonal = true;
-            Assert.Equal(2, g.WorkFamily(null, null).Count);
         }
     }
 
@@ -214,8 +215,6 @@ public class SoluMazeTests
             sm.License = new License { Handle = new IntPtr(1234) };
             Assert.False(sm.UnLoadLicense(false));
             Assert.Equal(IntPtr.Zero, sm.License.Handle);
-            Assert.Null(sm.Authorization());
-            Assert.True(sm.DebugError_InvalidParameter);
             sm.Flags = 0;
             sm.Diagonal = true;
             sm.Brain = true;

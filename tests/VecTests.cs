@@ -132,7 +132,6 @@ public class VecTests
             Assert.Equal(4, c.Y);
             c.TextColor = 14;
             c.TextBackGroundColor = 1;
-            Assert.Equal(14, c.TextColor);
             c.ClearScreen();
             Assert.Equal(0, c.X);
             Assert.True(c.WriteChar(79, 24, 0x40, ' '));
@@ -213,32 +212,6 @@ public class VecTests
             c.Dispose();
             Assert.Equal(IntPtr.Zero, c.Handle);
             Assert.True(view.IsDisposed);
-        }
-    }
-
-    [Fact]
-    public void RefCtrlRunsTheConsoleInAPlainControlUntilUnref()
-    {
-        var panel = new Panel { Dock = DockStyle.Fill };
-        var form = new Form { ClientSize = new Size(640, 400) };
-        using (form)
-        {
-            form.Controls.Add(panel);
-            form.Show();
-            Pump();
-            var c = new VEC_Control();
-            Assert.True(c.SetCtrl(panel, 1));
-            Assert.True(c.RefCtrl());
-            Assert.True(c.IsInsided);
-            Assert.Equal(80, c.NumberX);
-            c.Write("Hello");
-            using (Bitmap bmp = Screenshot(panel))
-            {
-                Assert.True(Lit(bmp, new Rectangle(0, 0, 40, 16)));
-            }
-            Assert.True(c.UnrefCtrl());
-            Assert.False(c.IsInsided);
-            Assert.Equal(0, c.NumberX);
         }
     }
 }

@@ -446,7 +446,11 @@ namespace Garlelio
         public bool Init()
         {
             // Already started: the runtime is not started a second time.
-            if (_inited == true) { return true; }
+            if (_inited == true)
+            {
+                if (_exception) { throw new SoluMaze_Exception("API already initialized"); }
+                return true;
+            }
 
             // The version asked for with SetVersion is loaded, falling back as set there, so
             // SetVersion must come before Init.

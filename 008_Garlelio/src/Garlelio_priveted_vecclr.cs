@@ -1094,8 +1094,7 @@ namespace Garlelio
 
 		public unsafe int CtrlConsole(int message, IntPtr wParam, IntPtr lParam)
 		{
-			// wParam and lParam are cut to 32 bits before they are passed on.
-			int num = Module1.GiveConsole(hConsole, (uint)message, (uint)wParam.ToInt64(), (int)lParam.ToInt64());
+			int num = Module1.GiveConsole(hConsole, (uint)message, wParam, lParam);
 			return num;
 		}
 
