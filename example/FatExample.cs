@@ -8,7 +8,7 @@ namespace Example
     internal static class FatExample
     {
         // Opens the FAT image file given, prints its volume ID, label, capacity, used and free bytes,
-        // and sets a new label when one is given.
+        // and sets a new label when one is given (opening the volume for writing).
         internal static int Run(string[] args)
         {
             if (args.Length < 1)
@@ -16,10 +16,16 @@ namespace Example
                 Console.Error.WriteLine("usage: Example.exe fat <image> [label]");
                 return 2;
             }
+            if (!File.Exists(args[0]))
+            {
+                Console.Error.WriteLine("{0}: no such file", args[0]);
+                return 1;
+            }
             IntPtr runtime = FATS_Initializer.Init(Guid.NewGuid(), 0, true, false, false);
             using (var image = new FileStream(args[0], FileMode.Open, args.Length > 1 ? FileAccess.ReadWrite : FileAccess.Read))
             using (var fat = new FATS_Descriptor(runtime))
             {
+                fat.Write = args.Length > 1;
                 try
                 {
                     fat.Open(image);

@@ -2,7 +2,7 @@
 // image that stays in the caller's stream, reached only through the callbacks of the TFATS_HEADER
 // that the caller fills. On an open volume it reads and writes sectors and bytes, reads the volume
 // ID, writes a new label into the image, counts the free clusters of the FAT, and keeps the last
-// error. Licence calls go to the licence stand-in in Mxas.cs. Enciphered volumes and read-only
+// error. A volume opened without the header's Write flag (0x10) is write-protected. Licence calls go to the licence stand-in in Mxas.cs. Enciphered volumes and read-only
 // image building are not part of it: the first needs the product's cipher, and nothing in the
 // library makes a builder.
 using System;
@@ -14,6 +14,7 @@ internal unsafe partial class Module1
     // The runtime's error codes; fFATS_Error2WinError gives their Windows codes.
     private const uint FATS_NOT_FAT = 0x101, FATS_BAD_SECTOR = 0x102, FATS_IO = 0x103;
     private const uint FATS_BAD_HANDLE = 0x104, FATS_BAD_NAME = 0x105, FATS_NO_CIPHER = 0x106;
+    private const uint FATS_WRITE_PROTECT = 0x107, FATS_WRITE = 0x10;
 
     // A loaded runtime, and (below) an open volume; each keeps its last error.
     private class FatsRuntime
@@ -72,6 +73,10 @@ internal unsafe partial class Module1
     // Sector transfers through the caller's callbacks; a stream that throws is an I/O error.
     private static bool FatsSectors(FatsVolume v, uint sector, uint number, void* buffer, bool write)
     {
+        if (write && (v.h.Flags & FATS_WRITE) == 0)
+        {
+            return FatsFail(v, FATS_WRITE_PROTECT);
+        }
         if ((ulong)sector + number > v.sectors)
         {
             return FatsFail(v, FATS_BAD_SECTOR);
@@ -125,6 +130,7 @@ internal unsafe partial class Module1
             case FATS_BAD_HANDLE: return 6; // ERROR_INVALID_HANDLE
             case FATS_BAD_NAME: return 123; // ERROR_INVALID_NAME
             case FATS_NO_CIPHER: return 50; // ERROR_NOT_SUPPORTED
+            case FATS_WRITE_PROTECT: return 19; // ERROR_WRITE_PROTECT
             default: return 31; // ERROR_GEN_FAILURE
         }
     }
@@ -211,6 +217,10 @@ internal unsafe partial class Module1
         if (v == null)
         {
             return false;
+        }
+        if (write && (v.h.Flags & FATS_WRITE) == 0)
+        {
+            return FatsFail(v, FATS_WRITE_PROTECT);
         }
         if (addr + number > (ulong)v.sectors * 512)
         {

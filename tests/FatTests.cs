@@ -25,9 +25,9 @@ public class FatTests
         return new MemoryStream(image, 0, image.Length, true, true);
     }
 
-    internal static FATS_Descriptor Open(Stream image)
+    internal static FATS_Descriptor Open(Stream image, bool write = true)
     {
-        var fat = new FATS_Descriptor(FATS_Initializer.Init(Guid.NewGuid(), 0, true, false, false));
+        var fat = new FATS_Descriptor(FATS_Initializer.Init(Guid.NewGuid(), 0, true, false, false)) { Write = write };
         Assert.True(fat.Open(image));
         return fat;
     }
@@ -112,6 +112,28 @@ public class FatTests
             fat.UpdateError();
             Assert.Equal(27u, fat.ErrorWindow);
         }
+    }
+
+    [Fact]
+    public void WritesAreRefusedUnlessOpenedWithWrite()
+    {
+        MemoryStream image = Floppy();
+        byte[] before = image.ToArray(), data = new byte[512];
+        new Random(5).NextBytes(data);
+        using (var fat = Open(image, false))
+        {
+            Assert.False(fat.WriteSector(100, data, 1));
+            fat.UpdateError();
+            Assert.Equal(19u, fat.ErrorWindow);
+            var e = Assert.Throws<IOException>(() => fat.GetVirtualDisk().Write(data, 0, 3));
+            Assert.Contains("errorwindows : '19'", e.Message);
+            Assert.Equal(before, image.ToArray());
+            fat.Close();
+            fat.Write = true;
+            Assert.True(fat.Open(image));
+            Assert.True(fat.WriteSector(100, data, 1));
+        }
+        Assert.Equal(data[511], image.GetBuffer()[100 * 512 + 511]);
     }
 
     [Fact]
