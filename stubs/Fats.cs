@@ -2,9 +2,9 @@
 // image that stays in the caller's stream, reached only through the callbacks of the TFATS_HEADER
 // that the caller fills. On an open volume it reads and writes sectors and bytes, reads the volume
 // ID, writes a new label into the image, counts the free clusters of the FAT, and keeps the last
-// error. A volume opened without the header's Write flag (0x10) is write-protected. Licence calls go to the licence stand-in in Mxas.cs. Enciphered volumes and read-only
-// image building are not part of it: the first needs the product's cipher, and nothing in the
-// library makes a builder.
+// error. A volume opened without the header's Write flag (0x10) is write-protected. Licence calls
+// go to the licence stand-in in Mxas.cs. Enciphered volumes and read-only image building are not
+// part of it: the first needs the product's cipher, and nothing in the library makes a builder.
 using System;
 using System.Collections.Generic;
 using System.Text;
