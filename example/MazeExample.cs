@@ -8,10 +8,20 @@ namespace Example
 {
     internal static class MazeExample
     {
-        // Collects the solved path that the engine hands back point by point.
+        // Collects the solved path that the engine hands back point by point; a '-' cell is left
+        // only to the left or right, a '|' cell only up or down.
         private class PathMaze : SoluMaze
         {
             internal readonly List<Point> Path = new List<Point>();
+            internal string[] Lines;
+
+            public override bool Trigger_GetVector(Point pnt, out bool VctX, out bool VctY)
+            {
+                char c = pnt.X < Lines[pnt.Y].Length ? Lines[pnt.Y][pnt.X] : ' ';
+                VctX = c == '-';
+                VctY = c == '|';
+                return VctX || VctY;
+            }
 
             public override bool Trigger_AddPointSolve(Point pnt)
             {
@@ -30,7 +40,7 @@ namespace Example
                 return 2;
             }
             string[] lines = File.ReadAllLines(args[0]);
-            using (var maze = new PathMaze())
+            using (var maze = new PathMaze { Lines = lines, SimpleVector = true })
             {
                 maze.Init();
                 Console.WriteLine("runtime version {0}, class version {1}, licence required: {2}",
@@ -40,9 +50,15 @@ namespace Example
                 {
                     maze.Width = Math.Max(maze.Width, line.Length);
                 }
+                maze.Exception = false;
                 using (SoluMaze_Map map = maze.KM_Create())
                 using (var resource = new SoluMaze_Resource(maze))
                 {
+                    if (map == null)
+                    {
+                        Console.Error.WriteLine("cannot keep a {0}x{1} map: {2}", maze.Width, maze.Height, maze.StringErrorSoluMaze);
+                        return 1;
+                    }
                     for (int y = 0; y < lines.Length; y++)
                     {
                         for (int x = 0; x < lines[y].Length; x++)
@@ -54,7 +70,6 @@ namespace Example
                         }
                     }
                     resource.SetResource1(SoluMaze_Wait.slyield, 64, true);
-                    maze.Exception = false;
                     bool solved = maze.Solver(resource, map);
                     int regions = maze.WorkFamily(resource, map).Count;
                     var emitter = new List<SoluMaze_Vec> { new SoluMaze_Vec { X = maze.Start.X, Y = maze.Start.Y } };

@@ -2,7 +2,8 @@
 // caller's grid: the Width x Height cells are read first, from the keep map when one is given
 // (open when slmaze), else through the SoluMaze's triggers (Trigger_GetCells with the FindCell
 // flag 0x80000, Trigger_IsAccessible without); moves go in four directions, eight with the
-// Diagonal flag 0x4. Solver is a breadth-first search for a shortest path, WorkFamily numbers
+// Diagonal flag 0x4. Solver is a breadth-first search for a shortest path (with the SimpleVector
+// flag 0x10000 it asks Trigger_GetVector for each cell it leaves), WorkFamily numbers
 // the connected open regions, Vec links receivers to emitters of the same region. Keep maps and
 // resource controls are GCHandles to small managed objects; a resource paces the work and a
 // cancelled one stops it. Licence calls hand on to the licence stand-in (Mxas.cs).
@@ -226,9 +227,12 @@ internal unsafe partial class Module1
                 return slfail(1223, 3);
             }
             int c = queue.Dequeue();
+            // SimpleVector (0x10000): a cell whose vector is set is left only along its axes.
+            bool vx = false, vy = false;
+            bool vector = (flags & 0x00010000) != 0 && slGetVector(param, c % width, c / width, &vx, &vy);
             foreach (int n in slneighbours(c, flags, width, height))
             {
-                if (open[n] && from[n] < 0)
+                if (open[n] && from[n] < 0 && (!vector || (n % width == c % width || vx) && (n / width == c / width || vy)))
                 {
                     from[n] = c;
                     queue.Enqueue(n);

@@ -41,6 +41,14 @@ public class SoluMazeTests
         public override bool Trigger_DrawSolution(Point a, Point b) { Steps++; return true; }
         public override bool Trigger_SetCellFamily(Point p, int family) { Families[p] = family; return true; }
 
+        // '-' is left only sideways, '|' only up or down.
+        public override bool Trigger_GetVector(Point p, out bool VctX, out bool VctY)
+        {
+            VctX = rows[p.Y][p.X] == '-';
+            VctY = rows[p.Y][p.X] == '|';
+            return VctX || VctY;
+        }
+
         public override bool Trigger_LinkVecCentral(object obj, SoluMaze_Vec central, SoluMaze_Vec receiver)
         {
             Links.Add(obj + ":" + central.User + ">" + receiver.User);
@@ -106,6 +114,21 @@ public class SoluMazeTests
             g.End = new Point(5, 0);
             Assert.Equal("Invalid Parameter on call function 'SoluMaze_Solver'",
                 Assert.Throws<SoluMaze_Exception>(() => g.Solver(null, null)).Message);
+        }
+    }
+
+    [Fact]
+    public void SimpleVectorLeavesACellOnlyAlongItsAxes()
+    {
+        using (var g = new Grid("-|.", "...", "..."))
+        {
+            g.End = new Point(2, 0);
+            Assert.True(g.Solver(null, null));
+            Assert.Equal(3, g.Count);
+            g.SimpleVector = true;
+            g.Points.Clear();
+            Assert.True(g.Solver(null, null));
+            Assert.Equal(new[] { new Point(0, 0), new Point(1, 0), new Point(1, 1), new Point(2, 1), new Point(2, 0) }, g.Points);
         }
     }
 

@@ -43,6 +43,12 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool slGetVector(void* param, int x, int y, bool* vctx, bool* vcty)
+    {
+        return getsolumaze(param).Trigger_GetVector(new Point(x, y), out *vctx, out *vcty);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool slSetCellFamily(void* param, int x, int y, int family)
     {
         return getsolumaze(param).Trigger_SetCellFamily(new Point(x, y), family);
