@@ -1,8 +1,9 @@
 // Stand-in for the FTP server engine (part 004): a small working FTP server. It listens on the
 // header's address and port, runs a thread per client (idle ones dropped after 60 s) and
-// answers USER/PASS, SYST, PWD, CWD, CDUP, TYPE, PASV, LIST, NLST, RETR, STOR, SIZE, DELE,
-// MKD, RMD, RNFR/RNTO, NOOP and QUIT by calling Module1's f* callbacks; the code and text of each
-// reply come from the status that the callback returned. Licence calls go to Mxas and refuse.
+// answers USER/PASS, SYST, PWD, CWD, CDUP, TYPE, PASV, LIST, NLST, REST, RETR, STOR, STOU, SIZE,
+// DELE, MKD, RMD, RNFR/RNTO, NOOP and QUIT by calling Module1's f* callbacks; the code and text of
+// each reply come from the status that the callback returned, and a callback that throws is answered
+// 550. Stop closes every connection, data ones included. Licence calls go to Mxas and refuse.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -152,6 +153,8 @@ internal sealed unsafe class Ftps
         private string cwd = "/", user, renameFrom;
         private bool logged;
         private TcpListener pasv;
+        private TcpClient dataConnection;
+        private long rest;
 
         internal Session(Ftps engine, TcpClient control, int id)
         {
@@ -168,6 +171,7 @@ internal sealed unsafe class Ftps
         {
             control.Close();
             pasv?.Stop();
+            dataConnection?.Close();
         }
 
         private void Run()
@@ -198,10 +202,11 @@ internal sealed unsafe class Ftps
                     {
                         go = Command(verb, arg);
                     }
-                    catch (Exception e) when (!(e is IOException || e is ObjectDisposedException))
+                    catch (Exception)
                     {
-                        // A handler that throws aborts its command, not the server.
-                        Send(451, "Requested action aborted: local error in processing.");
+                        // A handler that throws aborts its command, not the session; when the
+                        // client is gone, this reply fails and ends the session.
+                        Send(550, "Requested action not taken.");
                         go = true;
                     }
                     if (!go)
@@ -363,9 +368,25 @@ internal sealed unsafe class Ftps
                 case "NLST":
                     List(verb == "LIST", arg.StartsWith("-") ? cwd : path);
                     break;
+                case "REST":
+                    rest = long.Parse(arg, CultureInfo.InvariantCulture);
+                    Send(350, "Restarting at " + rest + ".");
+                    break;
                 case "RETR":
+                    Transfer(3u, path);
+                    break;
                 case "STOR":
-                    Transfer(verb == "STOR", path);
+                    Transfer(2u, path);
+                    break;
+                case "STOU":
+                    // A name not in use: the one asked for, else with .1, .2 … added.
+                    string name = arg.Length > 0 ? path : Resolve("stou");
+                    path = name;
+                    for (int i = 1; Attributes(path) != 0xFFFFFFFFu; i++)
+                    {
+                        path = name + "." + i;
+                    }
+                    Transfer(1u, path);
                     break;
                 case "SIZE":
                     attr = Attributes(path);
@@ -426,21 +447,21 @@ internal sealed unsafe class Ftps
         // The passive data connection that the client opens, or null (after a 425) if none comes.
         private Stream OpenData()
         {
-            TcpClient data = null;
+            dataConnection = null;
             if (pasv != null && pasv.Server.Poll(DataWaitMs * 1000, SelectMode.SelectRead))
             {
-                data = pasv.AcceptTcpClient();
+                dataConnection = pasv.AcceptTcpClient();
             }
             pasv?.Stop();
             pasv = null;
-            if (data == null)
+            if (dataConnection == null)
             {
                 Send(425, "Can't open data connection.");
                 return null;
             }
-            data.ReceiveTimeout = IdleMs;
-            data.SendTimeout = IdleMs;
-            return data.GetStream();
+            dataConnection.ReceiveTimeout = IdleMs;
+            dataConnection.SendTimeout = IdleMs;
+            return dataConnection.GetStream();
         }
 
         private void List(bool details, string path)
@@ -489,14 +510,18 @@ internal sealed unsafe class Ftps
             }
         }
 
-        private void Transfer(bool store, string path)
+        // Mode 3 opens an existing file (RETR), 2 creates or overwrites one (STOR), 1 creates a
+        // new one and never overwrites (STOU).
+        private void Transfer(uint mode, string path)
         {
+            bool store = mode != 3u;
+            long offset = rest;
+            rest = 0;
             void* h = null;
             _ftp_error_return* r;
             fixed (char* n = path)
             {
-                // STOR creates or overwrites (mode 2), RETR opens an existing file (mode 3).
-                r = Module1.fCreateFile(param, n, store ? 0x40000000u : 0x80000000u, store ? 0u : 1u, null, store ? 2u : 3u, 0x80u, null, &h);
+                r = Module1.fCreateFile(param, n, store ? 0x40000000u : 0x80000000u, store ? 0u : 1u, null, mode, 0x80u, null, &h);
             }
             if (!Ok(r))
             {
@@ -504,13 +529,28 @@ internal sealed unsafe class Ftps
                 Reply(r, 550, "");
                 return;
             }
-            Send(150, "Opening data connection.");
-            Stream data = OpenData();
             void* buf = Module1.@new(BufferSize);
             var chunk = new byte[BufferSize];
-            r = null;
             try
             {
+                if (store)
+                {
+                    Send(150, mode == 1u ? "FILE: " + path : "Opening data connection.");
+                }
+                else
+                {
+                    if (offset > 0)
+                    {
+                        // REST n: the transfer starts at byte n (FILE_BEGIN).
+                        int high = (int)(offset >> 32);
+                        Module1.fSetFilePointer(param, h, (int)offset, &high, 0u);
+                    }
+                    uint sizeLow, sizeHigh;
+                    Module1.fGetFileSize(param, h, &sizeLow, &sizeHigh);
+                    Send(150, "Opening data connection (" + ((long)sizeHigh << 32 | sizeLow) + " bytes).");
+                }
+                Stream data = OpenData();
+                r = null;
                 if (data == null)
                 {
                     return;

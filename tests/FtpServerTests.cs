@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Garlelio.Disk.FileSystem.HandlerV1;
 using Garlelio.FtpServer;
 using Xunit;
@@ -41,6 +42,7 @@ public class FtpServerTests : IDisposable
         }
         public override Status TriggerCreateFile(object client, string name, out object file, bool overwrite)
         {
+            lock (Log) Log.Add("create " + name + " " + overwrite);
             file = new FileStream(L(name), overwrite ? FileMode.Create : FileMode.CreateNew);
             return Status.SuccessCommand;
         }
@@ -56,6 +58,8 @@ public class FtpServerTests : IDisposable
             written = size;
             return Status.SuccessTransfert;
         }
+        public override void TriggerSeekFile(object client, object file, ulong offset) => ((Stream)file).Seek((long)offset, SeekOrigin.Begin);
+        public override void TriggerGetFileSize(object client, object file, out ulong size) => size = (ulong)((Stream)file).Length;
         public override void TriggerCloseFile(object client, object file) => ((Stream)file).Dispose();
         public override Status TriggerDeleteFile(object client, string name)
         {
@@ -123,6 +127,92 @@ public class FtpServerTests : IDisposable
     {
         var e = Assert.Throws<WebException>(() => Ftp(path, method, user: user, port: port));
         return (FtpWebResponse)e.Response;
+    }
+
+    // One session of a raw FTP client, logged in as "u": each command answers its reply line.
+    private sealed class Session
+    {
+        private readonly Stream s;
+        private readonly StreamReader r;
+        internal Session(int port)
+        {
+            s = new TcpClient("127.0.0.1", port).GetStream();
+            r = new StreamReader(s, Raw);
+            r.ReadLine();
+            Send("USER u");
+            Assert.StartsWith("230", Send("PASS p"));
+        }
+        internal string Send(string command)
+        {
+            byte[] b = Raw.GetBytes(command + "\r\n");
+            s.Write(b, 0, b.Length);
+            return r.ReadLine();
+        }
+        internal string Reply() => r.ReadLine();
+        // PASV, then command; the data connection, and command's reply in started.
+        internal NetworkStream Data(string command, out string started)
+        {
+            var m = Regex.Match(Send("PASV"), @"(\d+),(\d+)\)");
+            var data = new TcpClient("127.0.0.1", int.Parse(m.Groups[1].Value) * 256 + int.Parse(m.Groups[2].Value)).GetStream();
+            started = Send(command);
+            return data;
+        }
+    }
+
+    [Fact]
+    public void RestSeeksTheFileAndThe150ReplyGivesItsSize()
+    {
+        File.WriteAllText(Path.Combine(dir, "f"), "0123456789");
+        var c = new Session(server.Port);
+        Assert.StartsWith("350", c.Send("REST 5"));
+        var got = new MemoryStream();
+        using (var data = c.Data("RETR f", out string started))
+        {
+            Assert.Matches(@"^150 .* \(10 bytes\)", started);
+            data.CopyTo(got);
+        }
+        Assert.Equal("56789", Raw.GetString(got.ToArray()));
+        Assert.StartsWith("226", c.Reply());
+    }
+
+    [Fact]
+    public void StouStoresUnderANewNameAndNeverReplacesAFile()
+    {
+        File.WriteAllText(Path.Combine(dir, "f"), "old");
+        var c = new Session(server.Port);
+        using (var data = c.Data("STOU f", out string started))
+        {
+            Assert.Equal("150 FILE: /f.1", started);
+            data.Write(Raw.GetBytes("new"), 0, 3);
+        }
+        Assert.StartsWith("226", c.Reply());
+        Assert.Equal("old", File.ReadAllText(Path.Combine(dir, "f")));
+        Assert.Equal("new", File.ReadAllText(Path.Combine(dir, "f.1")));
+        lock (server.Log) Assert.Contains("create /f.1 False", server.Log);
+    }
+
+    [Fact]
+    public void AHandlerThatThrowsIsAnswered550AndTheSessionGoesOn()
+    {
+        Directory.CreateDirectory(Path.Combine(dir, "d"));
+        File.WriteAllText(Path.Combine(dir, "d", "in"), "");
+        var c = new Session(server.Port);
+        Assert.StartsWith("550", c.Send("RMD d"));
+        Assert.StartsWith("257", c.Send("PWD"));
+    }
+
+    [Fact]
+    public void StopReturnsWhileAnUploadIsOpen()
+    {
+        var c = new Session(server.Port);
+        using (var data = c.Data("STOR up", out string started))
+        {
+            Assert.StartsWith("150", started);
+            data.Write(new byte[10], 0, 10);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Assert.True(server.Stop());
+            Assert.InRange(watch.ElapsedMilliseconds, 0, 5000);
+        }
     }
 
     [Fact]
