@@ -45,7 +45,6 @@ namespace Example
         private static readonly Status Refused = new Status(530, "Not logged in: only anonymous.");
         private static readonly Status Missing = new Status(550, "No such file or directory.");
         private static readonly Status Done = new Status(250, "Requested file action okay, completed.");
-        private static readonly Status Created = new Status(257, "Directory created.");
         private readonly string root;
 
         internal FolderServer(string root)
@@ -128,6 +127,16 @@ namespace Example
             return Status.SuccessTransfert;
         }
 
+        public override void TriggerSeekFile(object client, object file, ulong offset)
+        {
+            ((Stream)file).Seek((long)offset, SeekOrigin.Begin);
+        }
+
+        public override void TriggerGetFileSize(object client, object file, out ulong size)
+        {
+            size = (ulong)((Stream)file).Length;
+        }
+
         public override void TriggerCloseFile(object client, object file)
         {
             ((Stream)file).Dispose();
@@ -146,7 +155,8 @@ namespace Example
         public override Status TriggerCreateDirectory(object client, string name)
         {
             Directory.CreateDirectory(Local(name));
-            return Created;
+            // A 257 reply names the directory in quotes.
+            return new Status(257, "\"" + name + "\" created.");
         }
 
         public override Status TriggerDeleteDirectory(object client, string name)
