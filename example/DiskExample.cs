@@ -83,7 +83,13 @@ namespace Example
         // driver stand-in, then unmounts.
         internal static int Run(string[] args)
         {
-            using (FolderDisk disk = new FolderDisk(args.Length > 0 ? args[0] : "."))
+            string folder = args.Length > 0 ? args[0] : ".";
+            if (!Directory.Exists(folder))
+            {
+                Console.Error.WriteLine("no such folder: {0}", folder);
+                return 1;
+            }
+            using (FolderDisk disk = new FolderDisk(folder))
             {
                 disk.Mount("V:");
                 Console.WriteLine("mounted {0} ({1}, id {2}), driver version {3}.{4}", disk.DosName, disk.DriverName, disk.ID, disk.HiVersion, disk.LoVersion);

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using Garlelio.Disk;
 using Garlelio.Disk.FileSystem.HandlerV1;
@@ -31,7 +32,7 @@ internal unsafe partial class Module1
                 SetLastError(name.Length == 0 ? 123u : 85u); // ERROR_INVALID_NAME, ERROR_ALREADY_ASSIGNED
                 return null;
             }
-            Vdfs.Mounted disk = new Vdfs.Mounted(name, *(long*)v, ++Vdfs.LastId);
+            Vdfs.Mounted disk = new Vdfs.Mounted(name, *(long*)v, ++Vdfs.LastId, (*(int*)At(options, 12) & 32) == 0);
             Vdfs.Disks[name] = disk;
             *(ushort*)At(v, 36) = disk.Id;
             *(int*)At(v, 40) = *(int*)At(options, 12);
@@ -59,8 +60,8 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// True once an eject request has reached the disk, false when timeout milliseconds pass first
-    /// (above int.MaxValue, such as INFINITE, waits for ever).
+    /// True once for each eject request that has reached the disk, false when timeout milliseconds
+    /// pass first (above int.MaxValue, such as INFINITE, waits for ever).
     /// </summary>
     internal static bool VDFS_WaitEject(void* hDisk, uint timeout)
     {
@@ -89,14 +90,17 @@ namespace Garlelio.Disk
             internal readonly string Name;
             internal readonly long Param;
             internal readonly ushort Id;
+            // Mounted without HD.Write: requests that would change the disk are refused.
+            internal readonly bool ReadOnly;
             internal readonly IntPtr DriverName, Uuid, DosName;
-            internal readonly ManualResetEvent Ejected = new ManualResetEvent(false);
+            internal readonly AutoResetEvent Ejected = new AutoResetEvent(false);
 
-            internal Mounted(string name, long param, ushort id)
+            internal Mounted(string name, long param, ushort id, bool readOnly)
             {
                 Name = name;
                 Param = param;
                 Id = id;
+                ReadOnly = readOnly;
                 DriverName = Marshal.StringToHGlobalUni("\\Device\\Vdfs" + id);
                 Uuid = Marshal.StringToHGlobalUni(Guid.NewGuid().ToString("B"));
                 DosName = Marshal.StringToHGlobalUni(name);
@@ -105,6 +109,8 @@ namespace Garlelio.Disk
 
         internal static readonly Dictionary<string, Mounted> Disks = new Dictionary<string, Mounted>();
         internal static ushort LastId;
+        // ERROR_WRITE_PROTECT, the answer of a read-only disk to a request that would change it.
+        private const uint WriteProtect = 19;
         private static readonly IntPtr processId = new IntPtr(Process.GetCurrentProcess().Id);
 
         /// <summary>
@@ -134,7 +140,7 @@ namespace Garlelio.Disk
         /// </summary>
         public sealed class Entry
         {
-            public readonly string Name;
+            public readonly string Name, ShortName;
             public readonly FileAttributes Attributes;
             public readonly ulong Size;
             public readonly DateTime CreationTime, LastWriteTime;
@@ -142,6 +148,7 @@ namespace Garlelio.Disk
             internal Entry(_WIN32_FIND_DATAW* data)
             {
                 Name = new string(data->cFileName);
+                ShortName = new string(data->cAlternateFileName);
                 Attributes = (FileAttributes)data->dwFileAttributes;
                 Size = ((ulong)data->nFileSizeHigh << 32) | data->nFileSizeLow;
                 CreationTime = DateTime.FromFileTimeUtc(*(long*)&data->ftCreationTime);
@@ -183,10 +190,11 @@ namespace Garlelio.Disk
                 *Ptr(offset + 12) = Text(name);
             }
 
+            // The disk must still be mounted: a file opened on a disk since unmounted is refused.
             internal void Param(int offset, Mounted disk, OpenFile file)
             {
                 *Long(offset) = file == null ? 0L : file.Param;
-                *Long(offset + 8) = disk.Param;
+                *Long(offset + 8) = Find(disk.Name, disk).Param;
             }
 
             public void Dispose()
@@ -199,12 +207,12 @@ namespace Garlelio.Disk
             }
         }
 
-        private static Mounted Find(string disk)
+        private static Mounted Find(string disk, Mounted opened = null)
         {
             lock (Disks)
             {
                 Mounted mounted;
-                if (Disks.TryGetValue(disk.ToUpperInvariant(), out mounted))
+                if (Disks.TryGetValue(disk.ToUpperInvariant(), out mounted) && (opened == null || opened == mounted))
                 {
                     return mounted;
                 }
@@ -219,6 +227,10 @@ namespace Garlelio.Disk
         {
             Mounted mounted = Find(disk);
             file = null;
+            if (mounted.ReadOnly && (access & FileAccess.Write) != 0)
+            {
+                return WriteProtect;
+            }
             using (Block b = new Block(68))
             {
                 b.Remote(4, name);
@@ -251,6 +263,11 @@ namespace Garlelio.Disk
 
         private static uint Transfer(OpenFile file, ulong offset, byte[] buffer, int kind, out uint count)
         {
+            count = 0;
+            if (kind >= 2 && file.Disk.ReadOnly)
+            {
+                return WriteProtect;
+            }
             using (Block b = new Block(64))
             {
                 b.Remote(4, file.Name);
@@ -275,6 +292,10 @@ namespace Garlelio.Disk
         /// </summary>
         public static uint SetDeleteOnClose(OpenFile file, bool directory)
         {
+            if (file.Disk.ReadOnly)
+            {
+                return WriteProtect;
+            }
             using (Block b = new Block(44))
             {
                 b.Remote(4, file.Name);
@@ -291,11 +312,26 @@ namespace Garlelio.Disk
         /// </summary>
         public static uint CloseFile(OpenFile file)
         {
+            return FlushClose(file, false);
+        }
+
+        public static uint FlushFile(OpenFile file)
+        {
+            return FlushClose(file, true);
+        }
+
+        // The flush, cleanup and close requests share one block.
+        private static uint FlushClose(OpenFile file, bool flush)
+        {
             using (Block b = new Block(40))
             {
                 b.Remote(4, file.Name);
                 *(byte*)Module1.At(b.P, 20) = (byte)(file.DeleteOnClose ? 1 : 0);
                 b.Param(24, file.Disk, file);
+                if (flush)
+                {
+                    return (uint)Module1.pFlushFile((_PROC_TFLUSHCLOSEFILE*)b.P);
+                }
                 uint cleanup = (uint)Module1.pCleanupFile((_PROC_TFLUSHCLOSEFILE*)b.P);
                 uint close = (uint)Module1.pCloseFile((_PROC_TFLUSHCLOSEFILE*)b.P);
                 file.Param = 0;
@@ -348,7 +384,11 @@ namespace Garlelio.Disk
                 info.EndOfFile = (ulong)*b.Long(72);
                 info.AllocationSize = (ulong)*b.Long(80);
                 info.NumberOfLinks = (uint)*b.Int(88);
+                info.AccessFlags = (uint)*b.Int(92);
+                info.AlignmentRequirement = (uint)*b.Int(96);
                 info.Attributes = (FileAttributes)(*b.Int(100));
+                info.EaSize = (uint)*b.Int(104);
+                info.Mode = (uint)*b.Int(108);
                 info.IsDirectory = *Module1.At(b.P, 112) != 0;
                 info.DeletePending = *Module1.At(b.P, 113) != 0;
                 return result;
@@ -369,6 +409,10 @@ namespace Garlelio.Disk
 
         public static uint Rename(OpenFile file, string name, bool replace)
         {
+            if (file.Disk.ReadOnly)
+            {
+                return WriteProtect;
+            }
             using (Block b = new Block(40))
             {
                 *b.Ptr(4) = processId.ToPointer();
@@ -388,6 +432,10 @@ namespace Garlelio.Disk
         public static uint CreateDirectory(string disk, string name)
         {
             Mounted mounted = Find(disk);
+            if (mounted.ReadOnly)
+            {
+                return WriteProtect;
+            }
             using (Block b = new Block(40))
             {
                 b.Remote(4, name);
@@ -412,12 +460,108 @@ namespace Garlelio.Disk
 
         public static uint SetSize(OpenFile file, ulong size)
         {
+            return Resize(file, size, 0);
+        }
+
+        public static uint SetAllocationSize(OpenFile file, ulong size)
+        {
+            return Resize(file, size, 1);
+        }
+
+        public static uint SetValidDataLength(OpenFile file, ulong size)
+        {
+            return Resize(file, size, 2);
+        }
+
+        // End of file, allocation size and valid data length share one block.
+        private static uint Resize(OpenFile file, ulong size, int kind)
+        {
+            if (file.Disk.ReadOnly)
+            {
+                return WriteProtect;
+            }
             using (Block b = new Block(48))
             {
                 b.Remote(4, file.Name);
                 *b.Long(24) = (long)size;
                 b.Param(32, file.Disk, file);
-                return (uint)Module1.pSetEndOfFileInformation((PROC_TALLOCINFORMATION*)b.P);
+                return (uint)(kind == 0 ? Module1.pSetEndOfFileInformation((PROC_TALLOCINFORMATION*)b.P)
+                    : kind == 1 ? Module1.pSetAllocateInformation((PROC_TALLOCINFORMATION*)b.P)
+                    : Module1.pSetValidDataLength((_PROC_TVALIDDATALENGTH*)b.P));
+            }
+        }
+
+        /// <summary>
+        /// The short name goes inline in the block; one longer than the room there is refused.
+        /// </summary>
+        public static uint SetShortName(OpenFile file, string name)
+        {
+            if (file.Disk.ReadOnly)
+            {
+                return WriteProtect;
+            }
+            using (Block b = new Block(48))
+            {
+                char* inline = (char*)Module1.At(b.P, 8);
+                if (name.Length >= (char*)Module1.At(b.P, 32) - inline)
+                {
+                    return 123; // ERROR_INVALID_NAME
+                }
+                *b.Ptr(4) = processId.ToPointer();
+                Marshal.Copy(name.ToCharArray(), 0, (IntPtr)inline, name.Length);
+                b.Param(32, file.Disk, file);
+                return (uint)Module1.pSetShortFile((_PROC_TSHORTNAME*)b.P);
+            }
+        }
+
+        public static uint QueryAttributes(OpenFile file, out TGetAttributeFile attributes)
+        {
+            using (Block b = new Block(40))
+            {
+                b.Remote(0, file.Name);
+                b.Param(24, file.Disk, file);
+                uint result = (uint)Module1.pQueryAttributeTag((_PROC_TAttributeTag*)b.P);
+                attributes = new TGetAttributeFile(null, null) { Attributes = (FileAttributes)(*b.Int(16)), ReparseTag = (uint)*b.Int(20) };
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// Sends a device I/O control with the input bytes; output holds the bytes that came back,
+        /// at most outputLength.
+        /// </summary>
+        public static uint IoControl(OpenFile file, uint code, byte[] input, int outputLength, out byte[] output)
+        {
+            using (Block b = new Block(64))
+            {
+                byte[] buffer = new byte[Math.Max(input.Length, outputLength)];
+                input.CopyTo(buffer, 0);
+                b.Remote(4, file.Name);
+                *b.Int(20) = input.Length;
+                *b.Int(24) = outputLength;
+                *b.Int(32) = (int)code;
+                b.Param(48, file.Disk, file);
+                fixed (byte* p = buffer)
+                {
+                    *b.Ptr(36) = p;
+                    uint result = (uint)Module1.pDeviceIoControlDirectBuffer((_TVDFS_IOCTLDB*)b.P);
+                    Array.Resize(ref buffer, *b.Int(28));
+                    output = buffer;
+                    return result;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Locks (or unlocks) the file; true when the driver reports success.
+        /// </summary>
+        public static bool Lock(OpenFile file, bool locking)
+        {
+            using (Block b = new Block(24))
+            {
+                *Module1.At(b.P, 4) = (byte)(locking ? 1 : 0);
+                b.Param(8, file.Disk, file);
+                return Module1.pLock((_PROC_TLOCK*)b.P) != 0;
             }
         }
 
@@ -459,6 +603,22 @@ namespace Garlelio.Disk
             }
         }
 
+        public static uint SetVolumeName(string disk, string label)
+        {
+            Mounted mounted = Find(disk);
+            if (mounted.ReadOnly)
+            {
+                return WriteProtect;
+            }
+            using (Block b = new Block(40))
+            {
+                b.Remote(4, "\\");
+                *b.Ptr(20) = b.Text(label);
+                b.Param(24, mounted, null);
+                return (uint)Module1.pSetVolumeName((_PROC_TSVI_NAME*)b.P);
+            }
+        }
+
         public static uint VolumeSize(string disk, out TGetVolumeSize1 size)
         {
             Mounted mounted = Find(disk);
@@ -468,6 +628,19 @@ namespace Garlelio.Disk
                 *b.Long(48) = mounted.Param;
                 uint result = (uint)Module1.pQuerySizeInformation((_PROC_TFileFsSizeInformation*)b.P);
                 size = new TGetVolumeSize1(null, null) { BytesPerSector = *(ushort*)Module1.At(b.P, 20), TotalAllocationUnits = (ulong)*b.Long(24), SectorsPerAllocationUnit = (uint)*b.Int(32), AvailableAllocationUnits = (ulong)*b.Long(40) };
+                return result;
+            }
+        }
+
+        public static uint VolumeFullSize(string disk, out TGetVolumeSize2 size)
+        {
+            Mounted mounted = Find(disk);
+            using (Block b = new Block(72))
+            {
+                b.Remote(4, "\\");
+                *b.Long(64) = mounted.Param;
+                uint result = (uint)Module1.pQueryFullSizeInformation((_PROC_TFileFsFullSizeInformation*)b.P);
+                size = new TGetVolumeSize2(null, null) { FileFullSize = (ulong)*b.Long(24), AvailableAllocationUnits = (ulong)*b.Long(32), SectorsPerAllocationUnit = (uint)*b.Int(40), BytesPerSector = *(ushort*)Module1.At(b.P, 44), TotalAllocationUnits = (ulong)*b.Long(48) };
                 return result;
             }
         }
@@ -484,6 +657,50 @@ namespace Garlelio.Disk
                 uint result = (uint)Module1.pEjectMedia((_PROC_TEjectMedia*)b.P);
                 mounted.Ejected.Set();
                 return result;
+            }
+        }
+
+        /// <summary>
+        /// Reports an exception that the driver met in a request (its function, index, address
+        /// and code) to the disk.
+        /// </summary>
+        public static uint ReportException(string disk, ushort function, uint index, uint address, uint code)
+        {
+            Mounted mounted = Find(disk);
+            using (Block b = new Block(40))
+            {
+                *(ushort*)Module1.At(b.P, 4) = function;
+                *b.Int(8) = (int)index;
+                *b.Int(12) = (int)address;
+                *b.Int(16) = (int)code;
+                b.Param(24, mounted, null);
+                return (uint)Module1.pException((_TVDFS_EXCEPTION*)b.P);
+            }
+        }
+
+        /// <summary>
+        /// Tells the disk that a process using it has gone.
+        /// </summary>
+        public static void Disconnect(string disk)
+        {
+            Mounted mounted = Find(disk);
+            using (Block b = new Block(16))
+            {
+                b.Param(0, mounted, null);
+                Module1.pDisconnect((_TPARAM_VDFS*)b.P);
+            }
+        }
+
+        /// <summary>
+        /// Reports an internal error of the driver, with its log line, to the disk; true when the
+        /// disk took it.
+        /// </summary>
+        public static bool ReportError(string disk, uint error, string log)
+        {
+            Mounted mounted = Find(disk);
+            fixed (byte* text = Encoding.Default.GetBytes(log + "\0"))
+            {
+                return Module1.ReportInternalError(mounted.Param, error, (sbyte*)text);
             }
         }
     }

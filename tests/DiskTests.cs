@@ -162,6 +162,7 @@ public class DiskTests
             Assert.False(disk.WaitEject(50));
             new Thread(() => { Thread.Sleep(100); Vdfs.Eject("M:"); }).Start();
             Assert.True(disk.WaitEject(5000));
+            Assert.False(disk.WaitEject(50));
 
             Assert.True(disk.UnMount());
             Assert.False(disk.IsMounted());
@@ -365,5 +366,264 @@ public class DiskTests
             Assert.False(disk.UnLoadLicense(true));
             Assert.Equal(IntPtr.Zero, disk.License.Handle);
         }
+    }
+}
+
+// Requests that the driver stand-in sends to an HD subclass serving a temporary folder; each
+// trigger records the values it was sent.
+public class DiskRequestTests : IDisposable
+{
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "disk" + Guid.NewGuid().ToString("N"));
+    private readonly FolderDisk disk;
+    private readonly Vdfs.OpenFile file;
+
+    public DiskRequestTests()
+    {
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "hello");
+        disk = new FolderDisk(folder);
+        disk.Mount("Q:");
+        Vdfs.CreateFile("Q:", "\\a.txt", FileMode.Open, FileAccess.Read, FileShare.Read, out file);
+    }
+
+    public void Dispose()
+    {
+        disk.Dispose();
+        Directory.Delete(folder, true);
+    }
+
+    private sealed class FolderDisk : HD
+    {
+        private readonly string root;
+        public readonly List<string> Calls = new List<string>();
+
+        public FolderDisk(string root)
+        {
+            this.root = root;
+        }
+
+        private uint Called(string call)
+        {
+            Calls.Add(call);
+            return 0;
+        }
+
+        public override uint TriggerCreateFile(TCreateFile h)
+        {
+            h.ParamFile = new FileStream(root + h.Remote.GetFileName.Replace('\\', '/'), h.CreateDisposition, h.DesiredAccess, h.ShareAccess);
+            return Called("create " + h.Remote.GetFileName);
+        }
+
+        public override uint TriggerQueryListFiles1(TGetList1 h)
+        {
+            foreach (string path in System.IO.Directory.GetFileSystemEntries(root).OrderBy(p => p))
+            {
+                h.Add(new TPSetList1(System.IO.Directory.Exists(path), Path.GetFileName(path)));
+            }
+            return 0;
+        }
+
+        public override uint TriggerQueryFileInfo(TGetInformation h)
+        {
+            h.AccessFlags = 0x120089;
+            h.AlignmentRequirement = 3;
+            h.EaSize = 12;
+            h.Mode = 0x20;
+            return 0;
+        }
+
+        public override uint TriggerFlush(TClose h)
+        {
+            ((FileStream)h.Param.File).Flush();
+            return Called("flush " + h.Remote.GetFileName);
+        }
+
+        public override uint TriggerSetSizeFile(TSetSize h) => Called("allocate " + h.Remote.GetFileName + " " + h.Size);
+
+        public override uint TriggerSetEA(TSetSize h) => Called("valid " + h.Remote.GetFileName + " " + h.Size);
+
+        public override uint TriggerSetShortFile(TShortname h) => Called("short " + h.Name + " " + (h.Param.File is FileStream));
+
+        public override uint TriggerQueryAttributesFile(TGetAttributeFile h)
+        {
+            h.Attributes = FileAttributes.Archive | FileAttributes.ReparsePoint;
+            h.ReparseTag = 0xA000000C;
+            return Called("attributes " + h.Remote.GetFileName);
+        }
+
+        public override uint TriggerQueryVolumeSize2(TGetVolumeSize2 h)
+        {
+            h.FileFullSize = 0x100000005;
+            h.BytesPerSector = 4096;
+            h.SectorsPerAllocationUnit = 2;
+            h.TotalAllocationUnits = 5000000000;
+            h.AvailableAllocationUnits = 7;
+            return 0;
+        }
+
+        public override uint TriggerSetVolumeName(TSetVolumeInformation1 h) => Called("label " + h.Name);
+
+        public override uint TriggerIoctl(TIoCtl h)
+        {
+            h.OutBytes = h.InBytes.Reverse().Concat(new byte[3]).ToArray();
+            return Called("ioctl " + h.CtlCode.ToString("X") + " " + string.Join(",", h.InBytes));
+        }
+
+        public override bool TriggerLock() => Called("lock") == 0;
+
+        public override bool TriggerUnLock() => Called("unlock") == 0;
+
+        public override uint TriggerException(TException1 h) => Called("exception " + h.Function + " " + h.Index + " " + h.Addr + " " + h.Code.ToString("X"));
+
+        public override void TriggerDisconnect() => Called("disconnect");
+
+        public override bool TriggerReportError(uint error, string str) => Called("error " + error + " " + str) == 0;
+    }
+
+    [Fact]
+    public void Flush()
+    {
+        Assert.Equal(0u, Vdfs.FlushFile(file));
+        Assert.Equal("flush \\a.txt", disk.Calls.Last());
+    }
+
+    [Fact]
+    public void AllocationSizeAndValidDataLength()
+    {
+        Assert.Equal(0u, Vdfs.SetAllocationSize(file, 8192));
+        Assert.Equal("allocate \\a.txt 8192", disk.Calls.Last());
+        Assert.Equal(0u, Vdfs.SetValidDataLength(file, 3));
+        Assert.Equal("valid \\a.txt 3", disk.Calls.Last());
+    }
+
+    [Fact]
+    public void ShortName()
+    {
+        Assert.Equal(0u, Vdfs.SetShortName(file, "A~1.TXT"));
+        Assert.Equal("short A~1.TXT True", disk.Calls.Last());
+    }
+
+    [Fact]
+    public void AttributesAndReparseTag()
+    {
+        TGetAttributeFile attributes;
+        Assert.Equal(0u, Vdfs.QueryAttributes(file, out attributes));
+        Assert.Equal("attributes \\a.txt", disk.Calls.Last());
+        Assert.Equal(FileAttributes.Archive | FileAttributes.ReparsePoint, attributes.Attributes);
+        Assert.Equal(0xA000000Cu, attributes.ReparseTag);
+    }
+
+    [Fact]
+    public void VolumeFullSizeKeepsAll64Bits()
+    {
+        TGetVolumeSize2 size;
+        Assert.Equal(0u, Vdfs.VolumeFullSize("Q:", out size));
+        Assert.Equal(0x100000005ul, size.FileFullSize);
+        Assert.Equal(4096, size.BytesPerSector);
+        Assert.Equal(2u, size.SectorsPerAllocationUnit);
+        Assert.Equal(5000000000ul, size.TotalAllocationUnits);
+        Assert.Equal(7ul, size.AvailableAllocationUnits);
+    }
+
+    [Fact]
+    public void VolumeLabel()
+    {
+        Assert.Equal(0u, Vdfs.SetVolumeName("Q:", "NEW LABEL"));
+        Assert.Equal("label NEW LABEL", disk.Calls.Last());
+    }
+
+    [Fact]
+    public void IoControlGivesBackAtMostTheOutputLength()
+    {
+        byte[] output;
+        Assert.Equal(0u, Vdfs.IoControl(file, 0x90028, new byte[] { 1, 2, 3 }, 4, out output));
+        Assert.Equal("ioctl 90028 1,2,3", disk.Calls.Last());
+        Assert.Equal(new byte[] { 3, 2, 1, 0 }, output);
+    }
+
+    [Fact]
+    public void LockAndUnlock()
+    {
+        Assert.True(Vdfs.Lock(file, true));
+        Assert.Equal("lock", disk.Calls.Last());
+        Assert.True(Vdfs.Lock(file, false));
+        Assert.Equal("unlock", disk.Calls.Last());
+    }
+
+    [Fact]
+    public void ExceptionReport()
+    {
+        Assert.Equal(0u, Vdfs.ReportException("Q:", 7, 3, 0x1234, 0xC0000005));
+        Assert.Equal("exception 7 3 4660 C0000005", disk.Calls.Last());
+    }
+
+    [Fact]
+    public void Disconnect()
+    {
+        Vdfs.Disconnect("Q:");
+        Assert.Equal("disconnect", disk.Calls.Last());
+    }
+
+    [Fact]
+    public void InternalErrorReport()
+    {
+        Assert.True(Vdfs.ReportError("Q:", 42, "queue full"));
+        Assert.Equal("error 42 queue full", disk.Calls.Last());
+    }
+
+    [Fact]
+    public void QueryInformationGivesBackEveryField()
+    {
+        TGetInformation info;
+        Assert.Equal(0u, Vdfs.QueryInformation(file, TFileInformationClass.All, out info));
+        Assert.Equal(0x120089u, info.AccessFlags);
+        Assert.Equal(3u, info.AlignmentRequirement);
+        Assert.Equal(12u, info.EaSize);
+        Assert.Equal(0x20u, info.Mode);
+    }
+
+    [Fact]
+    public void ALongNameGetsNoShortName()
+    {
+        string name = new string('n', 42) + ".txt";
+        File.WriteAllText(Path.Combine(folder, name), "");
+        List<Vdfs.Entry> entries;
+        Assert.Equal(0u, Vdfs.List("Q:", "\\", out entries));
+        Assert.Equal(new[] { "a.txt", name }, entries.Select(e => e.Name));
+        Assert.Equal(new[] { "a.txt", "" }, entries.Select(e => e.ShortName));
+    }
+
+    [Fact]
+    public void AReadOnlyDiskRefusesChanges()
+    {
+        disk.UnMount();
+        disk.Write = false;
+        disk.Mount("Q:");
+        Vdfs.OpenFile write, read;
+        Assert.Equal(19u, Vdfs.CreateFile("Q:", "\\b.txt", FileMode.Create, FileAccess.Write, FileShare.None, out write));
+        Assert.Equal(0u, Vdfs.CreateFile("Q:", "\\a.txt", FileMode.Open, FileAccess.Read, FileShare.Read, out read));
+        uint count;
+        Assert.Equal(19u, Vdfs.WriteFile(read, 0, new byte[] { 1 }, false, out count));
+        Assert.Equal(19u, Vdfs.WriteFile(read, 0, new byte[] { 1 }, true, out count));
+        Assert.Equal(19u, Vdfs.SetSize(read, 0));
+        Assert.Equal(19u, Vdfs.SetDeleteOnClose(read, false));
+        Assert.Equal(19u, Vdfs.Rename(read, "\\c.txt", false));
+        Assert.Equal(19u, Vdfs.CreateDirectory("Q:", "\\d"));
+        Assert.Equal(19u, Vdfs.SetVolumeName("Q:", "X"));
+        Assert.Equal("create \\a.txt", disk.Calls.Last());
+        Assert.Equal(0u, Vdfs.FlushFile(read));
+        Assert.Equal("hello", File.ReadAllText(Path.Combine(folder, "a.txt")));
+    }
+
+    [Fact]
+    public void AfterUnMountRequestsAreRefused()
+    {
+        disk.UnMount();
+        uint count;
+        Assert.Throws<DriveNotFoundException>(() => Vdfs.ReadFile(file, 0, new byte[5], false, out count));
+        List<Vdfs.Entry> entries;
+        Assert.Throws<DriveNotFoundException>(() => Vdfs.List("Q:", "\\", out entries));
+        disk.Mount("Q:");
+        Assert.Throws<DriveNotFoundException>(() => Vdfs.FlushFile(file));
     }
 }

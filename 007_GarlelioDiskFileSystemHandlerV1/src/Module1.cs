@@ -825,7 +825,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Output bytes are copied back into the same buffer that held the input, at offset 36, and
     /// their count goes to offset 28. That count is reset to 0 first, so a null output reports zero
-    /// bytes. The buffer must be large enough for what the handler returns.
+    /// bytes. No more than the output length at offset 24 is copied.
     /// </summary>
     internal static int pDeviceIoControlDirectBuffer(_TVDFS_IOCTLDB* io)
     {
@@ -839,7 +839,7 @@ internal unsafe partial class Module1
         *(int*)At(io, 28) = 0;
         if (buffer != null)
         {
-            *(int*)At(io, 28) = buffer.Length;
+            *(int*)At(io, 28) = Math.Min(buffer.Length, *(int*)At(io, 24));
             arraytobuffer(buffer, *Slot(io, 36), (uint)*(int*)At(io, 28));
         }
         buffer = null;

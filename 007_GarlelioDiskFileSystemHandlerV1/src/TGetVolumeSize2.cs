@@ -73,14 +73,13 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		}
 
 		/// <summary>
-		/// Stored as 64 bits but read back as 32. The getter drops the upper half, so 0x100000005
-		/// reads as 5.
+		/// Stored and read back as 64 bits, as pQueryFullSizeInformation writes it.
 		/// </summary>
-		public uint FileFullSize
+		public ulong FileFullSize
 		{
 			get
 			{
-				uint varresult = (uint)this._in_FileFsFullSizeInformation;
+				ulong varresult = this._in_FileFsFullSizeInformation;
 				return varresult;
 			}
 			set

@@ -64,7 +64,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             nFileSizeLow = 0;
             cFileName = _cFileName;
             // This constructor copies the long name into the short-name field as well, so both
-            // slots hold the same text.
+            // slots hold the same text when it fits the short-name slot.
             cAlternateFileName = _cFileName;
         }//TFind2
 
@@ -193,10 +193,11 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
                 Module1.wcscpy(@out->cFileName, rStrW);
                 Module1.freecsw(rStrW);
             }//if
-            if (cAlternateFileName != string.Empty && cAlternateFileName != null)
+            // A short name that does not fit its 14-character array with the terminator is skipped
+            // as well.
+            if (cAlternateFileName != string.Empty && cAlternateFileName != null && cAlternateFileName.Length < 14)
             {
-                // The same copy-then-free order applies; a short name longer than its small fixed
-                // array would overrun it.
+                // The same copy-then-free order applies.
                 char* rStrW = Module1.wcs(cAlternateFileName);
                 Module1.wcscpy(@out->cAlternateFileName, rStrW);
                 Module1.freecsw(rStrW);
