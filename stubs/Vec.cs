@@ -1,8 +1,9 @@
 // Stand-in for the VEC console runtime and its renderer (parts 002/008): a plain console that
 // lets the library's own code run. Each registered window holds pages of character cells with a
 // cursor and colours; on WM_PAINT the active page is drawn into the window's control with
-// System.Drawing; typed characters queue for the key reads; mouse messages and the loss of focus
-// go to the VEC_Control installed by message 1064. Licence calls go to Mxas.
+// System.Drawing; typed characters queue for the key reads; mouse messages, the wheel (flag 8),
+// a new window size and the loss of focus go to the VEC_Control installed by message 1064.
+// Licence calls go to Mxas.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -36,6 +37,7 @@ internal unsafe partial class Module1
         internal byte active;
         internal uint flags;
         internal VEC_Control input;
+        internal Size size;
         internal bool halt;
         internal IntPtr savedproc;
         internal Queue<byte> keys = new Queue<byte>();
@@ -87,7 +89,7 @@ internal unsafe partial class Module1
         }
         if (!consoles.ContainsKey((IntPtr)hwnd))
         {
-            consoles[(IntPtr)hwnd] = new VecConsole();
+            consoles[(IntPtr)hwnd] = new VecConsole { size = Window(hwnd).ClientSize };
         }
         consoles[(IntPtr)hwnd].refs++;
         return true;
@@ -387,6 +389,21 @@ internal unsafe partial class Module1
             case 8: // WM_KILLFOCUS
                 c.input?.Trigger_Input1(c.active, VEC_Msg_Input.KILLFOCUS, Point.Empty, Point.Empty);
                 return IntPtr.Zero;
+            case 5: // WM_SIZE: the page keeps its cells, stretched over the new size
+            case 0x47: // WM_WINDOWPOSCHANGED: Mono sends it in place of WM_SIZE (and on moves)
+                Size now = Control.FromHandle((IntPtr)hwnd).ClientSize;
+                if (p != null && now != c.size)
+                {
+                    c.size = now;
+                    c.input?.Trigger_OnReSize(c.active, new Point(p.cols, p.rows));
+                }
+                return IntPtr.Zero;
+            case 0x20A: // WM_MOUSEWHEEL, when flag 8 (InputMouseWheel) is on
+                if ((c.flags & 8u) != 0)
+                {
+                    c.input?.Trigger_InputWheelMouse(c.active, (uint)wParam.ToInt64());
+                }
+                return IntPtr.Zero;
             case 1047: // size of a page
                 return Page(hwnd, (byte)page) is VecPage sp ? (IntPtr)(sp.cols | sp.rows << 16) : IntPtr.Zero;
             case 1069: // cursor of a page
@@ -417,7 +434,9 @@ internal unsafe partial class Module1
     }
 
     // Under Mono, XplatUI's paint start and end play the part of BeginPaint and EndPaint: they
-    // give the window's paint surface and mark the window as painted.
+    // give the window's paint surface and mark the window as painted. Mono hands a message to the
+    // control's own procedure before the one RefCtrl put in place, so the control may have marked
+    // itself painted already: the page is drawn over the whole surface, whatever is left to paint.
     private static readonly Type xplatui = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
 
     private static void Paint(HWND__* hwnd, uint msg, IntPtr wParam, IntPtr lParam, VecPage p)
@@ -434,6 +453,7 @@ internal unsafe partial class Module1
         const System.Reflection.BindingFlags any = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
         object[] args = { Message.Create((IntPtr)hwnd, (int)msg, wParam, lParam), (IntPtr)hwnd, msg == 15 };
         PaintEventArgs e = (PaintEventArgs)xplatui.GetMethod("PaintEventStart", any).Invoke(null, args);
+        e.Graphics.ResetClip();
         Draw(ctl, p, e.Graphics);
         xplatui.GetMethod("PaintEventEnd", any).Invoke(null, new object[] { args[0], (IntPtr)hwnd, msg == 15, e });
     }

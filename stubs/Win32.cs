@@ -209,8 +209,9 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    // A replaced window procedure: every message of the window goes to proc; original hands one
-    // on to the control's own procedure.
+    // A replaced window procedure: every message of the window goes to proc, after the control's
+    // own procedure (Mono hands a message to each procedure of a window in turn); original hands
+    // one on to the default procedure. The replacement ends with the window.
     private sealed class WindowSubclass : System.Windows.Forms.NativeWindow
     {
         internal delegWndprocConsole proc;
@@ -226,6 +227,12 @@ internal unsafe partial class Module1
             System.Windows.Forms.Message m = System.Windows.Forms.Message.Create((IntPtr)hwnd, (int)msg, wParam, lParam);
             base.WndProc(ref m);
             return m.Result;
+        }
+
+        internal void End(object sender, EventArgs e)
+        {
+            subclasses.Remove(Handle);
+            ReleaseHandle();
         }
     }
 
@@ -244,8 +251,8 @@ internal unsafe partial class Module1
         void* old = sub == null ? null : (void*)Marshal.GetFunctionPointerForDelegate(sub.proc);
         if (sub != null && (IntPtr)value == Marshal.GetFunctionPointerForDelegate(sub.original))
         {
-            subclasses.Remove((IntPtr)hwnd);
-            sub.ReleaseHandle();
+            Window(hwnd).HandleDestroyed -= sub.End;
+            sub.End(null, EventArgs.Empty);
             return old;
         }
         if (sub == null)
@@ -254,6 +261,7 @@ internal unsafe partial class Module1
             sub.original = sub.CallOriginal;
             sub.AssignHandle((IntPtr)hwnd);
             subclasses[(IntPtr)hwnd] = sub;
+            Window(hwnd).HandleDestroyed += sub.End;
             old = (void*)Marshal.GetFunctionPointerForDelegate(sub.original);
         }
         sub.proc = Marshal.GetDelegateForFunctionPointer<delegWndprocConsole>((IntPtr)value);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Garlelio;
@@ -64,6 +65,46 @@ public class VecTests
             }
         }
         return false;
+    }
+
+    // A console that records its resize and wheel triggers.
+    private class Recorder : VEC_Control
+    {
+        public List<string> seen = new List<string>();
+
+        public override bool Trigger_OnReSize(int page, Point pepos)
+        {
+            seen.Add("size " + page + " " + pepos.X + "," + pepos.Y);
+            return true;
+        }
+
+        public override bool Trigger_InputWheelMouse(int page, uint param)
+        {
+            seen.Add("wheel " + page + " " + (short)(param >> 16));
+            return true;
+        }
+    }
+
+    // A Form with an ordinary Panel that RefCtrl makes a console.
+    private static Recorder InPanel(Form form, Panel panel)
+    {
+        panel.Size = new Size(640, 400);
+        form.Controls.Add(panel);
+        form.Show();
+        Pump();
+        var c = new Recorder { License = Runtime().License };
+        c.SetCtrl(panel, 1);
+        Assert.True(c.RefCtrl());
+        c.InstallMouseInput(true);
+        return c;
+    }
+
+    // Hands a message to the window as the system would, through every procedure set on it.
+    private static void Post(Control c, int msg, int wParam)
+    {
+        Type xplatui = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+        Type m = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+        xplatui.GetMethod("SendMessage", BindingFlags.Static | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), m, typeof(IntPtr), typeof(IntPtr) }, null).Invoke(null, new object[] { c.Handle, Enum.ToObject(m, msg), (IntPtr)wParam, IntPtr.Zero });
     }
 
     private static VEC_Init Runtime()
@@ -212,6 +253,67 @@ public class VecTests
             c.Dispose();
             Assert.Equal(IntPtr.Zero, c.Handle);
             Assert.True(view.IsDisposed);
+        }
+    }
+
+    [Fact]
+    public void RefCtrlDrawsTheConsoleInAPanelUntilUnref()
+    {
+        using (var form = new Form { ClientSize = new Size(640, 400), StartPosition = FormStartPosition.Manual, Location = new Point(0, 0) })
+        {
+            var panel = new Panel();
+            Recorder c = InPanel(form, panel);
+            c.TextColor = 14;
+            c.Write("yellow text on the console");
+            Func<int> yellow = () =>
+            {
+                int n = 0;
+                using (Bitmap bmp = Screenshot(panel))
+                {
+                    for (int x = 0; x < 240; x++)
+                    {
+                        for (int y = 0; y < 16; y++)
+                        {
+                            Color k = bmp.GetPixel(x, y);
+                            n += k.R > 200 && k.G > 200 && k.B < 120 ? 1 : 0;
+                        }
+                    }
+                }
+                return n;
+            };
+            Assert.True(yellow() > 50);
+            Assert.True(c.UnrefCtrl());
+            Assert.Equal(0, yellow());
+        }
+    }
+
+    [Fact]
+    public void ResizingThePanelReachesOnReSize()
+    {
+        using (var form = new Form())
+        {
+            var panel = new Panel();
+            Recorder c = InPanel(form, panel);
+            panel.Location = new Point(5, 5);
+            Pump();
+            Assert.Empty(c.seen);
+            panel.Size = new Size(320, 200);
+            Pump();
+            Assert.Equal(new[] { "size 0 80,25" }, c.seen);
+        }
+    }
+
+    [Fact]
+    public void WheelReachesItsTriggerOnlyWhenInputMouseWheelIsOn()
+    {
+        using (var form = new Form())
+        {
+            var panel = new Panel();
+            Recorder c = InPanel(form, panel);
+            Post(panel, 0x20A, 120 << 16);
+            c.InputMouseWheel = true;
+            Post(panel, 0x20A, -120 << 16);
+            Assert.Equal(new[] { "wheel 0 -120" }, c.seen);
         }
     }
 }
