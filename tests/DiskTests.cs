@@ -339,6 +339,10 @@ public class DiskTests
             Assert.Equal(0u, Vdfs.ReadFile(file, 0, buffer, true, out count));
             Assert.Equal(0u, count);
             Assert.Equal("raw False", disk.Calls.Last());
+            var raw = new TReadRaw(null, null, 4, false, 0);
+            raw.SetData(buffer, 4);
+            raw.Dispose();
+            raw.Dispose();
             Vdfs.CloseFile(file);
             disk.UnMount();
         }

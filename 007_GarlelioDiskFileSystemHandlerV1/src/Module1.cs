@@ -50,6 +50,12 @@ internal unsafe partial class Module1
         TSTACK* head = (TSTACK*)*x;
         TSTACK* next = (TSTACK*)*Slot(head, NodeNext);
         void* data = *Slot(head, NodeData);
+        // The new head takes over the root's last slot and has no previous node.
+        if (next != null)
+        {
+            *Slot(next, NodeLast) = *Slot(head, NodeLast);
+            *Slot(next, NodePrev) = null;
+        }
         free(head);
         *x = next;
         return data;

@@ -37,6 +37,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             if (this._out_buffer != null)
             {
                 Module1.delete((void*)_out_buffer);
+                this._out_buffer = null;
             }
         }
 
