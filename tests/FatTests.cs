@@ -176,6 +176,9 @@ public class FatTests
             disk.Write(new byte[] { 1, 2, 3 }, 0, 3);
             Assert.Equal(5003, disk.Position);
             Assert.Equal(3, image.GetBuffer()[5002]);
+            Assert.Throws<NotSupportedException>(() => disk.SetLength(1024));
+            Assert.Equal(2880L * 512, disk.Length);
+            Assert.Equal(5003, disk.Position);
             disk.Close();
             Assert.False(disk.Valid);
         }

@@ -1206,7 +1206,7 @@ internal partial class Module1
                             // keeps its position relative to the new start.
                             pMem = (delegate*<void>*)((nint)other2.ToPointer() - (nint)lpMem + (nint)pMem);
                             lpMem = (delegate*<void>*)other2.ToPointer();
-                            *__pexit_list_size = *__pexit_list_size + 4u;
+                            *__pexit_list_size = *__pexit_list_size + 2u;
                         }
                     }
 

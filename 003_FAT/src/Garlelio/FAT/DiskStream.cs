@@ -176,8 +176,8 @@ namespace Garlelio.FAT
 		}
 		public override void SetLength(long NewLength)
 		{
-			// Only moves the position; the length itself is unchanged.
-			Position = NewLength;
+			// The volume keeps the size of its image, so another length is refused.
+			if (NewLength != Length) throw new NotSupportedException("DiskStream::SetLength");
 		}
 		unsafe public override void Close()
 		{

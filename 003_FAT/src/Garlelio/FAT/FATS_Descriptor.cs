@@ -456,10 +456,12 @@ public partial class FATS_Descriptor : IDisposable
 		if (fvi != null)
 		{
 			Module1.delete(fvi);
+			fvi = null;
 		}
 		if (lv4 != null)
 		{
 			Module1.delete(lv4);
+			lv4 = null;
 		}
 	}
 
