@@ -290,10 +290,13 @@ public class FtpServerTests : IDisposable
     public void StatusesReachTheClientAsWrittenAndANullOneIsDenied()
     {
         File.WriteAllText(Path.Combine(dir, "f"), "");
-        server.OnDelete = () => new Status(451, "Disk on fire");
+        var fire = new Status(451, "Disk on fire");
+        server.OnDelete = () => fire;
         var r = Refused("f", WebRequestMethods.Ftp.DeleteFile);
         Assert.Equal((FtpStatusCode)451, r.StatusCode);
         Assert.StartsWith("451 Disk on fire", r.StatusDescription);
+        fire.Dispose();
+        fire.Dispose();
         server.OnDelete = () => null;
         r = Refused("f", WebRequestMethods.Ftp.DeleteFile);
         Assert.StartsWith("550 Access Denied", r.StatusDescription);

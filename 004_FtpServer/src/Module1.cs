@@ -152,7 +152,10 @@ internal unsafe partial class Module1
                     }
                 }
             }
-            *cb = (uint)count;
+            if (cb != null)
+            {
+                *cb = (uint)count;
+            }
         }
         // A null status from the server is reported to the engine as errdenied. A non-null status
         // supplies its own return through Reserved.
@@ -189,7 +192,10 @@ internal unsafe partial class Module1
         data.Seek(0L, SeekOrigin.Begin);
         uint written = 0u;
         Status status = server.TriggerWriteFile(client, file, data, size, out written);
-        *cb = written;
+        if (cb != null)
+        {
+            *cb = written;
+        }
         // The stream is disposed only after the server call returns. The server must not keep a
         // reference to it.
         data.Dispose();

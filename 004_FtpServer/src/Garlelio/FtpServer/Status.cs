@@ -52,12 +52,13 @@ namespace Garlelio.FtpServer
     private unsafe void jv()
     {Module1.freecs(*(sbyte**)((byte*)errt + IntPtr.Size));
       Module1.delete((void*)errt);
+      errt = null;
     }
     public unsafe _ftp_error_return* Reserved() {return errt;}
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
     {
-      if (A_0)
+      if (A_0 && errt != null)
       {
         this.jv();
       }
