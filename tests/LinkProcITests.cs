@@ -49,7 +49,9 @@ public class LinkProcITests
     [Fact]
     public void InitStartsTheRuntimeOnceAndTheLicenceRefuses()
     {
-        new LinkProcI().Dispose(); // never started
+        var never = new LinkProcI(); // never started
+        never.Dispose();
+        never.Dispose();
         using (var lp = new LinkProcI())
         {
             Assert.True(lp.Init());

@@ -80,7 +80,7 @@ namespace Garlelio
 
     private void Release()
     {
-        if (already) {
+        if (hh.IsAllocated) {
          hh.Free();
         }
        Done();

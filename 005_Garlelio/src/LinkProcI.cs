@@ -40,10 +40,13 @@ namespace Garlelio
     /// </summary>
     unsafe void Free()
     {
+        // A second Dispose finds the block already released.
+        if (lic_lp == null) return;
         UnLoadLicense(true);
         Module1.delete<sbyte>(lic_lp->pCompanyName);
 		Module1.delete<sbyte>(lic_lp->pCustomerName);
 		Module1.delete(lic_lp);
+        lic_lp = null;
     }
 
 

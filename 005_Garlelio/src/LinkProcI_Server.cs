@@ -52,7 +52,7 @@ namespace Garlelio
         void Free()
         {
             Done();
-            if (already == true)
+            if (hh.IsAllocated)
             {
                 hh.Free();
             }
