@@ -282,6 +282,7 @@ public class VecTests
                 return n;
             };
             Assert.True(yellow() > 50);
+            Assert.True(c.RefCtrl());
             Assert.True(c.UnrefCtrl());
             Assert.Equal(0, yellow());
         }

@@ -701,8 +701,8 @@ namespace Garlelio
 			bool result;
 			// _lic must be set before this call, because its Handle is read unconditionally. The
 			// control and page count are stored only when VEC_InitCtrl returns non-null. If they
-			// are not stored, _ctr stays null and RefCtrl and RefCtrlForView report "Please use
-			// method SetCtrl".
+			// are not stored, false comes back, _ctr stays null and RefCtrl and RefCtrlForView
+			// report "Please use method SetCtrl".
 			void* licwindows = (void*)_lic.Handle;
 			sbyte* sb = Module1.VEC_InitCtrl(_hInst, licwindows, 0u);
 			if (sb != null)
@@ -710,7 +710,7 @@ namespace Garlelio
 				_nbpageforref = nbpage;
 				_ctr = c;
 			}
-			result = true;
+			result = sb != null;
 			return result;
 		}
 
@@ -778,11 +778,19 @@ namespace Garlelio
 				{
 					flag = true;
 				}
-				if (flag)
+				// The window procedure is swapped once until UnrefCtrl puts the saved one back.
+				if (flag && !_isref)
 				{
 					hConsole = hwnd;
 					res = Module1.di;
 					m = new delegWndprocConsole(Module1.WindowProcConsole1);
+					// The handle keeps the delegate, and so its native entry point, alive until it
+					// is replaced here or the console is destroyed.
+					if (hh.IsAllocated)
+					{
+						hh.Free();
+					}
+					hh = GCHandle.Alloc(m);
 					IntPtr t = Marshal.GetFunctionPointerForDelegate(m);
 					// Index -4 swaps the window procedure. The previous procedure is kept so that
 					// it can be handed to the console here and put back in UnrefCtrl.
