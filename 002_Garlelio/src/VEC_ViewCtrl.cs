@@ -161,15 +161,25 @@ namespace Garlelio
             Graphics g = e.Graphics;
             if (DesignMode == true)
             {
-                g.DrawRectangle(new Pen(Color.Blue, 2), new Rectangle(0, 0, this.Width, this.Height));
-                g.DrawString("View Virtual Console controle", new Font(FontFamily.GenericSansSerif, 9, FontStyle.Regular), new SolidBrush(Color.Red), new PointF(this.Width / 2 - 96, this.Height / 2), StringFormat.GenericDefault);
+                using (Pen pen = new Pen(Color.Blue, 2))
+                using (Font font = new Font(FontFamily.GenericSansSerif, 9, FontStyle.Regular))
+                using (SolidBrush brush = new SolidBrush(Color.Red))
+                {
+                    g.DrawRectangle(pen, new Rectangle(0, 0, this.Width, this.Height));
+                    g.DrawString("View Virtual Console controle", font, brush, new PointF(this.Width / 2 - 96, this.Height / 2), StringFormat.GenericDefault);
+                }
             }
             else
             {
                 if (_vc == null)
                 {
-                    g.DrawRectangle(new Pen(Color.Red, 2), new Rectangle(0, 0, this.Width, this.Height));
-                    g.DrawString("View Virtual Console controle not initialized", new Font(FontFamily.GenericSansSerif, 9, FontStyle.Regular), new SolidBrush(Color.Yellow), new PointF(this.Width / 2 - 96, this.Height / 2), StringFormat.GenericDefault);
+                    using (Pen pen = new Pen(Color.Red, 2))
+                    using (Font font = new Font(FontFamily.GenericSansSerif, 9, FontStyle.Regular))
+                    using (SolidBrush brush = new SolidBrush(Color.Yellow))
+                    {
+                        g.DrawRectangle(pen, new Rectangle(0, 0, this.Width, this.Height));
+                        g.DrawString("View Virtual Console controle not initialized", font, brush, new PointF(this.Width / 2 - 96, this.Height / 2), StringFormat.GenericDefault);
+                    }
                 }
             }
         }
