@@ -144,6 +144,8 @@ public class FatTests
         {
             Assert.True(fat.SetVolumeName("backup 1"));
             Assert.Throws<FATS_Exception>(() => fat.SetVolumeName("BAD*NAME"));
+            fat.Exception = false;
+            Assert.False(fat.SetVolumeName("BAD*NAME"));
         }
         using (var fat = Open(new MemoryStream(image.ToArray())))
         {

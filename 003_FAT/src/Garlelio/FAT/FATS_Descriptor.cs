@@ -172,7 +172,7 @@ public partial class FATS_Descriptor : IDisposable
 		{
 			result = true;
 		}
-		else
+		else if (_exception)
 		{
 			// The error report passes non-throwing getters so that a missing handle cannot throw
 			// here as well.
