@@ -12,7 +12,7 @@ using Xunit;
 public class DiskTests
 {
     // Serves files from memory; each open file's object is its MemoryStream.
-    private sealed class MemoryDisk : HD
+    internal sealed class MemoryDisk : HD
     {
         public readonly Dictionary<string, MemoryStream> Files = new Dictionary<string, MemoryStream>();
         public readonly List<string> Calls = new List<string>();
@@ -473,9 +473,12 @@ public class DiskRequestTests : IDisposable
             return Called("ioctl " + h.CtlCode.ToString("X") + " " + string.Join(",", h.InBytes));
         }
 
-        public override bool TriggerLock() => Called("lock") == 0;
+        // A lock is refused while one is held, an unlock while none is.
+        private bool locked;
 
-        public override bool TriggerUnLock() => Called("unlock") == 0;
+        public override bool TriggerLock() => Called("lock") == 0 && !locked && (locked = true);
+
+        public override bool TriggerUnLock() => Called("unlock") == 0 && locked && !(locked = false);
 
         public override uint TriggerException(TException1 h) => Called("exception " + h.Function + " " + h.Index + " " + h.Addr + " " + h.Code.ToString("X"));
 
@@ -550,8 +553,10 @@ public class DiskRequestTests : IDisposable
     {
         Assert.True(Vdfs.Lock(file, true));
         Assert.Equal("lock", disk.Calls.Last());
+        Assert.False(Vdfs.Lock(file, true));
         Assert.True(Vdfs.Lock(file, false));
         Assert.Equal("unlock", disk.Calls.Last());
+        Assert.False(Vdfs.Lock(file, false));
     }
 
     [Fact]
@@ -595,6 +600,15 @@ public class DiskRequestTests : IDisposable
         Assert.Equal(0u, Vdfs.List("Q:", "\\", out entries));
         Assert.Equal(new[] { "a.txt", name }, entries.Select(e => e.Name));
         Assert.Equal(new[] { "a.txt", "" }, entries.Select(e => e.ShortName));
+        // A name too long for the listing record is left out of it, not written past its end.
+        using (DiskTests.MemoryDisk memory = new DiskTests.MemoryDisk())
+        {
+            memory.Mount("L:");
+            memory.Files["\\" + new string('n', 300)] = new MemoryStream();
+            Assert.Equal(0u, Vdfs.List("L:", "\\", out entries));
+            Assert.Equal(new[] { "", "dir" }, entries.Select(e => e.Name));
+            memory.UnMount();
+        }
     }
 
     [Fact]

@@ -380,8 +380,8 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Reports success (1) even when no disk object is found. A nonzero byte at offset 4 means
-    /// lock, and zero means unlock.
+    /// Reports success (1) when no disk object is found, else the handler's answer. A nonzero
+    /// byte at offset 4 means lock, and zero means unlock.
     /// </summary>
     internal static byte pLock(_PROC_TLOCK* p)
     {
@@ -390,11 +390,11 @@ internal unsafe partial class Module1
         {
             if (*At(p, 4) != 0)
             {
-                disk.TriggerLock();
+                return (byte)(disk.TriggerLock() ? 1 : 0);
             }
             else
             {
-                disk.TriggerUnLock();
+                return (byte)(disk.TriggerUnLock() ? 1 : 0);
             }
         }
         return 1;

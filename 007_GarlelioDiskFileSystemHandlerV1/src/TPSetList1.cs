@@ -183,12 +183,11 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             // The whole record is zeroed first so that any field not written below, including any
             // name that is skipped, reads as zero. 592 bytes is the size of the wide record.
             Module1.memset(@out, 0, 592u);
-            // A null or empty name is skipped and keeps the zeroed buffer. The native copy is
-            // freed only after wcscpy, because the record keeps its own copy.
-            if (cFileName != string.Empty && cFileName != null)
+            // A null or empty name, or one that does not fit the 260-character cFileName array with
+            // its terminator, is skipped and keeps the zeroed buffer. The native copy is freed
+            // only after wcscpy, because the record keeps its own copy.
+            if (cFileName != string.Empty && cFileName != null && cFileName.Length < 260)
             {
-                // wcscpy does no length check, so a name must fit the fixed cFileName array
-                // including its terminator.
                 char* rStrW = Module1.wcs(cFileName);
                 Module1.wcscpy(@out->cFileName, rStrW);
                 Module1.freecsw(rStrW);
