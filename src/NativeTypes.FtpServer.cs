@@ -1,5 +1,5 @@
 // Native types of the FTP part (004), with only the fields used; the shared Windows ones are in
-// 003_FAT/src/NativeTypes.cs.
+// src/NativeTypes.FAT.cs.
 using System.Runtime.InteropServices;
 
 // What Server.Start hands the engine: a GCHandle to the server, the address and port to listen
