@@ -25,14 +25,14 @@ internal unsafe partial class Module1
         uint* p9,
         uint* p10);
 
-    internal static unsafe Server getproot(FTP_PARAM* param)
+    internal static unsafe Server GetFtpServer(FTP_PARAM* param)
     {
         // The first word of FTP_PARAM is a GCHandle to the Server. It must stay allocated for as
         // long as the engine can call back.
         return (Server)GetObjectfromvoidptr(*(void**)param);
     }
 
-    internal static unsafe object getpclient(FTP_PARAM* param)
+    internal static unsafe object GetFtpClient(FTP_PARAM* param)
     {
         object client = null;
         // The client pointer sits one pointer into FTP_PARAM, and the client's GCHandle sits one
@@ -87,8 +87,8 @@ internal unsafe partial class Module1
         uint* out_lowsize,
         uint* out_highsize)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         object file = GetObjectfromvoidptr(hFile);
         ulong size;
         server.TriggerGetFileSize(client, file, out size);
@@ -104,8 +104,8 @@ internal unsafe partial class Module1
         int* high,
         uint mode)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         object file = GetObjectfromvoidptr(hFile);
         // The low half goes through uint first so its sign does not spread into the upper 32 bits.
         // For example, *high = 1 and low = -1 give offset 0x1_FFFFFFFF.
@@ -121,8 +121,8 @@ internal unsafe partial class Module1
         uint* cb,
         void* ovr)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         object file = GetObjectfromvoidptr(hFile);
         Stream data = null;
         Status status = server.TriggerReadFile(client, file, out data, size);
@@ -174,8 +174,8 @@ internal unsafe partial class Module1
         uint* cb,
         void* ovr)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         object file = GetObjectfromvoidptr(hFile);
         MemoryStream data = new MemoryStream();
         int index = 0;
@@ -211,8 +211,8 @@ internal unsafe partial class Module1
         FTP_PARAM* param,
         void* hFile)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         object file = GetObjectfromvoidptr(hFile);
         // The server must see the file object before its handle is freed on the next line.
         // Swapping these two steps would hand the engine's close to a dead handle.
@@ -232,8 +232,8 @@ internal unsafe partial class Module1
         void* ovr,
         void** out_h)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         object file = null;
         string name = new string(filename);
         Status status = null;
@@ -262,8 +262,8 @@ internal unsafe partial class Module1
         char* filename,
         uint* out_attr)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         string name = new string(filename);
         *(int*)out_attr = (int)server.TriggerGetFileAttribute(client, name);
         return null;
@@ -273,8 +273,8 @@ internal unsafe partial class Module1
         FTP_PARAM* param,
         char* filename)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         string name = new string(filename);
         Status status = server.TriggerDeleteFile(client, name);
         if (status != null)
@@ -288,8 +288,8 @@ internal unsafe partial class Module1
         FTP_PARAM* param,
         char* filename)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         string name = new string(filename);
         Status status = server.TriggerDeleteDirectory(client, name);
         if (status != null)
@@ -304,8 +304,8 @@ internal unsafe partial class Module1
         char* filename,
         void* ovr)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         string name = new string(filename);
         Status status = server.TriggerCreateDirectory(client, name);
         if (status != null)
@@ -320,8 +320,8 @@ internal unsafe partial class Module1
         char* filename,
         _LARGE_INTEGER* lpFileSize)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         ulong size;
         string name = new string(filename);
         server.TriggerGetFileSize(client, name, out size);
@@ -335,8 +335,8 @@ internal unsafe partial class Module1
         char* filename,
         uint mode)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         string oldName = new string(renfrom);
         string newName = new string(filename);
         Status status = server.TriggerRenameFile(client, oldName, newName);
@@ -352,8 +352,8 @@ internal unsafe partial class Module1
         FTP_PARAM* param,
         sbyte* s)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         string text = new string(s);
         server.TriggerLog(client, text);
         return true;
@@ -364,8 +364,8 @@ internal unsafe partial class Module1
         FTP_PARAM* param,
         sbyte* UserName)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         string userName = new string(UserName);
         // Logout runs while the client handle is still live, so the server receives the client
         // object. Only after that is the handle freed.
@@ -398,8 +398,8 @@ internal unsafe partial class Module1
         char* filename,
         void** out_v)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         string name = new string(filename);
         TPGetList1[] list = null;
         Status status = server.TriggerGetList(client, name, out list);
@@ -423,8 +423,8 @@ internal unsafe partial class Module1
         sbyte* UserName,
         sbyte* Password)
     {
-        Server server = getproot(param);
-        object client = getpclient(param);
+        Server server = GetFtpServer(param);
+        object client = GetFtpClient(param);
         Status status = server.TriggerLogin(client, new string(UserName), new string(Password));
         if (status != null)
         {
@@ -439,7 +439,7 @@ internal unsafe partial class Module1
         sbyte* address)
     {
         // The server's object for this client is kept in TCLIENT until fDisconnect frees it.
-        Server server = getproot(param);
+        Server server = GetFtpServer(param);
         object client = server.TriggerConnect(new string(address));
         TCLIENT* tclient = *(TCLIENT**)((byte*)param + IntPtr.Size);
         *(void**)((byte*)tclient + IntPtr.Size) = Creervoidptrfromobject(client);
