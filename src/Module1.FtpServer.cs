@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 using Garlelio.FtpServer;
-using TPGetList1 = Garlelio.Disk.FileSystem.HandlerV1.TPSetList1;
+using Garlelio.Disk.FileSystem.HandlerV1;
 
 internal unsafe partial class Module1
 {
@@ -56,13 +56,13 @@ internal unsafe partial class Module1
         void* v,
         _WIN32_FIND_DATAW* ws)
     {
-        // The native block holds three words: word 0 is a GCHandle to the TPGetList1 array (one
+        // The native block holds three words: word 0 is a GCHandle to the TPSetList1 array (one
         // pointer wide), word 1 is the next index, and word 2 is the entry count (ints). Each call
         // fills one entry and moves the index on. It returns false once the index reaches the count.
         int* state = (int*)((byte*)v + IntPtr.Size) - 1;
         if (state[1] < state[2])
         {
-            ((TPGetList1[])GetObjectfromvoidptr(*(void**)v))[state[1]].completeinterne(ws);
+            ((TPSetList1[])GetObjectfromvoidptr(*(void**)v))[state[1]].completeinterne(ws);
             state[1] = state[1] + 1;
             return true;
         }
@@ -401,7 +401,7 @@ internal unsafe partial class Module1
         Server server = GetFtpServer(param);
         object client = GetFtpClient(param);
         string name = new string(filename);
-        TPGetList1[] list = null;
+        TPSetList1[] list = null;
         Status status = server.TriggerGetList(client, name, out list);
         // Builds the block that fFindNextFile walks and fFindClose frees: a GCHandle to the list,
         // then the next index and the entry count.

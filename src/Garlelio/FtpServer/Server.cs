@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using TPGetList1 = Garlelio.Disk.FileSystem.HandlerV1.TPSetList1;
+using Garlelio.Disk.FileSystem.HandlerV1;
 
 namespace Garlelio.FtpServer
 {
@@ -192,7 +192,7 @@ namespace Garlelio.FtpServer
         /// <summary>
         /// The entries of the directory path, for LIST and NLST.
         /// </summary>
-        public virtual Status TriggerGetList(object client, string path, out TPGetList1[] list)
+        public virtual Status TriggerGetList(object client, string path, out TPSetList1[] list)
         {
             list = null;
             return Status.NotImplemented;
