@@ -18,7 +18,7 @@ namespace Garlelio.FtpServer
         private string _address = "127.0.0.1";
         private int _port = 21;
         private string _welcome = "FTP server ready.";
-        private GCHandle hh;
+        private GCHandle _rootHandle;
         private unsafe void* hServer;
 
         public Server()
@@ -44,9 +44,9 @@ namespace Garlelio.FtpServer
                 return false;
             }
             // The engine calls back with this handle until Stop, which frees it.
-            hh = GCHandle.Alloc(this);
+            _rootHandle = GCHandle.Alloc(this);
             _FTP_HEADER header;
-            header.root = GCHandle.ToIntPtr(hh).ToPointer();
+            header.root = GCHandle.ToIntPtr(_rootHandle).ToPointer();
             header.address = Module1.cs(_address);
             header.port = _port;
             header.welcome = Module1.cs(_welcome);
@@ -56,7 +56,7 @@ namespace Garlelio.FtpServer
             if (hServer == null)
             {
                 _error = (int)Module1.GetLastError();
-                hh.Free();
+                _rootHandle.Free();
                 Module1.FTPS_UnLoad();
                 return false;
             }
@@ -73,11 +73,11 @@ namespace Garlelio.FtpServer
             {
                 return false;
             }
-            bool b = Module1.FTPS_Done(hServer);
+            bool done = Module1.FTPS_Done(hServer);
             hServer = null;
-            hh.Free();
+            _rootHandle.Free();
             Module1.FTPS_UnLoad();
-            return b;
+            return done;
         }
 
         public unsafe bool UnLoadLicense(bool exitappli)
