@@ -15,9 +15,9 @@ namespace Garlelio.FtpServer
     {
       this._code = code;
       this._error = text;
-      errt = (_ftp_error_return*)Module1.@new((uint)sizeof(_ftp_error_return));
-      errt->code = code;
-      errt->text = Module1.cs(text);
+      _reply = (_ftp_error_return*)Module1.@new((uint)sizeof(_ftp_error_return));
+      _reply->code = code;
+      _reply->text = Module1.cs(text);
     }
     
     public string Error
@@ -48,19 +48,19 @@ namespace Garlelio.FtpServer
     /// </summary>
     public static Status Default = new Status(0, null);
 
-    unsafe _ftp_error_return* errt;
-    private unsafe void jv()
-    {Module1.freecs(*(sbyte**)((byte*)errt + IntPtr.Size));
-      Module1.delete((void*)errt);
-      errt = null;
+    unsafe _ftp_error_return* _reply;
+    private unsafe void FreeReply()
+    {Module1.freecs(*(sbyte**)((byte*)_reply + IntPtr.Size));
+      Module1.delete((void*)_reply);
+      _reply = null;
     }
-    public unsafe _ftp_error_return* Reserved() {return errt;}
+    public unsafe _ftp_error_return* Reserved() {return _reply;}
 
-    protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      if (A_0 && errt != null)
+      if (disposing && _reply != null)
       {
-        this.jv();
+        this.FreeReply();
       }
     }
     
