@@ -50,8 +50,8 @@ namespace Garlelio.FtpServer
 
     unsafe _ftp_error_return* _reply;
     private unsafe void FreeReply()
-    {Module1.freecs(*(sbyte**)((byte*)_reply + IntPtr.Size));
-      Module1.delete((void*)_reply);
+    {Module1.freecs(_reply->text);
+      Module1.delete(_reply);
       _reply = null;
     }
     public unsafe _ftp_error_return* Reserved() {return _reply;}
