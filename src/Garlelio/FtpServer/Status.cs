@@ -39,10 +39,10 @@ namespace Garlelio.FtpServer
       }
     }
 
-    public static Status NotImplemented = new Status(0x1F6, "Function not implemented");
-    public static Status Denied = new Status(0x226, "Access Denied");
+    public static Status NotImplemented = new Status(502, "Function not implemented");
+    public static Status Denied = new Status(550, "Access Denied");
     public static Status SuccessCommand = new Status(200, "Command okay.");
-    public static Status SuccessTransfert = new Status(0xE2, "Transfer complete. Closing data connection.");
+    public static Status SuccessTransfert = new Status(226, "Transfer complete. Closing data connection.");
     /// <summary>
     /// Default has a null Error, so callers must allow for null.
     /// </summary>
