@@ -265,7 +265,7 @@ internal unsafe partial class Module1
         Server server = GetFtpServer(param);
         object client = GetFtpClient(param);
         string name = new string(filename);
-        *(int*)out_attr = (int)server.TriggerGetFileAttribute(client, name);
+        *out_attr = server.TriggerGetFileAttribute(client, name);
         return null;
     }
 
