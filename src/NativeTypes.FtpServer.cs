@@ -1,4 +1,4 @@
-// Native types of the FTP part (004), with only the fields used; the shared Windows ones are in
+// Native types of the FTP part, with only the fields used; the shared Windows ones are in
 // src/NativeTypes.FAT.cs.
 using System.Runtime.InteropServices;
 
