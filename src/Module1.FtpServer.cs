@@ -53,16 +53,16 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool fFindNextFile(
         FTP_PARAM* param,
-        void* v,
+        void* block,
         _WIN32_FIND_DATAW* ws)
     {
         // The native block holds three words: word 0 is a GCHandle to the TPSetList1 array (one
         // pointer wide), word 1 is the next index, and word 2 is the entry count (ints). Each call
         // fills one entry and moves the index on. It returns false once the index reaches the count.
-        int* state = (int*)((byte*)v + IntPtr.Size) - 1;
+        int* state = (int*)((byte*)block + IntPtr.Size) - 1;
         if (state[1] < state[2])
         {
-            ((TPSetList1[])GetObjectfromvoidptr(*(void**)v))[state[1]].completeinterne(ws);
+            ((TPSetList1[])GetObjectfromvoidptr(*(void**)block))[state[1]].completeinterne(ws);
             state[1] = state[1] + 1;
             return true;
         }
@@ -72,12 +72,12 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool fFindClose(
         FTP_PARAM* param,
-        void* v)
+        void* block)
     {
         // The GCHandle stored in the block's first word is freed first. The block itself came from
         // native memory, so it is released with the native delete, not by the GC.
-        Deletevoidptr(*(void**)v);
-        delete(v);
+        Deletevoidptr(*(void**)block);
+        delete(block);
         return true;
     }
 
@@ -396,7 +396,7 @@ internal unsafe partial class Module1
     internal static unsafe _ftp_error_return* fFindFirstFile(
         FTP_PARAM* param,
         char* filename,
-        void** out_v)
+        void** out_block)
     {
         Server server = GetFtpServer(param);
         object client = GetFtpClient(param);
@@ -405,12 +405,12 @@ internal unsafe partial class Module1
         Status status = server.TriggerGetList(client, name, out list);
         // Builds the block that fFindNextFile walks and fFindClose frees: a GCHandle to the list,
         // then the next index and the entry count.
-        void* v = @new((uint)IntPtr.Size + 8u);
-        *(void**)v = Creervoidptrfromobject(list);
-        int* state = (int*)((byte*)v + IntPtr.Size) - 1;
+        void* block = @new((uint)IntPtr.Size + 8u);
+        *(void**)block = Creervoidptrfromobject(list);
+        int* state = (int*)((byte*)block + IntPtr.Size) - 1;
         state[1] = 0;
         state[2] = list != null ? list.Length : 0;
-        *out_v = v;
+        *out_block = block;
         if (status != null)
         {
             return status.Reserved();
