@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using System.ComponentModel;
-using skin_solumaze = Module1;
 
 namespace Garlelio
 {
@@ -51,7 +50,7 @@ namespace Garlelio
         [return: MarshalAs(UnmanagedType.Bool)]
         public unsafe bool ShowLicense()
         {
-            return skin_solumaze.SoluMaze_ShowLicense((void*)_lic.Handle);
+            return Module1.SoluMaze_ShowLicense((void*)_lic.Handle);
         }
         public SoluMaze() 
         {
@@ -70,13 +69,13 @@ namespace Garlelio
         private void ou()
         {
             UnLoadLicense(true);
-            skin_solumaze.SoluMaze_Done();
+            Module1.SoluMaze_Done();
         }
         [return: MarshalAs(UnmanagedType.Bool)]
         public bool setnatif([MarshalAs(UnmanagedType.Bool)]bool b) {
             // sapi_natif is accessed through the type, so this switch applies to every instance,
             // not only this one.
-            skin_solumaze.sapi_natif = b; return b; 
+            Module1.sapi_natif = b; return b; 
         }
         [return: MarshalAs(UnmanagedType.Bool)]
         public bool SetVersion(uint  ver , [MarshalAs (UnmanagedType.Bool )]bool loaddefaultiffail)
@@ -98,7 +97,7 @@ namespace Garlelio
             // call, for example from Dispose after an explicit unload, skips the native unload and
             // returns false.
             if ((h!=null)&&(h!=((void *)-1))) {
-                retourne = skin_solumaze.SoluMaze_UnLoadLicense(h, exitappli);
+                retourne = Module1.SoluMaze_UnLoadLicense(h, exitappli);
                 // nullifier le handle ici
                 _lic.Handle = System.IntPtr.Zero;
             }
@@ -165,14 +164,14 @@ namespace Garlelio
         public bool LicenseRequired
         {
             get {
-                return skin_solumaze.SoluMaze_License_Required();
+                return Module1.SoluMaze_License_Required();
             }
         }
         [return: MarshalAs (UnmanagedType.Bool )]
         public bool SupportKeepMap
         {
             get {
-                return skin_solumaze.SoluMaze_KM_Builted();
+                return Module1.SoluMaze_KM_Builted();
             }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
@@ -180,7 +179,7 @@ namespace Garlelio
         {
             get
             {
-                return skin_solumaze.SoluMaze_RC_Builted();
+                return Module1.SoluMaze_RC_Builted();
             }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
@@ -188,7 +187,7 @@ namespace Garlelio
         {
             get
             {
-                return skin_solumaze.SoluMaze_FindCells_Builted();
+                return Module1.SoluMaze_FindCells_Builted();
             }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
@@ -288,18 +287,18 @@ namespace Garlelio
             {
                 // Built from the last stored SoluMaze error code on each read; the native string
                 // is copied up to its terminating null character.
-                return new string(skin_solumaze.SoluMaze_ErrorDenied2Pchar(_sl_error));
+                return new string(Module1.SoluMaze_ErrorDenied2Pchar(_sl_error));
             }
         }
 
         public uint ClassVersion()
         {
-            return skin_solumaze.classversion;
+            return Module1.classversion;
         }
         // voici la version
         public uint Version()
         {
-            return skin_solumaze.SoluMaze_Ver();
+            return Module1.SoluMaze_Ver();
         }
 
         // function SoluMaze resoud
@@ -321,9 +320,9 @@ namespace Garlelio
 
             // Both the native library and this instance must be initialized. Otherwise the result
             // is false, or an exception is thrown if Exception is on.
-            if ((skin_solumaze.SoluMaze_Inited() == true) && ( _inited == true))
+            if ((Module1.SoluMaze_Inited() == true) && ( _inited == true))
             {
-                retourne = skin_solumaze.SoluMaze_Is_FindCell();
+                retourne = Module1.SoluMaze_Is_FindCell();
             }
             else
             { if ((_exception == true)) { throw new SoluMaze_Exception("Not initialized"); } }
@@ -336,7 +335,7 @@ namespace Garlelio
             List<System.Drawing.Point> retourne = null;
 
             // execution
-            if ((skin_solumaze.SoluMaze_Inited() == true) && (_inited == true))
+            if ((Module1.SoluMaze_Inited() == true) && (_inited == true))
             {
                 // WorkFamily forces only 0x61 (0x40 | 0x20 | 0x01). Unlike Solver, it does not add
                 // 0x08.
@@ -361,7 +360,7 @@ namespace Garlelio
 
         public unsafe String ErrorSoluMaze2String(int error)
         {
-            return new string(skin_solumaze.SoluMaze_ErrorDenied2Pchar(error));
+            return new string(Module1.SoluMaze_ErrorDenied2Pchar(error));
         }
 
         public void MiscException(String s, int errwin, int codeerrorlicence, int codeerrorinvalidparameter)
@@ -454,10 +453,10 @@ namespace Garlelio
 
             // The version asked for with SetVersion is loaded, falling back as set there, so
             // SetVersion must come before Init.
-            bool b = skin_solumaze.SoluMaze_Init(_forceversion, _loaddefaultiffail);
+            bool b = Module1.SoluMaze_Init(_forceversion, _loaddefaultiffail);
             if (b == false)
             {
-                _error = (int)skin_solumaze.SoluMaze_GetWin32Error();
+                _error = (int)Module1.SoluMaze_GetWin32Error();
                 MiscException("SoluMaze_Init", _error, 0);
             }
             _inited = b;
@@ -468,9 +467,9 @@ namespace Garlelio
         public unsafe SoluMaze_Map KM_Create()
         {
             SoluMaze_Map retourne = null;
-            if ((skin_solumaze.SoluMaze_Inited() == true) && (_inited == true))
+            if ((Module1.SoluMaze_Inited() == true) && (_inited == true))
             {
-                void* h = skin_solumaze.SoluMaze_KM_Create(_width, _height);
+                void* h = Module1.SoluMaze_KM_Create(_width, _height);
                 echec(h != null, "SoluMaze_KM_Create");
                 if (h != null) { retourne = new SoluMaze_Map(this, (IntPtr)h); }
             }
@@ -484,12 +483,12 @@ namespace Garlelio
         unsafe bool _Solver(uint flags, SoluMaze_Resource resource, SoluMaze_Map map)
         {
             bool retourne = false;
-            if ((skin_solumaze.SoluMaze_Inited() == true) && (_inited == true))
+            if ((Module1.SoluMaze_Inited() == true) && (_inited == true))
             {
                 GCHandle h = GCHandle.Alloc(this);
                 try
                 {
-                    retourne = skin_solumaze.SoluMaze_Solver((void*)GCHandle.ToIntPtr(h), flags, _width, _height,
+                    retourne = Module1.SoluMaze_Solver((void*)GCHandle.ToIntPtr(h), flags, _width, _height,
                         _start.X, _start.Y, _end.X, _end.Y, hrc(resource), hkm(map));
                 }
                 finally { h.Free(); }
@@ -509,7 +508,7 @@ namespace Garlelio
             GCHandle h = GCHandle.Alloc(this);
             try
             {
-                pts = skin_solumaze.SoluMaze_WorkFamily((void*)GCHandle.ToIntPtr(h), (uint)flags, nocells, _width, _height,
+                pts = Module1.SoluMaze_WorkFamily((void*)GCHandle.ToIntPtr(h), (uint)flags, nocells, _width, _height,
                     hrc(resource), hkm(map), &count);
             }
             finally { h.Free(); }
@@ -518,7 +517,7 @@ namespace Garlelio
             {
                 retourne = new List<System.Drawing.Point>(count);
                 for (int i = 0; i < count; i++) { retourne.Add(new System.Drawing.Point(pts[i].X, pts[i].Y)); }
-                skin_solumaze.delete(pts);
+                Module1.delete(pts);
             }
             return retourne;
         }
@@ -533,21 +532,21 @@ namespace Garlelio
             SoluMaze_Resource resource, SoluMaze_Map map)
         {
             bool retourne = false;
-            if ((skin_solumaze.SoluMaze_Inited() == true) && (_inited == true))
+            if ((Module1.SoluMaze_Inited() == true) && (_inited == true))
             {
                 SOLUMAZE_VEC* pe = tovec(emitter), pr = tovec(receiver);
                 _vecparam = param; _vecemitter = emitter; _vecreceiver = receiver;
                 GCHandle h = GCHandle.Alloc(this);
                 try
                 {
-                    retourne = skin_solumaze.SoluMaze_Vec((void*)GCHandle.ToIntPtr(h), _flags, _width, _height,
+                    retourne = Module1.SoluMaze_Vec((void*)GCHandle.ToIntPtr(h), _flags, _width, _height,
                         pe, emitter.Count, pr, receiver.Count, hrc(resource), hkm(map));
                 }
                 finally { h.Free(); _vecparam = null; _vecemitter = _vecreceiver = null; }
                 for (int i = 0; i < emitter.Count; i++) { emitter[i].FamilySource = pe[i].Family; }
                 for (int i = 0; i < receiver.Count; i++) { receiver[i].FamilySource = pr[i].Family; }
-                skin_solumaze.delete(pe);
-                skin_solumaze.delete(pr);
+                Module1.delete(pe);
+                Module1.delete(pr);
                 echec(retourne, "SoluMaze_Vec");
             }
             else { errnotinitialized(); }
@@ -560,7 +559,7 @@ namespace Garlelio
         }
         static unsafe SOLUMAZE_VEC* tovec(List<SoluMaze_Vec> l)
         {
-            SOLUMAZE_VEC* v = (SOLUMAZE_VEC*)skin_solumaze.@new((uint)(l.Count * sizeof(SOLUMAZE_VEC)));
+            SOLUMAZE_VEC* v = (SOLUMAZE_VEC*)Module1.@new((uint)(l.Count * sizeof(SOLUMAZE_VEC)));
             for (int i = 0; i < l.Count; i++) { v[i].X = l[i].X; v[i].Y = l[i].Y; v[i].Family = 0; }
             return v;
         }
@@ -572,8 +571,8 @@ namespace Garlelio
         {
             if (ok == false)
             {
-                _error = (int)skin_solumaze.SoluMaze_GetWin32Error();
-                _sl_error = skin_solumaze.SoluMaze_GetError();
+                _error = (int)Module1.SoluMaze_GetWin32Error();
+                _sl_error = Module1.SoluMaze_GetError();
                 MiscException(s, _error, _sl_error);
             }
         }
@@ -627,7 +626,7 @@ namespace Garlelio
                 UnLoadLicense(true);
                 // The license is unloaded before the native library is shut down, in the same
                 // order as ou().
-                skin_solumaze.SoluMaze_Done();
+                Module1.SoluMaze_Done();
             }
         }
         public void Dispose()
