@@ -35,16 +35,16 @@ namespace Garlelio
             }
         }
 
-        private Int32 _infamilly;
+        private Int32 _FamilySource;
         public Int32 FamilySource
         {
             get
             {
-                return _infamilly;
+                return _FamilySource;
             }
             set
             {
-                _infamilly = value;
+                _FamilySource = value;
             }
         }
 
