@@ -105,9 +105,9 @@ namespace Garlelio
                         if ( false == r )
                         {
                             // Read straight after the failed call, and only on failure.
-                            Int32 jwin32 = ( Int32 )Module1.SoluMaze_GetWin32Error( );
+                            Int32 win32 = ( Int32 )Module1.SoluMaze_GetWin32Error( );
 
-                            s.MiscException( "SoluMaze_KM_Set1", jwin32, 0 );
+                            s.MiscException( "SoluMaze_KM_Set1", win32, 0 );
                         }
                     }
                     else
