@@ -66,7 +66,7 @@ namespace Garlelio
             _exception = true;
             autoris = null;
         }
-        private void ou()
+        private void Release()
         {
             UnLoadLicense(true);
             Module1.SoluMaze_Done();
@@ -625,7 +625,7 @@ namespace Garlelio
                 // suppression du membre
                 UnLoadLicense(true);
                 // The license is unloaded before the native library is shut down, in the same
-                // order as ou().
+                // order as Release().
                 Module1.SoluMaze_Done();
             }
         }
