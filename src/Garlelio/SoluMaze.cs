@@ -383,11 +383,11 @@ namespace Garlelio
                 else
                 {
                     // Win32Exception resolves errwin to the system's message text for that code.
-                    String strin=  new Win32Exception(errwin).Message;
+                    String msgsys=  new Win32Exception(errwin).Message;
                     throw new SoluMaze_Exception(
                         "Failure SoluMaze function " + "'" + s +
                         "' with error code '" + errwin + "' -> " +
-                        "(" + strin + ")"
+                        "(" + msgsys + ")"
                     );
                 }
 
