@@ -310,7 +310,7 @@ namespace Garlelio
             const uint default_msk = 0x00000069;
     
             return _Solver(
-                (uint)(_flags | default_msk),
+                _flags | default_msk,
                 resource, map);
         }
         [return: MarshalAs (UnmanagedType.Bool )]
