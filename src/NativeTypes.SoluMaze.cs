@@ -1,4 +1,4 @@
-// Native types of the SoluMaze part (006) that the code names, with only the fields it uses.
+// Native types of the SoluMaze part that the code names, with only the fields it uses.
 using System.Runtime.InteropServices;
 
 /// <summary>

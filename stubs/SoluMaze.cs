@@ -1,4 +1,4 @@
-// Stand-in for the SoluMaze path engine (part 006). It does the engine's work for real on the
+// Stand-in for the SoluMaze path engine. It does the engine's work for real on the
 // caller's grid: the Width x Height cells are read first, from the keep map when one is given
 // (open when slmaze), else through the SoluMaze's triggers (Trigger_GetCells with the FindCell
 // flag 0x80000, Trigger_IsAccessible without); moves go in four directions, eight with the
