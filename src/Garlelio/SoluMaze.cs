@@ -14,8 +14,8 @@ namespace Garlelio
         bool _exception, _inited, _enablesvs;
         int _zoomx, _zoomy;
         uint _flags;
-        System.Drawing.Point _start;
-        System.Drawing.Point _end;
+        Point _start;
+        Point _end;
         SoluMaze_LicenseInfo autoris = null;
         private uint _forceversion = 0;
         private bool _loaddefaultiffail = false;
@@ -128,12 +128,12 @@ namespace Garlelio
             get { return _lic; }
             set { _lic = value; }
         }
-        public System.Drawing.Point Start
+        public Point Start
         {
             get { return _start; }
             set { _start = value; }
         }
-        public System.Drawing.Point End
+        public Point End
         {
             get { return _end; }
             set { _end = value; }
@@ -328,11 +328,11 @@ namespace Garlelio
             { if ((_exception == true)) { throw new SoluMaze_Exception("Not initialized"); } }
             return retourne;
         }
-        public List<System.Drawing.Point> WorkFamily(
+        public List<Point> WorkFamily(
             SoluMaze_Resource resource, SoluMaze_Map map )
         {
             // Stays null when not initialized and exceptions are off.
-            List<System.Drawing.Point> retourne = null;
+            List<Point> retourne = null;
 
             // execution
             if ((Module1.SoluMaze_Inited() == true) && (_inited == true))
@@ -499,10 +499,10 @@ namespace Garlelio
         }
 
         // nocells: the engine returns one point per family without numbering the cells.
-        unsafe List<System.Drawing.Point> _WorkFamily(int flags, [MarshalAs(UnmanagedType.Bool)] bool nocells,
+        unsafe List<Point> _WorkFamily(int flags, [MarshalAs(UnmanagedType.Bool)] bool nocells,
             SoluMaze_Resource resource, SoluMaze_Map map)
         {
-            List<System.Drawing.Point> retourne = null;
+            List<Point> retourne = null;
             int count = 0;
             SOLUMAZE_VEC* pts;
             GCHandle h = GCHandle.Alloc(this);
@@ -515,8 +515,8 @@ namespace Garlelio
             echec(pts != null, "SoluMaze_WorkFamily");
             if (pts != null)
             {
-                retourne = new List<System.Drawing.Point>(count);
-                for (int i = 0; i < count; i++) { retourne.Add(new System.Drawing.Point(pts[i].X, pts[i].Y)); }
+                retourne = new List<Point>(count);
+                for (int i = 0; i < count; i++) { retourne.Add(new Point(pts[i].X, pts[i].Y)); }
                 Module1.delete(pts);
             }
             return retourne;
@@ -592,7 +592,7 @@ namespace Garlelio
             // By default every cell is reported accessible; override to add walls.
             return true;
         }
-        public virtual SoluMaze_Cells1 Trigger_GetCells(System.Drawing.Point pnt)
+        public virtual SoluMaze_Cells1 Trigger_GetCells(Point pnt)
         {
             return SoluMaze_Cells1.slmaze;
         }
