@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System;
 using System.Drawing;
 using static Module1;
-using Constants = Module1;
 namespace Garlelio
 {
     public partial class PToP : IDisposable
@@ -92,7 +91,7 @@ namespace Garlelio
         public bool setnatif(bool b)
         {
             // Writes a static setting, so it affects every PToP instance, not only this one.
-            Constants.sapi_natif = b;
+            Module1.sapi_natif = b;
             return b;
         }
 
@@ -103,7 +102,7 @@ namespace Garlelio
 
         public PToP(bool natif)
         {
-            Constants.sapi_natif = natif;
+            Module1.sapi_natif = natif;
             i();
         }
 
