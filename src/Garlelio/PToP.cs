@@ -19,18 +19,18 @@ namespace Garlelio
 
         private PToP_LicenseInfo autoris;
 
-        private uint setc(uint vv, uint mask, bool fix)
+        private uint SetBits(uint value, uint mask, bool fix)
         {
-            vv = vv & (~mask);
+            value = value & (~mask);
             if (fix)
             {
-                vv |= mask;
+                value |= mask;
             }
 
-            return vv;
+            return value;
         }
 
-        private void setcf(uint mask, bool fix)
+        private void SetFlags(uint mask, bool fix)
         {
             // Clears the mask bits and then sets them all or none, leaving every other bit of
             // _flags unchanged.
@@ -43,13 +43,13 @@ namespace Garlelio
             _flags = v;
         }
 
-        private bool isc(uint vv, uint mask)
+        private bool HasBits(uint value, uint mask)
         {
             // True only when every bit of the mask is set, not just any one of them.
-            return (vv & mask) == mask;
+            return (value & mask) == mask;
         }
 
-        private bool iscf(uint mask)
+        private bool HasFlags(uint mask)
         {
             return (_flags & mask) == mask;
         }
@@ -70,7 +70,7 @@ namespace Garlelio
 
         private bool _loaddefaultiffail;
 
-        private void i()
+        private void SetDefaults()
         {
             _hBmp = IntPtr.Zero;
             _hIco = IntPtr.Zero;
@@ -97,16 +97,16 @@ namespace Garlelio
 
         public PToP()
         {
-            i();
+            SetDefaults();
         }
 
         public PToP(bool natif)
         {
             Module1.sapi_natif = natif;
-            i();
+            SetDefaults();
         }
 
-        private void ho()
+        private void Shutdown()
         {
             UnLoadLicense(true);
             PToP_Done();
@@ -147,9 +147,9 @@ namespace Garlelio
             // freed right after the call.
             var ptrstr = Marshal.StringToHGlobalAnsi(_filename);
             // WinExec returns a value above 31 on success. 5 is SW_SHOW.
-            bool Func = WinExec(ptrstr, 5u) > 31;
+            bool launched = WinExec(ptrstr, 5u) > 31;
             Marshal.FreeHGlobal(ptrstr);
-            return Func;
+            return launched;
         }
 
         public bool Init()
@@ -166,8 +166,8 @@ namespace Garlelio
 
             // Version forcing and fallback come from SetVersion, so SetVersion must be called
             // before Init to take effect.
-            bool b = PToP_Init(false, false, _forceversion, _loaddefaultiffail);
-            if (b)
+            bool started = PToP_Init(false, false, _forceversion, _loaddefaultiffail);
+            if (started)
             {
                 // The runtime may start yet be too old for this class: any version below 8 is
                 // rejected and _inited stays false, so Init can be retried.
@@ -185,26 +185,26 @@ namespace Garlelio
             {
                 // Only read when PToP_Init fails; the Windows error is kept for GetWindowsError
                 // even when no exception is thrown.
-                uint x = GetLastError();
-                _error = (int)x;
+                uint lastError = GetLastError();
+                _error = (int)lastError;
                 if (_exception)
                 {
                     // Error 2 is the Windows "file not found" code, so it is reported as the
                     // runtime not being installed.
-                    if (x == 2u)
+                    if (lastError == 2u)
                     {
                         throw new PToP_Exception("API Runtime/PToP not installed");
                     }
                     else
                     {
-                        throw new PToP_Exception("API Runtime/PToP initialization failure with error code:" + ((int)x).ToString());
+                        throw new PToP_Exception("API Runtime/PToP initialization failure with error code:" + ((int)lastError).ToString());
                     }
                 }
             }
 
             // Set last so that a failed or rejected start leaves the object uninitialised.
-            _inited = b;
-            return b;
+            _inited = started;
+            return started;
         }
 
         public uint Version()
