@@ -409,10 +409,10 @@ namespace Garlelio
 
             set
             {
-                uint v = _flags & (~4u);
+                uint v = _flags & (~PTOP_FLAG.cp);
                 if (value)
                 {
-                    v |= 4u;
+                    v |= PTOP_FLAG.cp;
                 }
 
                 _flags = v;
