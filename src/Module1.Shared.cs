@@ -24,42 +24,42 @@ internal partial class Module1
     /// Clears the mask bits, then sets them all again when fix is true. ApplyMask(0b1010, 0b0011,
     /// true) gives 0b1011, and with false it gives 0b1000.
     /// </summary>
-    internal static uint ApplyMask(uint vv, uint mask, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool fix)
+    internal static uint ApplyMask(uint value, uint mask, [MarshalAs(UnmanagedType.U1)] bool fix)
     {
-        vv = vv & ~mask;
+        value = value & ~mask;
         if (fix)
         {
-            vv = vv | mask;
+            value = value | mask;
         }
-        return vv;
+        return value;
     }
 
     /// <summary>
     /// True only when every bit of mask is set. A zero mask always gives true.
     /// </summary>
-    [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static bool HasMask(uint vv, uint mask)
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool HasMask(uint value, uint mask)
     {
-        return ((vv & mask) == mask) ? true : false;
+        return (value & mask) == mask;
     }
 
     /// <summary>
     /// Frees a string from the global heap. Null is ignored, so a pointer that was never allocated
     /// can be passed.
     /// </summary>
-    internal static unsafe void freecsw(char* str2)
+    internal static unsafe void freecsw(char* str)
     {
-        if (str2 != null)
+        if (str != null)
         {
-            System.Runtime.InteropServices.Marshal.FreeHGlobal((System.IntPtr)(void*)str2);
+            Marshal.FreeHGlobal((IntPtr)str);
         }
     }
 
-    internal static unsafe void freecs(sbyte* str2)
+    internal static unsafe void freecs(sbyte* str)
     {
-        if (str2 != null)
+        if (str != null)
         {
-            System.Runtime.InteropServices.Marshal.FreeHGlobal((System.IntPtr)(void*)str2);
+            Marshal.FreeHGlobal((IntPtr)str);
         }
     }
 
@@ -67,14 +67,14 @@ internal partial class Module1
     /// The string is allocated with HGlobal, so the caller must release it with freecs. Likewise,
     /// wcs results must be released with freecsw.
     /// </summary>
-    internal static unsafe sbyte* cs(string uu)
+    internal static unsafe sbyte* cs(string text)
     {
-        return (sbyte*)Marshal.StringToHGlobalAnsi(uu).ToPointer();
+        return (sbyte*)Marshal.StringToHGlobalAnsi(text).ToPointer();
     }
 
-    internal static unsafe char* wcs(string uu)
+    internal static unsafe char* wcs(string text)
     {
-        return (char*)Marshal.StringToHGlobalUni(uu).ToPointer();
+        return (char*)Marshal.StringToHGlobalUni(text).ToPointer();
     }
 
     /// <summary>
