@@ -1,4 +1,4 @@
-// Stand-in for the PToP native runtime (part 001): start, version, stop and the licence calls,
+// Stand-in for the PToP native runtime: start, version, stop and the licence calls,
 // which go to the licence stand-in in Mxas.cs.
 using System;
 

@@ -13,14 +13,14 @@ namespace d
         [System.Security.SecuritySafeCritical]
         internal void AddHandler(EventHandler handler)
         {
-            bool flag = false;
+            bool lockTaken = false;
             System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
                 System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
-                // The flag reports whether the lock was really taken, so the finally block
+                // lockTaken reports whether the lock was really taken, so the finally block
                 // releases it only in that case.
-                System.Threading.Monitor.Enter(@lock, ref flag);
+                System.Threading.Monitor.Enter(@lock, ref lockTaken);
                 // Prepared ahead of time so the handler can run inside the constrained region at
                 // unload without needing JIT then.
                 System.Runtime.CompilerServices.RuntimeHelpers.PrepareDelegate(handler);
@@ -28,7 +28,7 @@ namespace d
             }
             finally
             {
-                if (flag)
+                if (lockTaken)
                 {
                     System.Threading.Monitor.Exit(@lock);
                 }
