@@ -153,7 +153,7 @@ namespace Garlelio
             {
                 return ChannelFailure("Open", channel);
             }
-            server.seth(h);
+            server.SetHandle(h);
             return true;
         }
 
@@ -169,7 +169,7 @@ namespace Garlelio
             {
                 return ChannelFailure("Connection", channel);
             }
-            client.seth(h, _exception);
+            client.SetHandle(h, _exception);
             return true;
         }
 

@@ -11,13 +11,13 @@ namespace Garlelio
   {
     private bool already;
     private unsafe void * hClient;
-    private GCHandle hh;
+    private GCHandle gcHandle;
     private IntPtr ptr;
     private LinkProcI_ErrorChild _errorchild;
     private int _error;
     private bool exception;
 
-    internal unsafe void seth(void * h, [MarshalAs(UnmanagedType.U1)] bool _exception)
+    internal unsafe void SetHandle(void * h, [MarshalAs(UnmanagedType.U1)] bool _exception)
     {
         // Only the first call takes effect; later handles and exception flags are ignored.
         if (!already) {
@@ -39,16 +39,16 @@ namespace Garlelio
         // A normal handle roots this object so native code can reach it through Ptr; it stays
         // allocated until Release frees it.
         GCHandle e = GCHandle.Alloc(this);
-        hh = e;
-        IntPtr b = GCHandle.ToIntPtr(hh);
+        gcHandle = e;
+        IntPtr b = GCHandle.ToIntPtr(gcHandle);
         ptr = b;
         already = false;
     }
 
     private void Release()
     {
-        if (hh.IsAllocated) {
-         hh.Free();
+        if (gcHandle.IsAllocated) {
+         gcHandle.Free();
         }
        Done();
     }

@@ -10,7 +10,7 @@ namespace Garlelio
     /// </summary>
     public abstract class LinkProcI_Server : IDisposable
     {
-        GCHandle hh;
+        GCHandle gcHandle;
         IntPtr ptr;
         bool already = false;
         unsafe void* hServer = null;
@@ -20,7 +20,7 @@ namespace Garlelio
         /// <summary>
         /// Only the first call stores the handle and sets AlreadyInited. Later calls are ignored.
         /// </summary>
-        internal unsafe void seth(void* h)
+        internal unsafe void SetHandle(void* h)
         {
             if (already == false)
             {
@@ -45,16 +45,16 @@ namespace Garlelio
             already = false;
 
             // A normal GCHandle keeps this object alive until it is freed.
-            hh=GCHandle.Alloc(this);
-            ptr=GCHandle.ToIntPtr(hh);
+            gcHandle=GCHandle.Alloc(this);
+            ptr=GCHandle.ToIntPtr(gcHandle);
         }
 
         void Free()
         {
             Done();
-            if (hh.IsAllocated)
+            if (gcHandle.IsAllocated)
             {
-                hh.Free();
+                gcHandle.Free();
             }
         }
 
