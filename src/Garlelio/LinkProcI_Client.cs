@@ -24,7 +24,7 @@ namespace Garlelio
             hClient = h;
             already = true;
             exception = _exception;
-        };
+        }
     }   
 
     /// <summary>
@@ -38,10 +38,8 @@ namespace Garlelio
     {
         // A normal handle roots this object so native code can reach it through Ptr; it stays
         // allocated until Release frees it.
-        GCHandle e = GCHandle.Alloc(this);
-        gcHandle = e;
-        IntPtr b = GCHandle.ToIntPtr(gcHandle);
-        ptr = b;
+        gcHandle = GCHandle.Alloc(this);
+        ptr = GCHandle.ToIntPtr(gcHandle);
         already = false;
     }
 
@@ -72,13 +70,12 @@ namespace Garlelio
 
     public unsafe void Done()
     {
-        void* b = hClient;
         // Clearing hClient after closing makes repeated calls do nothing, so the channel is closed
         // at most once.
-        if (b != null) {
-         Module1.LP_cli_donechannel(b);
+        if (hClient != null) {
+         Module1.LP_cli_donechannel(hClient);
          hClient = null;
-        };
+        }
     }
 
     internal IntPtr Ptr
