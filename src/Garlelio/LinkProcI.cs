@@ -275,7 +275,7 @@ namespace Garlelio
 
         protected virtual void Dispose(bool disposing)
         {
-          if (disposing==true)
+          if (disposing)
           {
             Free();
           }

@@ -17,7 +17,7 @@ namespace Garlelio
     private int _error;
     private bool exception;
 
-    internal unsafe void SetHandle(void * h, [MarshalAs(UnmanagedType.U1)] bool _exception)
+    internal unsafe void SetHandle(void * h, bool _exception)
     {
         // Only the first call takes effect; later handles and exception flags are ignored.
         if (!already) {
@@ -53,7 +53,6 @@ namespace Garlelio
         
     public bool AlreadyInited
     {
-        [return: MarshalAs(UnmanagedType.U1)]
         get
         {
             return already;
@@ -103,7 +102,7 @@ namespace Garlelio
         }
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing) {
          Release();

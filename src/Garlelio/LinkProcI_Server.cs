@@ -22,7 +22,7 @@ namespace Garlelio
         /// </summary>
         internal unsafe void SetHandle(void* h)
         {
-            if (already == false)
+            if (!already)
             {
                 hServer = h;
                 already = true;
@@ -101,7 +101,7 @@ namespace Garlelio
 
         protected virtual void Dispose(bool disposing)
         {
-          if (disposing==true)
+          if (disposing)
           {
             Free();
           }
