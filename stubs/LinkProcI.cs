@@ -1,4 +1,4 @@
-// Stand-in for the LinkProcI channel runtime (part 005). A server channel is a TCP listener on
+// Stand-in for the LinkProcI channel runtime. A server channel is a TCP listener on
 // the loopback address; its name leads, through a file in the temporary folder, to its port, so
 // clients of any process of this machine find it. Each request of a client is one connection:
 // the request goes out, the server's answer comes back, and the connection closes. Licence
