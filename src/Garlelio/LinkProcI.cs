@@ -124,8 +124,8 @@ namespace Garlelio
                 }
                 return true;
             }
-            bool b = Module1.LP_Init(_forceversion, _loaddefaultiffail);
-            if (!b)
+            bool started = Module1.LP_Init(_forceversion, _loaddefaultiffail);
+            if (!started)
             {
                 _error = (int)Module1.GetLastError();
                 if (_exception)
@@ -137,8 +137,8 @@ namespace Garlelio
                     throw new LinkProcI_Exception("API Runtime/LinkProcI initialization failure with error code:" + _error.ToString());
                 }
             }
-            _inited = b;
-            return b;
+            _inited = started;
+            return started;
         }
 
         /// <summary>
