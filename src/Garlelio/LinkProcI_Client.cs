@@ -1,9 +1,6 @@
 using System;
-using Garlelio;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.IO;
-using System.Security;
         
 namespace Garlelio
 {
