@@ -124,8 +124,8 @@ namespace Garlelio
                 }
                 return true;
             }
-            bool b = Module1.LP_Init(_forceversion, _loaddefaultiffail);
-            if (!b)
+            bool started = Module1.LP_Init(_forceversion, _loaddefaultiffail);
+            if (!started)
             {
                 _error = (int)Module1.GetLastError();
                 if (_exception)
@@ -137,8 +137,8 @@ namespace Garlelio
                     throw new LinkProcI_Exception("API Runtime/LinkProcI initialization failure with error code:" + _error.ToString());
                 }
             }
-            _inited = b;
-            return b;
+            _inited = started;
+            return started;
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace Garlelio
             {
                 return ChannelFailure("Open", channel);
             }
-            server.seth(h);
+            server.SetHandle(h);
             return true;
         }
 
@@ -169,7 +169,7 @@ namespace Garlelio
             {
                 return ChannelFailure("Connection", channel);
             }
-            client.seth(h, _exception);
+            client.SetHandle(h, _exception);
             return true;
         }
 
@@ -275,7 +275,7 @@ namespace Garlelio
 
         protected virtual void Dispose(bool disposing)
         {
-          if (disposing==true)
+          if (disposing)
           {
             Free();
           }

@@ -1,63 +1,27 @@
 using System;
-using Garlelio;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.IO;
-using System.Security;
         
 namespace Garlelio
 {
-  public partial class LinkProcI_LicenseInfo : IDisposable
-  {
-
-    private unsafe TLICENSE_LP_INFO* tlic;
-
-    public unsafe LinkProcI_LicenseInfo(void* i)
-    {
-        tlic = null;
-        I(i);
-    }
-
-    private unsafe void FreeInfo()
-    {
-        Module1.delete((void*)tlic);
-        // Nulling the pointer means a later call passes null rather than the freed address.
-        tlic = null;
-    }
-
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
-    {
-        if (disposing)
-        {
-            FreeInfo();
-        }
-    }
-
-    public void Dispose()
-    {
-        Dispose(true);
-        GC.SuppressFinalize(this);
-    }
-  }
-        
   public partial class LinkProcI_Client : IDisposable
   {
     private bool already;
     private unsafe void * hClient;
-    private GCHandle hh;
+    private GCHandle gcHandle;
     private IntPtr ptr;
     private LinkProcI_ErrorChild _errorchild;
     private int _error;
     private bool exception;
 
-    internal unsafe void seth(void * h, [MarshalAs(UnmanagedType.U1)] bool _exception)
+    internal unsafe void SetHandle(void * h, bool _exception)
     {
         // Only the first call takes effect; later handles and exception flags are ignored.
         if (!already) {
             hClient = h;
             already = true;
             exception = _exception;
-        };
+        }
     }   
 
     /// <summary>
@@ -71,24 +35,21 @@ namespace Garlelio
     {
         // A normal handle roots this object so native code can reach it through Ptr; it stays
         // allocated until Release frees it.
-        GCHandle e = GCHandle.Alloc(this);
-        hh = e;
-        IntPtr b = GCHandle.ToIntPtr(hh);
-        ptr = b;
+        gcHandle = GCHandle.Alloc(this);
+        ptr = GCHandle.ToIntPtr(gcHandle);
         already = false;
     }
 
     private void Release()
     {
-        if (hh.IsAllocated) {
-         hh.Free();
+        if (gcHandle.IsAllocated) {
+         gcHandle.Free();
         }
        Done();
     }
         
     public bool AlreadyInited
     {
-        [return: MarshalAs(UnmanagedType.U1)]
         get
         {
             return already;
@@ -105,13 +66,12 @@ namespace Garlelio
 
     public unsafe void Done()
     {
-        void* b = hClient;
         // Clearing hClient after closing makes repeated calls do nothing, so the channel is closed
         // at most once.
-        if (b != null) {
-         Module1.LP_cli_donechannel(b);
+        if (hClient != null) {
+         Module1.LP_cli_donechannel(hClient);
          hClient = null;
-        };
+        }
     }
 
     internal IntPtr Ptr
@@ -139,7 +99,7 @@ namespace Garlelio
         }
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing) {
          Release();
