@@ -15,10 +15,10 @@ namespace Garlelio
     public class VEC_ViewCtrl : System.Windows.Forms.UserControl
     {
         // configurator du systeme d'initialisation
-        private VEC_Init _vi = null;
+        private VEC_Init _init = null;
 
         // Main object
-        private ViewInputHandler _vc = null;
+        private ViewInputHandler _runtime = null;
 
         // -> appelé lors de l'initialisation du control VEC
         public event VECEventHandler OnVECInited;
@@ -57,7 +57,7 @@ namespace Garlelio
 
         public void Configure(VEC_Init vi)
         {
-            _vi = vi;
+            _init = vi;
         }
         /// <summary>
         /// Configure must be called first; without an initialiser this throws instead of creating
@@ -65,16 +65,16 @@ namespace Garlelio
         /// </summary>
         public void Init(int nbpage)
         {
-            if (_vi != null)
+            if (_init != null)
             {
-                _vc = new ViewInputHandler();
+                _runtime = new ViewInputHandler();
                 // The back-reference is set before the engine is bound to the control, because
-                // Trigger_Input1 calls into self for every mouse input.
-                _vc.self=this;
-                _vc.License = _vi.License;
-                _vc.SetCtrl(this, nbpage);
-                _vc.RefCtrlForView();
-                _vc.InstallMouseInput(true);
+                // Trigger_Input1 calls into view for every mouse input.
+                _runtime.view=this;
+                _runtime.License = _init.License;
+                _runtime.SetCtrl(this, nbpage);
+                _runtime.RefCtrlForView();
+                _runtime.InstallMouseInput(true);
                 // Raised only after mouse input is installed, so handlers can rely on a ready
                 // runtime.
                 if (OnVECInited != null) OnVECInited(this);
@@ -91,7 +91,7 @@ namespace Garlelio
         {
             get
             {
-                return _vc;
+                return _runtime;
             }
         }
 
@@ -99,16 +99,16 @@ namespace Garlelio
 
         /// <summary>
         /// Every message reaches the console engine first, even ones later passed on to the base
-        /// handler, so the engine sees the whole stream once _vc exists.
+        /// handler, so the engine sees the whole stream once _runtime exists.
         /// </summary>
         protected override void WndProc(ref System.Windows.Forms.Message m)
         {
-            if (_vc != null)
+            if (_runtime != null)
             {
                 IntPtr wParam = m.WParam;
                 IntPtr lParam = m.LParam;
                 int msgt = m.Msg;
-                int res = _vc.CtrlConsole(msgt, wParam, lParam);
+                int res = _runtime.CtrlConsole(msgt, wParam, lParam);
 
                 
                 // A message is isolated when it is in msgisolate or falls in 0x400 to 0x800;
@@ -171,7 +171,7 @@ namespace Garlelio
             }
             else
             {
-                if (_vc == null)
+                if (_runtime == null)
                 {
                     using (Pen pen = new Pen(Color.Red, 2))
                     using (Font font = new Font(FontFamily.GenericSansSerif, 9, FontStyle.Regular))
@@ -259,17 +259,17 @@ namespace Garlelio
     /// </summary>
     class ViewInputHandler : VEC_Control
     {
-        public VEC_ViewCtrl self = null;
+        public VEC_ViewCtrl view = null;
         public override bool Trigger_Input1(int page, VEC_Msg_Input msg, Point petrue, Point pepos)
         {
             // The codes match the Windows mouse messages: 0x201/0x202 left down/up, 0x204/0x205
             // right down/up, 0x200 move.
-            if ((int)msg == (int)0x201) { self.CallEventOnVECMouseLButtonDown(page, petrue, pepos); }
-            if ((int)msg == (int)0x202) { self.CallEventOnVECMouseLButtonUp(page, petrue, pepos); }
-            if ((int)msg == (int)0x204) { self.CallEventOnVECMouseRButtonDown(page, petrue, pepos); }
-            if ((int)msg == (int)0x205) { self.CallEventOnVECMouseRButtonUp(page, petrue, pepos); }
-            if ((int)msg == (int)0x200) { self.CallEventOnVECMouseMove(page, petrue, pepos); }
-            if (msg == VEC_Msg_Input.KILLFOCUS) { self.CallEventOnVECRequestKillFocus(); }
+            if (msg == VEC_Msg_Input.LBUTTONDOWN) { view.CallEventOnVECMouseLButtonDown(page, petrue, pepos); }
+            if (msg == VEC_Msg_Input.LBUTTONUP) { view.CallEventOnVECMouseLButtonUp(page, petrue, pepos); }
+            if (msg == VEC_Msg_Input.RBUTTONDOWN) { view.CallEventOnVECMouseRButtonDown(page, petrue, pepos); }
+            if (msg == VEC_Msg_Input.RBUTTONUP) { view.CallEventOnVECMouseRButtonUp(page, petrue, pepos); }
+            if (msg == VEC_Msg_Input.MOUSEMOVE) { view.CallEventOnVECMouseMove(page, petrue, pepos); }
+            if (msg == VEC_Msg_Input.KILLFOCUS) { view.CallEventOnVECRequestKillFocus(); }
 
             return base.Trigger_Input1(page, msg, petrue, pepos);
         }
