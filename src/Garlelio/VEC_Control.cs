@@ -544,9 +544,9 @@ namespace Garlelio
 
 		private uint _flags;
 
-		private GCHandle hh;
+		private GCHandle _wndprochandle;
 
-		private GCHandle hhcontrol;
+		private GCHandle _selfhandle;
 
 		private Control _ctr;
 
@@ -680,15 +680,15 @@ namespace Garlelio
 				{
 					Module1.unrefhwndanddestroy(hConsole);
 				}
-				// Each GC handle is freed only if it was allocated: hhcontrol is taken by
+				// Each GC handle is freed only if it was allocated: _selfhandle is taken by
 				// InstallMouseInput alone.
-				if (hh.IsAllocated)
+				if (_wndprochandle.IsAllocated)
 				{
-					hh.Free();
+					_wndprochandle.Free();
 				}
-				if (hhcontrol.IsAllocated)
+				if (_selfhandle.IsAllocated)
 				{
-					hhcontrol.Free();
+					_selfhandle.Free();
 				}
 				Module1.DestroyWindow(hConsole);
 				hConsole = null;
@@ -704,13 +704,13 @@ namespace Garlelio
 			// are not stored, false comes back, _ctr stays null and RefCtrl and RefCtrlForView
 			// report "Please use method SetCtrl".
 			void* licwindows = (void*)_lic.Handle;
-			sbyte* sb = Module1.VEC_InitCtrl(_hInst, licwindows, 0u);
-			if (sb != null)
+			sbyte* classname = Module1.VEC_InitCtrl(_hInst, licwindows, 0u);
+			if (classname != null)
 			{
 				_nbpageforref = nbpage;
 				_ctr = c;
 			}
-			result = sb != null;
+			result = classname != null;
 			return result;
 		}
 
@@ -763,7 +763,7 @@ namespace Garlelio
 			bool flag = false;
 			bool created = false;
 			int res = 0;
-			Delegate m = null;
+			Delegate proc = null;
 			bool result;
 			if (_ctr != null)
 			{
@@ -783,18 +783,18 @@ namespace Garlelio
 				{
 					hConsole = hwnd;
 					res = Module1.di;
-					m = new delegWndprocConsole(Module1.WindowProcConsole1);
+					proc = new delegWndprocConsole(Module1.WindowProcConsole1);
 					// The handle keeps the delegate, and so its native entry point, alive until it
 					// is replaced here or the console is destroyed.
-					if (hh.IsAllocated)
+					if (_wndprochandle.IsAllocated)
 					{
-						hh.Free();
+						_wndprochandle.Free();
 					}
-					hh = GCHandle.Alloc(m);
-					IntPtr t = Marshal.GetFunctionPointerForDelegate(m);
+					_wndprochandle = GCHandle.Alloc(proc);
+					IntPtr procptr = Marshal.GetFunctionPointerForDelegate(proc);
 					// Index -4 swaps the window procedure. The previous procedure is kept so that
 					// it can be handed to the console here and put back in UnrefCtrl.
-					ref_oldwndproc = Module1.SetWindowLongA(hConsole, -4, (void*)t);
+					ref_oldwndproc = Module1.SetWindowLongA(hConsole, -4, (void*)procptr);
 					Module1.SendMessage(hConsole, 1068u, 0u, ref_oldwndproc);
 					if (created)
 					{
@@ -891,9 +891,9 @@ namespace Garlelio
 			{
 				// The converted native string is released right after the write. A refresh is
 				// pumped unless SilentRefresh is set.
-				sbyte* x = Module1.cs(s);
-				Module1.VEC_WriteString(hConsole, (byte)_page, x);
-				Module1.freecs(x);
+				sbyte* text = Module1.cs(s);
+				Module1.VEC_WriteString(hConsole, (byte)_page, text);
+				Module1.freecs(text);
 				if (!_silentrefresh)
 				{
 					Module1.VEC_ProcessMessage(false);
@@ -914,10 +914,10 @@ namespace Garlelio
 			int num = -1;
 			if (IsC())
 			{
-				VECMODE e = modetext_msiltonatif(vt);
-				if (e != default(VECMODE))
+				VECMODE mode = modetext_msiltonatif(vt);
+				if (mode != default(VECMODE))
 				{
-					num = Module1.VEC_SwitchMode(hConsole, (byte)_page, e);
+					num = Module1.VEC_SwitchMode(hConsole, (byte)_page, mode);
 				}
 				if (num == 1)
 				{
@@ -993,17 +993,17 @@ namespace Garlelio
 
 		public unsafe Point ReadMouse(VEC_Msg_Input vi)
 		{
-			uint Mouse = Module1.VEC_InputMouse(hConsole, (int)vi);
+			uint mouse = Module1.VEC_InputMouse(hConsole, (int)vi);
 			Point pt = default(Point);
 			pt.X = 0;
 			pt.Y = 0;
 			// uint.MaxValue means there is no mouse data, and the point stays (0,0). X is taken
 			// from the low byte only and Y from the high 16 bits; for example, 0x00050012 gives X
 			// 18 and Y 5.
-			if (Mouse != uint.MaxValue)
+			if (mouse != uint.MaxValue)
 			{
-				pt.X = (int)(Mouse & 0xFFu);
-				pt.Y = (int)(Mouse >> 16);
+				pt.X = (int)(mouse & 0xFFu);
+				pt.Y = (int)(mouse >> 16);
 			}
 			Point result = pt;
 			return result;
@@ -1126,8 +1126,8 @@ namespace Garlelio
 					// The GC handle lets the native side refer back to this object. It is released
 					// in DestroyConsole.
 					GCHandle t = GCHandle.Alloc(this);
-					hhcontrol = t;
-					IntPtr i = GCHandle.ToIntPtr(hhcontrol);
+					_selfhandle = t;
+					IntPtr i = GCHandle.ToIntPtr(_selfhandle);
 					void* p = (void*)i;
 					int num;
 					if (Module1.SendMessage(hConsole, 1064u, p, Module1.dk) == 1)
