@@ -429,7 +429,7 @@ namespace Garlelio
 
 		public void errnotinitialized()
 		{
-			if (((_exception ? 1 : 0) & 1) != 0)
+			if (_exception)
 			{
 				throw new VEC_Exception("API/Runtime not initialized");
 			}
@@ -722,7 +722,7 @@ namespace Garlelio
 			bool result;
 			if (_ctr != null)
 			{
-				HWND__* hwnd = (HWND__*)(void*)_ctr.Handle;
+				HWND__* hwnd = (HWND__*)_ctr.Handle;
 				// refhwnd is called only once per instance. Pages are created only on the call
 				// that actually registered the window, not when a registration already exists.
 				if (!_installedref)
@@ -748,7 +748,7 @@ namespace Garlelio
 			}
 			else
 			{
-				if (((_exception ? 1 : 0) & 1) != 0)
+				if (_exception)
 				{
 					throw new VEC_Exception("Please use method SetCtrl");
 				}
@@ -767,7 +767,7 @@ namespace Garlelio
 			bool result;
 			if (_ctr != null)
 			{
-				HWND__* hwnd = (HWND__*)(void*)_ctr.Handle;
+				HWND__* hwnd = (HWND__*)_ctr.Handle;
 				if (!_installedref)
 				{
 					created = Module1.refhwnd(hwnd);
@@ -803,7 +803,7 @@ namespace Garlelio
 					_isref = flag;
 				}
 			}
-			else if (((_exception ? 1 : 0) & 1) != 0)
+			else if (_exception)
 			{
 				throw new VEC_Exception("Please use method SetCtrl");
 			}
@@ -1050,7 +1050,7 @@ namespace Garlelio
 				c = 0;
 			}
 			bool rt = c != 0;
-			if (!rt && ((_exception ? 1 : 0) & 1) != 0)
+			if (!rt && _exception)
 			{
 				throw new VEC_Exception("VEC-Control not initialized, please passed by method Create");
 			}
@@ -1170,7 +1170,7 @@ namespace Garlelio
 		{
 			get
 			{
-				IntPtr result = (IntPtr)(void*)hConsole;
+				IntPtr result = (IntPtr)hConsole;
 				return result;
 			}
 		}
