@@ -10,8 +10,7 @@ namespace Garlelio
 	{
 		public static uint Version()
 		{
-			uint num = Module1.classversion;
-			return num;
+			return Module1.classversion;
 		}
 	}
 
@@ -344,8 +343,7 @@ namespace Garlelio
 		{
 			_forceversion = ver;
 			_loaddefaultiffail = loaddefaultiffail;
-			bool flag = true;
-			return flag;
+			return true;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -355,14 +353,12 @@ namespace Garlelio
 			// Init first asks the runtime to load the version given to SetVersion, falling back as
 			// set there, so SetVersion has to be called before Init. With Exception off, every
 			// failure below returns false and leaves _inited false.
-			bool b2 = b;
-			return b2;
+			return b;
 		}
 
 		public uint ClassVersion()
 		{
-			uint num = Module1.classversion;
-			return num;
+			return Module1.classversion;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -413,14 +409,12 @@ namespace Garlelio
 
 		public uint Version()
 		{
-			uint num = Module1.VEC_GetVersion();
-			return num;
+			return Module1.VEC_GetVersion();
 		}
 
 		public string ErrorVEC2String(uint error)
 		{
-			string result = null;
-			return result;
+			return null;
 		}
 
 		public void MiscException(int err, uint flags)
@@ -473,8 +467,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool exception = _exception;
-				return exception;
+				return _exception;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -487,8 +480,7 @@ namespace Garlelio
 		{
 			get
 			{
-				int error = _error;
-				return error;
+				return _error;
 			}
 		}
 
@@ -572,8 +564,7 @@ namespace Garlelio
 			{
 				vv |= mask;
 			}
-			uint nv = vv;
-			return nv;
+			return vv;
 		}
 
 		private void setcf(uint mask, [MarshalAs(UnmanagedType.U1)] bool fix)
@@ -598,21 +589,18 @@ namespace Garlelio
 			{
 				result = 0;
 			}
-			bool rt = result != 0;
-			return rt;
+			return result != 0;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool iscf(uint mask)
 		{
-			bool rt = isc(_flags, mask);
-			return rt;
+			return isc(_flags, mask);
 		}
 
 		private unsafe uint setflags(uint flags)
 		{
-			uint num = (uint)Module1.SendMessage(hConsole, 1066u, 0u, (int)flags);
-			return num;
+			return (uint)Module1.SendMessage(hConsole, 1066u, 0u, (int)flags);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -633,8 +621,7 @@ namespace Garlelio
 					Module1.VEC_ActivePage(hConsole, 0);
 				}
 			}
-			bool flag = true;
-			return flag;
+			return true;
 		}
 
 		private VECMODE modetext_msiltonatif(VEC_TextMode mode)
@@ -650,8 +637,7 @@ namespace Garlelio
 			{
 				value = VECMODE.TEXT_8X8;
 			}
-			VECMODE num = value;
-			return num;
+			return value;
 		}
 
 		public unsafe VEC_Control()
@@ -835,8 +821,7 @@ namespace Garlelio
 					_isref = false;
 				}
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -857,8 +842,7 @@ namespace Garlelio
 				}
 				flag = b != 0;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -879,8 +863,7 @@ namespace Garlelio
 				}
 				flag = b != 0;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -924,8 +907,7 @@ namespace Garlelio
 					Module1.VEC_ClearScreen(hConsole, (byte)_page);
 				}
 			}
-			int result = num;
-			return result;
+			return num;
 		}
 
 		public unsafe void ClearScreen()
@@ -950,8 +932,7 @@ namespace Garlelio
 				Module1.SetFocus(hConsole);
 				flag = true;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -974,8 +955,7 @@ namespace Garlelio
 			// their value. For example, 0xE9 gives char 0xE9.
 			sbyte ch1 = 0;
 			ch1 = (sbyte)Module1.VEC_ReadKeyChar(hConsole);
-			char ch = (char)(byte)ch1;
-			return ch;
+			return (char)(byte)ch1;
 		}
 
 		[return: MarshalAs(UnmanagedType.U2)]
@@ -987,8 +967,7 @@ namespace Garlelio
 				Module1.VEC_ProcessMessage(false);
 			}
 			ch1 = (sbyte)Module1.VEC_BufferReadKey(hConsole);
-			char ch = (char)(byte)ch1;
-			return ch;
+			return (char)(byte)ch1;
 		}
 
 		public unsafe Point ReadMouse(VEC_Msg_Input vi)
@@ -1005,8 +984,7 @@ namespace Garlelio
 				pt.X = (int)(mouse & 0xFFu);
 				pt.Y = (int)(mouse >> 16);
 			}
-			Point result = pt;
-			return result;
+			return pt;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1018,8 +996,7 @@ namespace Garlelio
 				Module1.VEC_GotoXY(hConsole, (byte)_page, x, y);
 				flag = true;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1031,8 +1008,7 @@ namespace Garlelio
 				Module1.VEC_DefineCursor(hConsole, (byte)_page, (byte)begin, (byte)end);
 				flag = true;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1054,8 +1030,7 @@ namespace Garlelio
 			{
 				throw new VEC_Exception("VEC-Control not initialized, please passed by method Create");
 			}
-			bool result = rt;
-			return result;
+			return rt;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1087,8 +1062,7 @@ namespace Garlelio
 				Module1.VEC_PutChar2(hConsole, (byte)_page, x, y, (byte)ch, (byte)color);
 				flag = true;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1096,14 +1070,12 @@ namespace Garlelio
 		{
 			bool flag = false;
 			flag = Module1.VEC_LoadDefaultRGBPalette(hConsole, (byte)_page);
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		public unsafe int CtrlConsole(int message, IntPtr wParam, IntPtr lParam)
 		{
-			int num = Module1.GiveConsole(hConsole, (uint)message, wParam, lParam);
-			return num;
+			return Module1.GiveConsole(hConsole, (uint)message, wParam, lParam);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1148,30 +1120,26 @@ namespace Garlelio
 		[return: MarshalAs(UnmanagedType.U1)]
 		public virtual bool Trigger_Input1(int page, VEC_Msg_Input msg, Point petrue, Point pepos)
 		{
-			bool result = true;
-			return result;
+			return true;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public virtual bool Trigger_OnReSize(int page, Point pepos)
 		{
-			bool result = true;
-			return result;
+			return true;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public virtual bool Trigger_InputWheelMouse(int page, uint param)
 		{
-			bool result = true;
-			return result;
+			return true;
 		}
 
 		public unsafe IntPtr Handle
 		{
 			get
 			{
-				IntPtr result = (IntPtr)hConsole;
-				return result;
+				return (IntPtr)hConsole;
 			}
 		}
 
@@ -1227,8 +1195,7 @@ namespace Garlelio
 		{
 			get
 			{
-				byte coul = textcolor;
-				return coul;
+				return textcolor;
 			}
 			set
 			{
@@ -1243,8 +1210,7 @@ namespace Garlelio
 		{
 			get
 			{
-				byte coul = textbackground;
-				return coul;
+				return textbackground;
 			}
 			set
 			{
@@ -1258,8 +1224,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = iscf(4u);
-				return b;
+				return iscf(4u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1273,8 +1238,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = iscf(8u);
-				return b;
+				return iscf(8u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1288,8 +1252,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = iscf(2u);
-				return b;
+				return iscf(2u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1303,8 +1266,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = iscf(1u);
-				return b;
+				return iscf(1u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1318,8 +1280,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = _isref;
-				return b;
+				return _isref;
 			}
 		}
 
@@ -1328,8 +1289,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool xl = _lock;
-				return xl;
+				return _lock;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1349,8 +1309,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool exception = _exception;
-				return exception;
+				return _exception;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1364,8 +1323,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = _silentrefresh;
-				return b;
+				return _silentrefresh;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1378,8 +1336,7 @@ namespace Garlelio
 		{
 			get
 			{
-				VEC_InputType it = _typeinput;
-				return it;
+				return _typeinput;
 			}
 			set
 			{
@@ -1391,8 +1348,7 @@ namespace Garlelio
 		{
 			get
 			{
-				int b = _error;
-				return b;
+				return _error;
 			}
 		}
 
@@ -1400,8 +1356,7 @@ namespace Garlelio
 		{
 			get
 			{
-				int tv = _page;
-				return tv;
+				return _page;
 			}
 			set
 			{
