@@ -399,8 +399,7 @@ namespace Garlelio
 						num = _error;
 						msg = "API Runtime/VEC initialization failure with error code:" + num.ToString();
 					}
-					VEC_Exception ex = new VEC_Exception(msg);
-					throw ex;
+					throw new VEC_Exception(msg);
 				}
 			}
 			_inited = flag;
@@ -938,14 +937,12 @@ namespace Garlelio
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool HaltLoopInputKey([MarshalAs(UnmanagedType.U1)] bool b)
 		{
-			bool flag;
 			bool rt = false;
 			if (IsC())
 			{
 				Module1.SendMessage(hConsole, 1065u, 0u, (!b) ? 0 : 1);
 			}
-			flag = rt;
-			return flag;
+			return rt;
 		}
 
 		[return: MarshalAs(UnmanagedType.U2)]
@@ -1039,10 +1036,7 @@ namespace Garlelio
 			bool result;
 			if (IsC())
 			{
-				bool chk;
-				bool flag = false;
-				chk = (flag = Module1.VEC_ActivePage(hConsole, (byte)page));
-				result = chk;
+				result = Module1.VEC_ActivePage(hConsole, (byte)page);
 			}
 			else
 			{
@@ -1068,9 +1062,7 @@ namespace Garlelio
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool ResetRGBPalette([MarshalAs(UnmanagedType.U1)] bool toreset)
 		{
-			bool flag = false;
-			flag = Module1.VEC_LoadDefaultRGBPalette(hConsole, (byte)_page);
-			return flag;
+			return Module1.VEC_LoadDefaultRGBPalette(hConsole, (byte)_page);
 		}
 
 		public unsafe int CtrlConsole(int message, IntPtr wParam, IntPtr lParam)
@@ -1097,8 +1089,7 @@ namespace Garlelio
 					_installedinput = true;
 					// The GC handle lets the native side refer back to this object. It is released
 					// in DestroyConsole.
-					GCHandle t = GCHandle.Alloc(this);
-					_selfhandle = t;
+					_selfhandle = GCHandle.Alloc(this);
 					IntPtr i = GCHandle.ToIntPtr(_selfhandle);
 					void* p = (void*)i;
 					int num;
@@ -1147,12 +1138,10 @@ namespace Garlelio
 		{
 			get
 			{
-				byte two;
 				// The reply packs the width in the low byte and the height in the high 16 bits,
 				// each cut to a byte. For example, 0x00190050 gives 80 columns and 25 rows.
 				uint nb = (uint)Module1.SendMessage(hConsole, 1047u, (uint)_page, 0);
-				two = (byte)(nb & 0xFFu);
-				return two;
+				return (byte)(nb & 0xFFu);
 			}
 		}
 
@@ -1160,10 +1149,8 @@ namespace Garlelio
 		{
 			get
 			{
-				byte two;
 				uint nb = (uint)Module1.SendMessage(hConsole, 1047u, (uint)_page, 0);
-				two = (byte)(nb >> 16);
-				return two;
+				return (byte)(nb >> 16);
 			}
 		}
 
@@ -1171,12 +1158,10 @@ namespace Garlelio
 		{
 			get
 			{
-				byte two;
 				// The cursor position is packed the same way as NumberX/NumberY: X in the low
 				// byte, Y in the high 16 bits.
 				uint nb = (uint)Module1.SendMessage(hConsole, 1069u, (uint)_page, 0);
-				two = (byte)(nb & 0xFFu);
-				return two;
+				return (byte)(nb & 0xFFu);
 			}
 		}
 
@@ -1184,10 +1169,8 @@ namespace Garlelio
 		{
 			get
 			{
-				byte two;
 				uint nb = (uint)Module1.SendMessage(hConsole, 1069u, (uint)_page, 0);
-				two = (byte)(nb >> 16);
-				return two;
+				return (byte)(nb >> 16);
 			}
 		}
 
