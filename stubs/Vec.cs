@@ -1,4 +1,4 @@
-// Stand-in for the VEC console runtime and its renderer (parts 002/008): a plain console that
+// Stand-in for the VEC console runtime and its renderer: a plain console that
 // lets the library's own code run. Each registered window holds pages of character cells with a
 // cursor and colours; on WM_PAINT the active page is drawn into the window's control with
 // System.Drawing; typed characters queue for the key reads; mouse messages, the wheel (flag 8),

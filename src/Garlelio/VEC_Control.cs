@@ -350,9 +350,6 @@ namespace Garlelio
 		public bool setnatif([MarshalAs(UnmanagedType.U1)] bool b)
 		{
 			Module1.sapi_natif = b;
-			// Init first asks the runtime to load the version given to SetVersion, falling back as
-			// set there, so SetVersion has to be called before Init. With Exception off, every
-			// failure below returns false and leaves _inited false.
 			return b;
 		}
 
@@ -367,6 +364,9 @@ namespace Garlelio
 			int num;
 			bool flag = false;
 			string msg = null;
+			// Init first asks the runtime to load the version given to SetVersion, falling back as
+			// set there, so SetVersion has to be called before Init. With Exception off, every
+			// failure below returns false and leaves _inited false.
 			flag = Module1.VEC_InitByMxAS(_forceversion, _loaddefaultiffail, false);
 			if (flag)
 			{
