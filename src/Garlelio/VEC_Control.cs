@@ -361,7 +361,6 @@ namespace Garlelio
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool Init()
 		{
-			int num;
 			bool flag = false;
 			string msg = null;
 			// Init first asks the runtime to load the version given to SetVersion, falling back as
@@ -396,8 +395,7 @@ namespace Garlelio
 					}
 					else
 					{
-						num = _error;
-						msg = "API Runtime/VEC initialization failure with error code:" + num.ToString();
+						msg = "API Runtime/VEC initialization failure with error code:" + _error.ToString();
 					}
 					throw new VEC_Exception(msg);
 				}
