@@ -10,8 +10,7 @@ namespace Garlelio
 	{
 		public static uint Version()
 		{
-			uint num = Module1.classversion;
-			return num;
+			return Module1.classversion;
 		}
 	}
 
@@ -344,33 +343,29 @@ namespace Garlelio
 		{
 			_forceversion = ver;
 			_loaddefaultiffail = loaddefaultiffail;
-			bool flag = true;
-			return flag;
+			return true;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool setnatif([MarshalAs(UnmanagedType.U1)] bool b)
 		{
 			Module1.sapi_natif = b;
-			// Init first asks the runtime to load the version given to SetVersion, falling back as
-			// set there, so SetVersion has to be called before Init. With Exception off, every
-			// failure below returns false and leaves _inited false.
-			bool b2 = b;
-			return b2;
+			return b;
 		}
 
 		public uint ClassVersion()
 		{
-			uint num = Module1.classversion;
-			return num;
+			return Module1.classversion;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool Init()
 		{
-			int num;
 			bool flag = false;
 			string msg = null;
+			// Init first asks the runtime to load the version given to SetVersion, falling back as
+			// set there, so SetVersion has to be called before Init. With Exception off, every
+			// failure below returns false and leaves _inited false.
 			flag = Module1.VEC_InitByMxAS(_forceversion, _loaddefaultiffail, false);
 			if (flag)
 			{
@@ -400,11 +395,9 @@ namespace Garlelio
 					}
 					else
 					{
-						num = _error;
-						msg = "API Runtime/VEC initialization failure with error code:" + num.ToString();
+						msg = "API Runtime/VEC initialization failure with error code:" + _error.ToString();
 					}
-					VEC_Exception ex = new VEC_Exception(msg);
-					throw ex;
+					throw new VEC_Exception(msg);
 				}
 			}
 			_inited = flag;
@@ -413,14 +406,12 @@ namespace Garlelio
 
 		public uint Version()
 		{
-			uint num = Module1.VEC_GetVersion();
-			return num;
+			return Module1.VEC_GetVersion();
 		}
 
 		public string ErrorVEC2String(uint error)
 		{
-			string result = null;
-			return result;
+			return null;
 		}
 
 		public void MiscException(int err, uint flags)
@@ -429,7 +420,7 @@ namespace Garlelio
 
 		public void errnotinitialized()
 		{
-			if (((_exception ? 1 : 0) & 1) != 0)
+			if (_exception)
 			{
 				throw new VEC_Exception("API/Runtime not initialized");
 			}
@@ -473,8 +464,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool exception = _exception;
-				return exception;
+				return _exception;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -487,8 +477,7 @@ namespace Garlelio
 		{
 			get
 			{
-				int error = _error;
-				return error;
+				return _error;
 			}
 		}
 
@@ -544,9 +533,9 @@ namespace Garlelio
 
 		private uint _flags;
 
-		private GCHandle hh;
+		private GCHandle _wndprochandle;
 
-		private GCHandle hhcontrol;
+		private GCHandle _selfhandle;
 
 		private Control _ctr;
 
@@ -572,8 +561,7 @@ namespace Garlelio
 			{
 				vv |= mask;
 			}
-			uint nv = vv;
-			return nv;
+			return vv;
 		}
 
 		private void setcf(uint mask, [MarshalAs(UnmanagedType.U1)] bool fix)
@@ -598,21 +586,18 @@ namespace Garlelio
 			{
 				result = 0;
 			}
-			bool rt = result != 0;
-			return rt;
+			return result != 0;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool iscf(uint mask)
 		{
-			bool rt = isc(_flags, mask);
-			return rt;
+			return isc(_flags, mask);
 		}
 
 		private unsafe uint setflags(uint flags)
 		{
-			uint num = (uint)Module1.SendMessage(hConsole, 1066u, 0u, (int)flags);
-			return num;
+			return (uint)Module1.SendMessage(hConsole, 1066u, 0u, (int)flags);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -633,8 +618,7 @@ namespace Garlelio
 					Module1.VEC_ActivePage(hConsole, 0);
 				}
 			}
-			bool flag = true;
-			return flag;
+			return true;
 		}
 
 		private VECMODE modetext_msiltonatif(VEC_TextMode mode)
@@ -650,8 +634,7 @@ namespace Garlelio
 			{
 				value = VECMODE.TEXT_8X8;
 			}
-			VECMODE num = value;
-			return num;
+			return value;
 		}
 
 		public unsafe VEC_Control()
@@ -680,15 +663,15 @@ namespace Garlelio
 				{
 					Module1.unrefhwndanddestroy(hConsole);
 				}
-				// Each GC handle is freed only if it was allocated: hhcontrol is taken by
+				// Each GC handle is freed only if it was allocated: _selfhandle is taken by
 				// InstallMouseInput alone.
-				if (hh.IsAllocated)
+				if (_wndprochandle.IsAllocated)
 				{
-					hh.Free();
+					_wndprochandle.Free();
 				}
-				if (hhcontrol.IsAllocated)
+				if (_selfhandle.IsAllocated)
 				{
-					hhcontrol.Free();
+					_selfhandle.Free();
 				}
 				Module1.DestroyWindow(hConsole);
 				hConsole = null;
@@ -704,13 +687,13 @@ namespace Garlelio
 			// are not stored, false comes back, _ctr stays null and RefCtrl and RefCtrlForView
 			// report "Please use method SetCtrl".
 			void* licwindows = (void*)_lic.Handle;
-			sbyte* sb = Module1.VEC_InitCtrl(_hInst, licwindows, 0u);
-			if (sb != null)
+			sbyte* classname = Module1.VEC_InitCtrl(_hInst, licwindows, 0u);
+			if (classname != null)
 			{
 				_nbpageforref = nbpage;
 				_ctr = c;
 			}
-			result = sb != null;
+			result = classname != null;
 			return result;
 		}
 
@@ -722,7 +705,7 @@ namespace Garlelio
 			bool result;
 			if (_ctr != null)
 			{
-				HWND__* hwnd = (HWND__*)(void*)_ctr.Handle;
+				HWND__* hwnd = (HWND__*)_ctr.Handle;
 				// refhwnd is called only once per instance. Pages are created only on the call
 				// that actually registered the window, not when a registration already exists.
 				if (!_installedref)
@@ -748,7 +731,7 @@ namespace Garlelio
 			}
 			else
 			{
-				if (((_exception ? 1 : 0) & 1) != 0)
+				if (_exception)
 				{
 					throw new VEC_Exception("Please use method SetCtrl");
 				}
@@ -763,11 +746,11 @@ namespace Garlelio
 			bool flag = false;
 			bool created = false;
 			int res = 0;
-			Delegate m = null;
+			Delegate proc = null;
 			bool result;
 			if (_ctr != null)
 			{
-				HWND__* hwnd = (HWND__*)(void*)_ctr.Handle;
+				HWND__* hwnd = (HWND__*)_ctr.Handle;
 				if (!_installedref)
 				{
 					created = Module1.refhwnd(hwnd);
@@ -783,18 +766,18 @@ namespace Garlelio
 				{
 					hConsole = hwnd;
 					res = Module1.di;
-					m = new delegWndprocConsole(Module1.WindowProcConsole1);
+					proc = new delegWndprocConsole(Module1.WindowProcConsole1);
 					// The handle keeps the delegate, and so its native entry point, alive until it
 					// is replaced here or the console is destroyed.
-					if (hh.IsAllocated)
+					if (_wndprochandle.IsAllocated)
 					{
-						hh.Free();
+						_wndprochandle.Free();
 					}
-					hh = GCHandle.Alloc(m);
-					IntPtr t = Marshal.GetFunctionPointerForDelegate(m);
+					_wndprochandle = GCHandle.Alloc(proc);
+					IntPtr procptr = Marshal.GetFunctionPointerForDelegate(proc);
 					// Index -4 swaps the window procedure. The previous procedure is kept so that
 					// it can be handed to the console here and put back in UnrefCtrl.
-					ref_oldwndproc = Module1.SetWindowLongA(hConsole, -4, (void*)t);
+					ref_oldwndproc = Module1.SetWindowLongA(hConsole, -4, (void*)procptr);
 					Module1.SendMessage(hConsole, 1068u, 0u, ref_oldwndproc);
 					if (created)
 					{
@@ -803,7 +786,7 @@ namespace Garlelio
 					_isref = flag;
 				}
 			}
-			else if (((_exception ? 1 : 0) & 1) != 0)
+			else if (_exception)
 			{
 				throw new VEC_Exception("Please use method SetCtrl");
 			}
@@ -835,8 +818,7 @@ namespace Garlelio
 					_isref = false;
 				}
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -857,8 +839,7 @@ namespace Garlelio
 				}
 				flag = b != 0;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -879,8 +860,7 @@ namespace Garlelio
 				}
 				flag = b != 0;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -891,9 +871,9 @@ namespace Garlelio
 			{
 				// The converted native string is released right after the write. A refresh is
 				// pumped unless SilentRefresh is set.
-				sbyte* x = Module1.cs(s);
-				Module1.VEC_WriteString(hConsole, (byte)_page, x);
-				Module1.freecs(x);
+				sbyte* text = Module1.cs(s);
+				Module1.VEC_WriteString(hConsole, (byte)_page, text);
+				Module1.freecs(text);
 				if (!_silentrefresh)
 				{
 					Module1.VEC_ProcessMessage(false);
@@ -914,18 +894,17 @@ namespace Garlelio
 			int num = -1;
 			if (IsC())
 			{
-				VECMODE e = modetext_msiltonatif(vt);
-				if (e != default(VECMODE))
+				VECMODE mode = modetext_msiltonatif(vt);
+				if (mode != default(VECMODE))
 				{
-					num = Module1.VEC_SwitchMode(hConsole, (byte)_page, e);
+					num = Module1.VEC_SwitchMode(hConsole, (byte)_page, mode);
 				}
 				if (num == 1)
 				{
 					Module1.VEC_ClearScreen(hConsole, (byte)_page);
 				}
 			}
-			int result = num;
-			return result;
+			return num;
 		}
 
 		public unsafe void ClearScreen()
@@ -950,21 +929,18 @@ namespace Garlelio
 				Module1.SetFocus(hConsole);
 				flag = true;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool HaltLoopInputKey([MarshalAs(UnmanagedType.U1)] bool b)
 		{
-			bool flag;
 			bool rt = false;
 			if (IsC())
 			{
 				Module1.SendMessage(hConsole, 1065u, 0u, (!b) ? 0 : 1);
 			}
-			flag = rt;
-			return flag;
+			return rt;
 		}
 
 		[return: MarshalAs(UnmanagedType.U2)]
@@ -974,8 +950,7 @@ namespace Garlelio
 			// their value. For example, 0xE9 gives char 0xE9.
 			sbyte ch1 = 0;
 			ch1 = (sbyte)Module1.VEC_ReadKeyChar(hConsole);
-			char ch = (char)(byte)ch1;
-			return ch;
+			return (char)(byte)ch1;
 		}
 
 		[return: MarshalAs(UnmanagedType.U2)]
@@ -987,26 +962,24 @@ namespace Garlelio
 				Module1.VEC_ProcessMessage(false);
 			}
 			ch1 = (sbyte)Module1.VEC_BufferReadKey(hConsole);
-			char ch = (char)(byte)ch1;
-			return ch;
+			return (char)(byte)ch1;
 		}
 
 		public unsafe Point ReadMouse(VEC_Msg_Input vi)
 		{
-			uint Mouse = Module1.VEC_InputMouse(hConsole, (int)vi);
+			uint mouse = Module1.VEC_InputMouse(hConsole, (int)vi);
 			Point pt = default(Point);
 			pt.X = 0;
 			pt.Y = 0;
 			// uint.MaxValue means there is no mouse data, and the point stays (0,0). X is taken
 			// from the low byte only and Y from the high 16 bits; for example, 0x00050012 gives X
 			// 18 and Y 5.
-			if (Mouse != uint.MaxValue)
+			if (mouse != uint.MaxValue)
 			{
-				pt.X = (int)(Mouse & 0xFFu);
-				pt.Y = (int)(Mouse >> 16);
+				pt.X = (int)(mouse & 0xFFu);
+				pt.Y = (int)(mouse >> 16);
 			}
-			Point result = pt;
-			return result;
+			return pt;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1018,8 +991,7 @@ namespace Garlelio
 				Module1.VEC_GotoXY(hConsole, (byte)_page, x, y);
 				flag = true;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1031,8 +1003,7 @@ namespace Garlelio
 				Module1.VEC_DefineCursor(hConsole, (byte)_page, (byte)begin, (byte)end);
 				flag = true;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1050,12 +1021,11 @@ namespace Garlelio
 				c = 0;
 			}
 			bool rt = c != 0;
-			if (!rt && ((_exception ? 1 : 0) & 1) != 0)
+			if (!rt && _exception)
 			{
 				throw new VEC_Exception("VEC-Control not initialized, please passed by method Create");
 			}
-			bool result = rt;
-			return result;
+			return rt;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1064,10 +1034,7 @@ namespace Garlelio
 			bool result;
 			if (IsC())
 			{
-				bool chk;
-				bool flag = false;
-				chk = (flag = Module1.VEC_ActivePage(hConsole, (byte)page));
-				result = chk;
+				result = Module1.VEC_ActivePage(hConsole, (byte)page);
 			}
 			else
 			{
@@ -1087,23 +1054,18 @@ namespace Garlelio
 				Module1.VEC_PutChar2(hConsole, (byte)_page, x, y, (byte)ch, (byte)color);
 				flag = true;
 			}
-			bool result = flag;
-			return result;
+			return flag;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool ResetRGBPalette([MarshalAs(UnmanagedType.U1)] bool toreset)
 		{
-			bool flag = false;
-			flag = Module1.VEC_LoadDefaultRGBPalette(hConsole, (byte)_page);
-			bool result = flag;
-			return result;
+			return Module1.VEC_LoadDefaultRGBPalette(hConsole, (byte)_page);
 		}
 
 		public unsafe int CtrlConsole(int message, IntPtr wParam, IntPtr lParam)
 		{
-			int num = Module1.GiveConsole(hConsole, (uint)message, wParam, lParam);
-			return num;
+			return Module1.GiveConsole(hConsole, (uint)message, wParam, lParam);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1125,9 +1087,8 @@ namespace Garlelio
 					_installedinput = true;
 					// The GC handle lets the native side refer back to this object. It is released
 					// in DestroyConsole.
-					GCHandle t = GCHandle.Alloc(this);
-					hhcontrol = t;
-					IntPtr i = GCHandle.ToIntPtr(hhcontrol);
+					_selfhandle = GCHandle.Alloc(this);
+					IntPtr i = GCHandle.ToIntPtr(_selfhandle);
 					void* p = (void*)i;
 					int num;
 					if (Module1.SendMessage(hConsole, 1064u, p, Module1.dk) == 1)
@@ -1148,30 +1109,26 @@ namespace Garlelio
 		[return: MarshalAs(UnmanagedType.U1)]
 		public virtual bool Trigger_Input1(int page, VEC_Msg_Input msg, Point petrue, Point pepos)
 		{
-			bool result = true;
-			return result;
+			return true;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public virtual bool Trigger_OnReSize(int page, Point pepos)
 		{
-			bool result = true;
-			return result;
+			return true;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public virtual bool Trigger_InputWheelMouse(int page, uint param)
 		{
-			bool result = true;
-			return result;
+			return true;
 		}
 
 		public unsafe IntPtr Handle
 		{
 			get
 			{
-				IntPtr result = (IntPtr)(void*)hConsole;
-				return result;
+				return (IntPtr)hConsole;
 			}
 		}
 
@@ -1179,12 +1136,10 @@ namespace Garlelio
 		{
 			get
 			{
-				byte two;
 				// The reply packs the width in the low byte and the height in the high 16 bits,
 				// each cut to a byte. For example, 0x00190050 gives 80 columns and 25 rows.
 				uint nb = (uint)Module1.SendMessage(hConsole, 1047u, (uint)_page, 0);
-				two = (byte)(nb & 0xFFu);
-				return two;
+				return (byte)(nb & 0xFFu);
 			}
 		}
 
@@ -1192,10 +1147,8 @@ namespace Garlelio
 		{
 			get
 			{
-				byte two;
 				uint nb = (uint)Module1.SendMessage(hConsole, 1047u, (uint)_page, 0);
-				two = (byte)(nb >> 16);
-				return two;
+				return (byte)(nb >> 16);
 			}
 		}
 
@@ -1203,12 +1156,10 @@ namespace Garlelio
 		{
 			get
 			{
-				byte two;
 				// The cursor position is packed the same way as NumberX/NumberY: X in the low
 				// byte, Y in the high 16 bits.
 				uint nb = (uint)Module1.SendMessage(hConsole, 1069u, (uint)_page, 0);
-				two = (byte)(nb & 0xFFu);
-				return two;
+				return (byte)(nb & 0xFFu);
 			}
 		}
 
@@ -1216,10 +1167,8 @@ namespace Garlelio
 		{
 			get
 			{
-				byte two;
 				uint nb = (uint)Module1.SendMessage(hConsole, 1069u, (uint)_page, 0);
-				two = (byte)(nb >> 16);
-				return two;
+				return (byte)(nb >> 16);
 			}
 		}
 
@@ -1227,8 +1176,7 @@ namespace Garlelio
 		{
 			get
 			{
-				byte coul = textcolor;
-				return coul;
+				return textcolor;
 			}
 			set
 			{
@@ -1243,8 +1191,7 @@ namespace Garlelio
 		{
 			get
 			{
-				byte coul = textbackground;
-				return coul;
+				return textbackground;
 			}
 			set
 			{
@@ -1258,8 +1205,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = iscf(4u);
-				return b;
+				return iscf(4u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1273,8 +1219,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = iscf(8u);
-				return b;
+				return iscf(8u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1288,8 +1233,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = iscf(2u);
-				return b;
+				return iscf(2u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1303,8 +1247,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = iscf(1u);
-				return b;
+				return iscf(1u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1318,8 +1261,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = _isref;
-				return b;
+				return _isref;
 			}
 		}
 
@@ -1328,8 +1270,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool xl = _lock;
-				return xl;
+				return _lock;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1349,8 +1290,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool exception = _exception;
-				return exception;
+				return _exception;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1364,8 +1304,7 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool b = _silentrefresh;
-				return b;
+				return _silentrefresh;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -1378,8 +1317,7 @@ namespace Garlelio
 		{
 			get
 			{
-				VEC_InputType it = _typeinput;
-				return it;
+				return _typeinput;
 			}
 			set
 			{
@@ -1391,8 +1329,7 @@ namespace Garlelio
 		{
 			get
 			{
-				int b = _error;
-				return b;
+				return _error;
 			}
 		}
 
@@ -1400,8 +1337,7 @@ namespace Garlelio
 		{
 			get
 			{
-				int tv = _page;
-				return tv;
+				return _page;
 			}
 			set
 			{
