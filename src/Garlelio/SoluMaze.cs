@@ -24,26 +24,26 @@ namespace Garlelio
         public License _lic;
 
         /// <summary>
-        /// Clears the mask bits, then sets them again only if fix is true. Example: vv = 0x0F, mask
+        /// Clears the mask bits, then sets them again only if fix is true. Example: value = 0x0F, mask
         /// = 0x06, fix = false gives 0x09.
         /// </summary>
-        uint setc(uint vv, uint mask, [MarshalAs(UnmanagedType.Bool)] bool fix)
+        uint SetBits(uint value, uint mask, [MarshalAs(UnmanagedType.Bool)] bool fix)
         {
-            vv = vv & ~mask; if ((fix)) { vv = vv | mask; } return vv;
+            value = value & ~mask; if ((fix)) { value = value | mask; } return value;
         }
-        void setcf(uint mask, [MarshalAs(UnmanagedType.Bool)] bool fix)
+        void SetFlags(uint mask, [MarshalAs(UnmanagedType.Bool)] bool fix)
         {
-            uint vv = _flags & ~mask; if ((fix)) { vv = vv | mask; } _flags = vv;
+            uint value = _flags & ~mask; if ((fix)) { value = value | mask; } _flags = value;
 
         }
         [return: MarshalAs(UnmanagedType.Bool)]
-        bool isc(uint vv, uint mask) {
+        bool HasBits(uint value, uint mask) {
             // True only when every bit of mask is set. For mask 0x1004, the value 0x0004 alone
             // gives false.
-            return (vv & mask) == mask;
+            return (value & mask) == mask;
         }
         [return: MarshalAs(UnmanagedType.Bool)]
-        bool iscf(uint mask) {
+        bool HasFlags(uint mask) {
             return (_flags & mask) == mask;
         }
 
@@ -205,13 +205,13 @@ namespace Garlelio
         [return: MarshalAs (UnmanagedType.Bool )]
         public bool Obstacle
         {
-            get { return iscf(0x00000002); }
-            set { setcf(0x00000002, value); }
+            get { return HasFlags(0x00000002); }
+            set { SetFlags(0x00000002, value); }
         }
         [return: MarshalAs (UnmanagedType.Bool )]
         public bool Brain
         {
-            get { return iscf(0x00000002); }
+            get { return HasFlags(0x00000002); }
             // Brain is an alias of Obstacle: both read and write bit 0x2.
             set { Obstacle = value; }
         }
@@ -219,63 +219,63 @@ namespace Garlelio
         [return: MarshalAs (UnmanagedType.Bool )]
         public bool Diagonal
         {
-            get { return iscf(0x00000004); }
+            get { return HasFlags(0x00000004); }
             // Setting true sets both bits 0x4 and 0x1000, and setting false clears both. The
             // getter tests only 0x4.
-            set { setcf(0x00001004, value); }
+            set { SetFlags(0x00001004, value); }
         }
         [return: MarshalAs (UnmanagedType.Bool )]
         public bool Straight
         {
-            get { return iscf(0x00000400); }
-            set { setcf(0x00000400, value); }
+            get { return HasFlags(0x00000400); }
+            set { SetFlags(0x00000400, value); }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
         public bool Bend
         {
-            get { return iscf(0x00000010); }
-            set { setcf(0x00000010, value); }
+            get { return HasFlags(0x00000010); }
+            set { SetFlags(0x00000010, value); }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
         public bool SimpleVector
         {
-            get { return iscf(0x00010000); }
-            set { setcf(0x00010000, value); }
+            get { return HasFlags(0x00010000); }
+            set { SetFlags(0x00010000, value); }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
         public bool EcoMemory
         {
-            get { return iscf(0x00000080); }
-            set { setcf(0x00000080, value); }
+            get { return HasFlags(0x00000080); }
+            set { SetFlags(0x00000080, value); }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
         public bool FindCell
         {
-            get { return iscf(0x00080000); }
-            set { setcf(0x00080000, value); }
+            get { return HasFlags(0x00080000); }
+            set { SetFlags(0x00080000, value); }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
         public bool FindCellOrder
         {
-            get { return iscf(0x00200000); }
-            set { setcf(0x00200000, value); }
+            get { return HasFlags(0x00200000); }
+            set { SetFlags(0x00200000, value); }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
         public bool Sign
         {
-            get { return iscf(0x00020000); }
-            set { setcf(0x00020000, value); }
+            get { return HasFlags(0x00020000); }
+            set { SetFlags(0x00020000, value); }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
         public bool DebugError_87
         {
-            get { return iscf(0x00040000); }
-            set { setcf(0x00040000, value); }
+            get { return HasFlags(0x00040000); }
+            set { SetFlags(0x00040000, value); }
         }
         [return: MarshalAs(UnmanagedType.Bool)]
         public bool DebugError_InvalidParameter
         {
-            get { return iscf(0x00040000); }
+            get { return HasFlags(0x00040000); }
             // Alias of DebugError_87 on bit 0x40000. The constructor sets this bit, so it is on by
             // default.
             set { DebugError_87 = value; }

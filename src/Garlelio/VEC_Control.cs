@@ -550,35 +550,35 @@ namespace Garlelio
 		private byte textbackground;
 
 		/// <summary>
-		/// Clears every bit of mask in vv, then sets them all again only when fix is true. For
-		/// example, vv 0b1011 with mask 0b0010 gives 0b1001 when fix is false and 0b1011 when it is
+		/// Clears every bit of mask in value, then sets them all again only when fix is true. For
+		/// example, value 0b1011 with mask 0b0010 gives 0b1001 when fix is false and 0b1011 when it is
 		/// true.
 		/// </summary>
-		private uint setc(uint vv, uint mask, [MarshalAs(UnmanagedType.U1)] bool fix)
+		private uint SetBits(uint value, uint mask, [MarshalAs(UnmanagedType.U1)] bool fix)
 		{
-			vv &= ~mask;
+			value &= ~mask;
 			if (fix)
 			{
-				vv |= mask;
+				value |= mask;
 			}
-			return vv;
+			return value;
 		}
 
-		private void setcf(uint mask, [MarshalAs(UnmanagedType.U1)] bool fix)
+		private void SetFlags(uint mask, [MarshalAs(UnmanagedType.U1)] bool fix)
 		{
 			// _flags is overwritten with the value the console returns, not the value just
 			// computed, so it mirrors whatever the native side accepted.
-			_flags = setc(_flags, mask, fix);
+			_flags = SetBits(_flags, mask, fix);
 			_flags = setflags(_flags);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		private bool isc(uint vv, uint mask)
+		private bool HasBits(uint value, uint mask)
 		{
 			int result;
 			// Requires every bit of mask, not just one, so a multi-bit mask tests as true only
 			// when all of its bits are set.
-			if ((vv & mask) == mask)
+			if ((value & mask) == mask)
 			{
 				result = 1;
 			}
@@ -590,9 +590,9 @@ namespace Garlelio
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		private bool iscf(uint mask)
+		private bool HasFlags(uint mask)
 		{
-			return isc(_flags, mask);
+			return HasBits(_flags, mask);
 		}
 
 		private unsafe uint setflags(uint flags)
@@ -724,7 +724,7 @@ namespace Garlelio
 					if (created)
 					{
 						initconsole(_nbpageforref);
-						setcf(16u, true);
+						SetFlags(16u, true);
 					}
 				}
 				result = flag;
@@ -1205,12 +1205,12 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return iscf(4u);
+				return HasFlags(4u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				setcf(4u, value);
+				SetFlags(4u, value);
 			}
 		}
 
@@ -1219,12 +1219,12 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return iscf(8u);
+				return HasFlags(8u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				setcf(8u, value);
+				SetFlags(8u, value);
 			}
 		}
 
@@ -1233,12 +1233,12 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return iscf(2u);
+				return HasFlags(2u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				setcf(2u, value);
+				SetFlags(2u, value);
 			}
 		}
 
@@ -1247,12 +1247,12 @@ namespace Garlelio
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return iscf(1u);
+				return HasFlags(1u);
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				setcf(1u, value);
+				SetFlags(1u, value);
 			}
 		}
 
