@@ -59,7 +59,7 @@ internal struct _WIN32_FIND_DATAA { }
 
 internal struct _EXCEPTION_POINTERS { }
 
-// FAT runtime (part 003) types.
+// FAT runtime types.
 
 // What Open hands the FAT runtime: the caller's stream (a GCHandle) and the callbacks that reach
 // it, with the descriptor's settings. The callbacks are Module1's Proc* and GetTime, held as plain

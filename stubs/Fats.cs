@@ -1,4 +1,4 @@
-// Stand-in for the FAT runtime (part 003). It loads and unloads, and opens a FAT12/16/32 volume
+// Stand-in for the FAT runtime. It loads and unloads, and opens a FAT12/16/32 volume
 // image that stays in the caller's stream, reached only through the callbacks of the TFATS_HEADER
 // that the caller fills. On an open volume it reads and writes sectors and bytes, reads the volume
 // ID, writes a new label into the image, counts the free clusters of the FAT, and keeps the last
