@@ -12,7 +12,7 @@ namespace Garlelio.FAT
 			get {
 				_ULARGE_INTEGER size;
 				size.QuadPart = 0;
-				if (!valid()) errorb("DiskStream is closed");
+				if (!valid()) errorClosed("DiskStream is closed");
 				else if (!Module1.fFATS_GetMaxSize(HMF,hFat,&size)) error("DiskStream::Length ");
 				return (long) size.QuadPart;
 			}
@@ -27,7 +27,7 @@ namespace Garlelio.FAT
 			long len;
 			if (!valid())
 			{
-				errorb("DiskStream is closed");
+				errorClosed("DiskStream is closed");
 				return 0;
 			}
 			len = Length;
@@ -49,7 +49,7 @@ namespace Garlelio.FAT
 		{
 			if (!valid())
 			{
-				errorb("DiskStream is closed");
+				errorClosed("DiskStream is closed");
 				return;
 			}
 			if (count <= 0) return;

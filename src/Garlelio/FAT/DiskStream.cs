@@ -15,7 +15,7 @@ namespace Garlelio.FAT
 		/// </summary>
 		unsafe void *HMF;
 		unsafe void *hFat;
-		object _HC;
+		object _descriptor;
 
 		/// <summary>
 		/// A stream is usable only while hFat is not -1 and HMF is non-null.
@@ -32,14 +32,14 @@ namespace Garlelio.FAT
 
 		#region Constructor - Destructor
 
-		internal unsafe DiskStream(void *_HMF,void *_hFat,object __HC)
+		internal unsafe DiskStream(void *_HMF,void *_hFat,object descriptor)
 		{
 			bool isok = false;
 			try
 			{
 				hFat = _hFat;
 				HMF = _HMF;
-				_HC = __HC;
+				_descriptor = descriptor;
 				isok = true;
 			}
 			finally
@@ -60,26 +60,26 @@ namespace Garlelio.FAT
 		/// </summary>
 		internal unsafe void error(String err)
 		{
-			uint cue;
+			uint code;
 			uint win;
-			cue = Module1.fFATS_GetLastError(HMF,hFat);
-			((FATS_Descriptor)_HC).Error = (int) cue;
+			code = Module1.fFATS_GetLastError(HMF,hFat);
+			((FATS_Descriptor)_descriptor).Error = (int) code;
 			if (Exception)
 			{
-				win = Module1.fFATS_Error2WinError(HMF,cue);
+				win = Module1.fFATS_Error2WinError(HMF,code);
 				// The native code is shown in hex, the mapped Windows code in decimal with its
 				// text.
-				throw new System.IO.IOException(err+"with errorparam : '"+String.Format("{0:X}",cue)+"' errorwindows : '"+win+"' : '"+Module1.GetError(win)+"'");
+				throw new System.IO.IOException(err+"with errorparam : '"+String.Format("{0:X}",code)+"' errorwindows : '"+win+"' : '"+Module1.GetError(win)+"'");
 			}
 		}
 
-		internal void errorb(String err)
+		internal void errorClosed(String err)
 		{
 			if (Exception) throw new System.NotImplementedException(err);
 		}
 		#endregion
 
-		void lq()
+		void release()
 		{
 			Close();
 		}
@@ -97,11 +97,11 @@ namespace Garlelio.FAT
 		public bool Exception
 		{
 			get { 
-				object _HC;
+				object descriptor;
 				bool ret = false;
-				_HC = this._HC;
-				if (_HC!=null)
-					ret = ((FATS_Descriptor)_HC).Exception;
+				descriptor = this._descriptor;
+				if (descriptor!=null)
+					ret = ((FATS_Descriptor)descriptor).Exception;
 				return ret;
 
 			}
@@ -165,11 +165,11 @@ namespace Garlelio.FAT
 			}
 			if (m==System.IO.SeekOrigin.Current)
 			{
-				ret = ((long)Position)+pos;
+				ret = Position+pos;
 			}
 			if (m==System.IO.SeekOrigin.End)
 			{
-				ret = (long) (len+pos);
+				ret = len+pos;
 			}
 			position = ret;
 			return ret;
@@ -194,7 +194,7 @@ namespace Garlelio.FAT
 			{
 				try
 				{
-					lq();
+					release();
 				}
 				finally
 				{
