@@ -10,7 +10,7 @@ public partial class FATS_Descriptor
 	/// Takes the runtime handle that FATS_Initializer.Init returns. A zero handle always throws;
 	/// exceptions start on and Error at 0.
 	/// </summary>
-	private void cinit(IntPtr _HMF)
+	private void Initialize(IntPtr _HMF)
 	{
 		if (_HMF == IntPtr.Zero)
 		{
@@ -23,13 +23,13 @@ public partial class FATS_Descriptor
 
 	public FATS_Descriptor(IntPtr _HMF, License License)
 	{
-		cinit(_HMF);
+		Initialize(_HMF);
 		_lic = License;
 	}
 
 	public FATS_Descriptor(IntPtr _HMF)
 	{
-		cinit(_HMF);
+		Initialize(_HMF);
 	}
 
 	/// <summary>
@@ -43,8 +43,8 @@ public partial class FATS_Descriptor
 		TFATS_HEADER header = default(TFATS_HEADER);
 		int error = 0;
 		char* password = Module1.wcs(_password ?? "");
-		ggch = GCHandle.Alloc(DataFat);
-		header.param = GCHandle.ToIntPtr(ggch).ToPointer();
+		_streamHandle = GCHandle.Alloc(DataFat);
+		header.param = GCHandle.ToIntPtr(_streamHandle).ToPointer();
 		header.ProcRead = (delegate*<void*, _ULARGE_INTEGER*, uint, void*, uint*, bool>)&Module1.ProcRead;
 		header.ProcWrite = (delegate*<void*, _ULARGE_INTEGER*, uint, void*, uint*, bool>)&Module1.ProcWrite;
 		header.ProcGetSize = (delegate*<void*, _ULARGE_INTEGER*, uint*, bool>)&Module1.ProcGetSize;
@@ -60,7 +60,7 @@ public partial class FATS_Descriptor
 		Module1.freecsw(password);
 		if (fat == null)
 		{
-			ggch.Free();
+			_streamHandle.Free();
 			errorparam = error;
 			if (_exception)
 			{
@@ -70,7 +70,7 @@ public partial class FATS_Descriptor
 		}
 		hFat = (IntPtr)fat;
 		isstream = true;
-		contiopen();
+		CacheVolumeId();
 		long max, free, used;
 		if (Module1.fFATS_GetSpaceDisk(HMF.ToPointer(), fat, &max, &free, &used, true))
 		{

@@ -10,7 +10,7 @@ public partial class FATS_Descriptor : IDisposable
 
 	private IntPtr HMF;
 
-	private GCHandle ggch;
+	private GCHandle _streamHandle;
 
 	private bool isstream;
 
@@ -93,7 +93,7 @@ public partial class FATS_Descriptor : IDisposable
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	private unsafe bool contiopen()
+	private unsafe bool CacheVolumeId()
 	{
 		// Caches the volume ID read from the image; the method always returns true.
 		IDVOLUME = Module1.fFATS_GetIDVolume(getHMF(triggerexceptiononerreur: true), getFAT(triggerexceptiononerreur: true));
@@ -436,7 +436,7 @@ public partial class FATS_Descriptor : IDisposable
 		// image is no longer open, so a later Close or Dispose does nothing more.
 		if (isstream)
 		{
-			ggch.Free();
+			_streamHandle.Free();
 		}
 		hFat = IntPtr.Zero;
 		isstream = false;
@@ -450,7 +450,7 @@ public partial class FATS_Descriptor : IDisposable
 	/// <summary>
 	/// Closes the image, then frees whichever of the authorization and licence blocks are set.
 	/// </summary>
-	private unsafe void lr()
+	private unsafe void Release()
 	{
 		Close();
 		if (fvi != null)
@@ -469,7 +469,7 @@ public partial class FATS_Descriptor : IDisposable
 	{
 		if (disposing)
 		{
-			lr();
+			Release();
 		}
 	}
 

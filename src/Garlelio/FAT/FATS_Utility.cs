@@ -43,7 +43,7 @@ namespace Garlelio.FAT
         /// Rejects a zero handle by always throwing, whatever Exception is set to. It then turns
         /// exceptions on by default and clears Error to 0.
         /// </summary>
-        private void cinit(IntPtr HMF)
+        private void Initialize(IntPtr HMF)
         {
             if (HMF == IntPtr.Zero)
             {
@@ -58,12 +58,12 @@ namespace Garlelio.FAT
         }
         public FATS_Utility(IntPtr _HMF,License License)
         {
-            cinit(_HMF);
+            Initialize(_HMF);
             _lic = License;
         }
         public FATS_Utility(IntPtr _HMF)
         {
-            cinit(_HMF);
+            Initialize(_HMF);
         }
         public bool Format(System.IO.Stream DataFat,bool encipher, int sizeko)
         {
@@ -107,7 +107,7 @@ namespace Garlelio.FAT
         public IntPtr RuntimeFAT
         {
             get { return HMF; }
-            // This setter skips the zero check done in cinit.
+            // This setter skips the zero check done in Initialize.
             set { HMF = value; }
         }
         public string Password
