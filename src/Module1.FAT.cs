@@ -385,7 +385,7 @@ internal partial class Module1
         }
         if (errorwin != null)
         {
-            ((uint*)errorwin)[0] = (uint)num;
+            errorwin[0] = (uint)num;
         }
         return true;
     }
@@ -420,7 +420,7 @@ internal partial class Module1
         num = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
         if (errorwin != null)
         {
-            ((uint*)errorwin)[0] = (uint)num;
+            errorwin[0] = (uint)num;
         }
         return true;
     }
@@ -523,7 +523,7 @@ internal partial class Module1
         }
         if (out_nb_sector != null)
         {
-            ((uint*)out_nb_sector)[0] = lnb;
+            out_nb_sector[0] = lnb;
         }
         return true;
     }

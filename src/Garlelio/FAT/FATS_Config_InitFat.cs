@@ -73,7 +73,7 @@ namespace Garlelio.FAT
 				flags = n;
 			}
 			get {
-            	return (flags & (uint)0x00000001)!=0;
+            	return (flags & 0x00000001)!=0;
             }
 
 
@@ -90,7 +90,7 @@ namespace Garlelio.FAT
 				flags = n;
 			}
 			get {
-				return (flags>>14 & ((uint) 1)) != 0;
+				return (flags>>14 & 1) != 0;
 			}
 
 
@@ -107,7 +107,7 @@ namespace Garlelio.FAT
 				flags = n;
 			}
 			get {
-				return (flags>>15 & ((uint) 1)) != 0;
+				return (flags>>15 & 1) != 0;
 			}
 		}
 
@@ -131,7 +131,7 @@ namespace Garlelio.FAT
 				flags = n;
 			}
 			get {
-				return (flags>>2 & ((uint) 1)) != 0;
+				return (flags>>2 & 1) != 0;
 			}
     }
 

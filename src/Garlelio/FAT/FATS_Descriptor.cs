@@ -108,7 +108,7 @@ public partial class FATS_Descriptor : IDisposable
 
 	public unsafe DiskStream GetVirtualDisk()
 	{
-		return new DiskStream(((IntPtr)HMF).ToPointer(), ((IntPtr)hFat).ToPointer(), this);
+		return new DiskStream(HMF.ToPointer(), hFat.ToPointer(), this);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -124,7 +124,7 @@ public partial class FATS_Descriptor : IDisposable
 		// gives 130560. buf must hold at least that many bytes, or the copy throws
 		// IndexOutOfRangeException.
 		int size = number << 9;
-		byte* buffer = (byte*)(void*)Module1.@new((uint)size);
+		byte* buffer = (byte*)Module1.@new((uint)size);
 		bool success = Module1.fFATS_ReadSector(getHMF(triggerexceptiononerreur: true), getFAT(triggerexceptiononerreur: true), sector, number, buffer);
 		// The copy runs even when the read failed, so check the return value before using buf.
 		int index = 0;
@@ -147,7 +147,7 @@ public partial class FATS_Descriptor : IDisposable
 		// buf must hold at least number * 512 bytes. It is copied into native memory before the
 		// write starts.
 		int size = number << 9;
-		byte* buffer = (byte*)(void*)Module1.@new((uint)size);
+		byte* buffer = (byte*)Module1.@new((uint)size);
 		int index = 0;
 		if (0 < size)
 		{
@@ -228,7 +228,7 @@ public partial class FATS_Descriptor : IDisposable
 
 	public unsafe void* getHMF([MarshalAs(UnmanagedType.U1)] bool triggerexceptiononerreur)
 	{
-		void* result = ((IntPtr)HMF).ToPointer();
+		void* result = HMF.ToPointer();
 		// Throws only when the argument and Exception are both true. In every other case a null
 		// pointer may be returned.
 		if (triggerexceptiononerreur && result == null && _exception)
@@ -240,7 +240,7 @@ public partial class FATS_Descriptor : IDisposable
 
 	public unsafe void* getFAT([MarshalAs(UnmanagedType.U1)] bool triggerexceptiononerreur)
 	{
-		void* result = ((IntPtr)hFat).ToPointer();
+		void* result = hFat.ToPointer();
 		if (triggerexceptiononerreur && result == null && _exception)
 		{
 			ExceptionhFatNotInitialized();
@@ -431,7 +431,7 @@ public partial class FATS_Descriptor : IDisposable
 
 	public unsafe void Close()
 	{
-		Module1.fFATS_Close(((IntPtr)HMF).ToPointer(), ((IntPtr)hFat).ToPointer());
+		Module1.fFATS_Close(HMF.ToPointer(), hFat.ToPointer());
 		// The GCHandle is freed only for an image opened from a stream, and only once: a closed
 		// image is no longer open, so a later Close or Dispose does nothing more.
 		if (isstream)

@@ -90,7 +90,7 @@ namespace Garlelio.FAT
 			_T = Module1.cs(Title);
 			// Flag 16 is the Win32 MB_ICONERROR style; 48 and 64 below are MB_ICONWARNING and
 			// MB_ICONINFORMATION. Strings are converted with cs before display.
-			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, (uint) 16);
+			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, 16);
 			if (_S != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_S);
 			if (_T != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_T);
 		}
@@ -100,7 +100,7 @@ namespace Garlelio.FAT
 			sbyte *_T;
 			_S = Module1.cs(S);
 			_T = Module1.cs(Title);
-			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, (uint) 48);
+			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, 48);
 			if (_S != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_S);
 			if (_T != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_T);
 		}
@@ -110,7 +110,7 @@ namespace Garlelio.FAT
 			sbyte *_T;
 			_S = Module1.cs(S);
 			_T = Module1.cs(Title);
-			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, (uint) 64);
+			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, 64);
 			if (_S != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_S);
 			if (_T != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_T);
 		}
