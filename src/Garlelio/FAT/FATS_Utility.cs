@@ -115,7 +115,7 @@ namespace Garlelio.FAT
             get { return _password; }
             set { _password = value; }
         }
-        private void ls()
+        private void FreeHandles()
         {
             // The IsAllocated checks let this run more than once, since freeing an unallocated
             // GCHandle throws.
@@ -123,10 +123,10 @@ namespace Garlelio.FAT
             if (ggch2.IsAllocated) ggch2.Free();
         }
 
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
-            if (A_0)
-                ls();
+            if (disposing)
+                FreeHandles();
         }
 
         public void Dispose()
