@@ -609,7 +609,7 @@ internal partial class Module1
     /// Always throws an IOException. The message holds the given text, the engine error in hex, the
     /// matching Windows code in decimal, and the message text for that code.
     /// </summary>
-    internal static unsafe void exception_io(void* HMF, void* hFat, string sd)
+    internal static unsafe void exception_io(void* HMF, void* hFat, string context)
     {
         uint errorwin;
         uint num;
@@ -617,44 +617,41 @@ internal partial class Module1
         // overwritten.
         num = fFATS_GetLastError(HMF, hFat);
         errorwin = fFATS_Error2WinError(HMF, num);
-        uint logicalparam = errorwin;
-        throw new global::System.IO.IOException(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("IO Error '" + sd, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), logicalparam.ToString()), "' : "), GetError(errorwin)), "'"));
+        throw new global::System.IO.IOException(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("IO Error '" + context, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), errorwin.ToString()), "' : "), GetError(errorwin)), "'"));
     }
 
     /// <summary>
     /// Same message layout as exception_io, but it throws FATS_Exception.
     /// </summary>
-    internal static unsafe void exception_fat(void* HMF, void* hFat, string sd)
+    internal static unsafe void exception_fat(void* HMF, void* hFat, string context)
     {
         uint errorwin;
         uint num;
         num = fFATS_GetLastError(HMF, hFat);
         errorwin = fFATS_Error2WinError(HMF, num);
-        uint logicalparam = errorwin;
-        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("FATS Error '" + sd, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), logicalparam.ToString()), "' : "), GetError(errorwin)), "'"));
+        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("FATS Error '" + context, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), errorwin.ToString()), "' : "), GetError(errorwin)), "'"));
     }
 
     /// <summary>
     /// Takes its error from the read-only image builder handle rather than from a volume handle.
     /// </summary>
-    internal static unsafe void exception_makero(void* HMF, void* HMLK, string sd)
+    internal static unsafe void exception_makero(void* HMF, void* HBurn, string context)
     {
         uint errorwin;
         uint num;
-        num = fFATS_MakeRO_GetError(HMF, HMLK);
+        num = fFATS_MakeRO_GetError(HMF, HBurn);
         errorwin = fFATS_Error2WinError(HMF, num);
-        uint logicalparam = errorwin;
-        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("Build-FATS Error '" + sd, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), logicalparam.ToString()), "' : "), GetError(errorwin)), "'"));
+        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("Build-FATS Error '" + context, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), errorwin.ToString()), "' : "), GetError(errorwin)), "'"));
     }
 
     /// <summary>
     /// Use this overload when the engine error code is already known, for example from an out
     /// parameter of an open or format call.
     /// </summary>
-    internal static unsafe void exception_fat(void* HMF, uint errorparam, string sd)
+    internal static unsafe void exception_fat(void* HMF, uint errorparam, string context)
     {
-        uint logicalparam = fFATS_Error2WinError(HMF, errorparam);
-        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("FATS Error '" + sd, "' error-param : '"), string.Format("{0:X}", errorparam)), "' error-windows : '"), logicalparam.ToString()), "' : '"), GetError(logicalparam)), "'"));
+        uint errorwin = fFATS_Error2WinError(HMF, errorparam);
+        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("FATS Error '" + context, "' error-param : '"), string.Format("{0:X}", errorparam)), "' error-windows : '"), errorwin.ToString()), "' : '"), GetError(errorwin)), "'"));
     }
 
     /// <summary>
