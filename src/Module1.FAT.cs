@@ -426,17 +426,16 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Reports the stream length in bytes through the out pointer, whatever its name. It always
-    /// reports success.
+    /// Reports the stream length in bytes through the out pointer. It always reports success.
     /// </summary>
     [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool ProcGetSize(void* param, _ULARGE_INTEGER* out_nb_sector, uint* errorwin)
+    internal static unsafe bool ProcGetSize(void* param, _ULARGE_INTEGER* out_size, uint* errorwin)
     {
         System.IO.Stream hFile;
         System.IntPtr ptr = new System.IntPtr(param);
         System.Runtime.InteropServices.GCHandle hand = System.Runtime.InteropServices.GCHandle.FromIntPtr(ptr);
         hFile = (System.IO.Stream)hand.Target;
-        ((long*)out_nb_sector)[0] = hFile.Length;
+        ((long*)out_size)[0] = hFile.Length;
         return true;
     }
 
