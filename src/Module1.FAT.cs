@@ -595,12 +595,10 @@ internal partial class Module1
     [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool mylogerror(void* param, int mode, uint numberlog, sbyte* s)
     {
-        global::Garlelio.FAT.FATS_Log_Repair mode2;
         System.IntPtr ptr = new System.IntPtr(param);
         System.Runtime.InteropServices.GCHandle hand = System.Runtime.InteropServices.GCHandle.FromIntPtr(ptr);
         CTLog fe = (CTLog)hand.Target;
-        mode2 = (global::Garlelio.FAT.FATS_Log_Repair)mode;
-        fe.SendLog(mode2, numberlog, new string(s));
+        fe.SendLog((global::Garlelio.FAT.FATS_Log_Repair)mode, numberlog, new string(s));
         return true;
     }
 
