@@ -18,20 +18,20 @@ namespace Garlelio.FAT
 			{
 				sbyte *_uuid;
 				Int32 error;
-				void *ret2;
+				void *handle;
 				Module1.sapi_natif = natif;
 				// cs allocates unmanaged memory that is released with FreeHGlobal below.
 				_uuid =Module1.cs(uuid);
 				Module1.sapi_natif = natif;
-				ret2 =Module1.fFATS_Load(_uuid,version,loaddefaultiffail,showexception);
+				handle =Module1.fFATS_Load(_uuid,version,loaddefaultiffail,showexception);
 				// Read right after the load so no later call overwrites the native error code.
 				error = (Int32)Module1.GetLastError();
 
-				ret = (IntPtr) ret2;
+				ret = (IntPtr) handle;
 	        	if (_uuid != null)
 					System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_uuid);
 
-				if (ret2 == null)
+				if (handle == null)
 				{
 					string err;
 					// Error 2 from the load is reported as the service not being installed.
