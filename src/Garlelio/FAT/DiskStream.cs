@@ -69,13 +69,13 @@ namespace Garlelio.FAT
 				win = Module1.fFATS_Error2WinError(HMF,code);
 				// The native code is shown in hex, the mapped Windows code in decimal with its
 				// text.
-				throw new System.IO.IOException(err+"with errorparam : '"+String.Format("{0:X}",code)+"' errorwindows : '"+win+"' : '"+Module1.GetError(win)+"'");
+				throw new IOException(err+"with errorparam : '"+String.Format("{0:X}",code)+"' errorwindows : '"+win+"' : '"+Module1.GetError(win)+"'");
 			}
 		}
 
 		internal void errorClosed(String err)
 		{
-			if (Exception) throw new System.NotImplementedException(err);
+			if (Exception) throw new NotImplementedException(err);
 		}
 		#endregion
 
@@ -159,15 +159,15 @@ namespace Garlelio.FAT
 			ret = 0;
 			len = Length;
 			
-			if (m==System.IO.SeekOrigin.Begin)
+			if (m==SeekOrigin.Begin)
 			{
 				ret = pos;
 			}
-			if (m==System.IO.SeekOrigin.Current)
+			if (m==SeekOrigin.Current)
 			{
 				ret = Position+pos;
 			}
-			if (m==System.IO.SeekOrigin.End)
+			if (m==SeekOrigin.End)
 			{
 				ret = len+pos;
 			}

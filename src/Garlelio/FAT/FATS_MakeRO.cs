@@ -13,7 +13,7 @@ namespace Garlelio.FAT
 		unsafe void *HBurn;
 		bool instream;
 
-		System.IO.Stream _str;
+		Stream _str;
 		bool _exception;
 		System.Runtime.InteropServices.GCHandle ggch;
 		#region Class properties
