@@ -385,7 +385,7 @@ internal partial class Module1
         }
         if (errorwin != null)
         {
-            ((uint*)errorwin)[0] = (uint)num;
+            errorwin[0] = (uint)num;
         }
         return true;
     }
@@ -420,23 +420,22 @@ internal partial class Module1
         num = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
         if (errorwin != null)
         {
-            ((uint*)errorwin)[0] = (uint)num;
+            errorwin[0] = (uint)num;
         }
         return true;
     }
 
     /// <summary>
-    /// Reports the stream length in bytes through the out pointer, whatever its name. It always
-    /// reports success.
+    /// Reports the stream length in bytes through the out pointer. It always reports success.
     /// </summary>
     [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool ProcGetSize(void* param, _ULARGE_INTEGER* out_nb_sector, uint* errorwin)
+    internal static unsafe bool ProcGetSize(void* param, _ULARGE_INTEGER* out_size, uint* errorwin)
     {
         System.IO.Stream hFile;
         System.IntPtr ptr = new System.IntPtr(param);
         System.Runtime.InteropServices.GCHandle hand = System.Runtime.InteropServices.GCHandle.FromIntPtr(ptr);
         hFile = (System.IO.Stream)hand.Target;
-        ((long*)out_nb_sector)[0] = hFile.Length;
+        ((long*)out_size)[0] = hFile.Length;
         return true;
     }
 
@@ -523,7 +522,7 @@ internal partial class Module1
         }
         if (out_nb_sector != null)
         {
-            ((uint*)out_nb_sector)[0] = lnb;
+            out_nb_sector[0] = lnb;
         }
         return true;
     }
@@ -596,12 +595,10 @@ internal partial class Module1
     [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool mylogerror(void* param, int mode, uint numberlog, sbyte* s)
     {
-        global::Garlelio.FAT.FATS_Log_Repair mode2;
         System.IntPtr ptr = new System.IntPtr(param);
         System.Runtime.InteropServices.GCHandle hand = System.Runtime.InteropServices.GCHandle.FromIntPtr(ptr);
         CTLog fe = (CTLog)hand.Target;
-        mode2 = (global::Garlelio.FAT.FATS_Log_Repair)mode;
-        fe.SendLog(mode2, numberlog, new string(s));
+        fe.SendLog((global::Garlelio.FAT.FATS_Log_Repair)mode, numberlog, new string(s));
         return true;
     }
 
@@ -609,7 +606,7 @@ internal partial class Module1
     /// Always throws an IOException. The message holds the given text, the engine error in hex, the
     /// matching Windows code in decimal, and the message text for that code.
     /// </summary>
-    internal static unsafe void exception_io(void* HMF, void* hFat, string sd)
+    internal static unsafe void exception_io(void* HMF, void* hFat, string context)
     {
         uint errorwin;
         uint num;
@@ -617,44 +614,41 @@ internal partial class Module1
         // overwritten.
         num = fFATS_GetLastError(HMF, hFat);
         errorwin = fFATS_Error2WinError(HMF, num);
-        uint logicalparam = errorwin;
-        throw new global::System.IO.IOException(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("IO Error '" + sd, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), logicalparam.ToString()), "' : "), GetError(errorwin)), "'"));
+        throw new global::System.IO.IOException(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("IO Error '" + context, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), errorwin.ToString()), "' : "), GetError(errorwin)), "'"));
     }
 
     /// <summary>
     /// Same message layout as exception_io, but it throws FATS_Exception.
     /// </summary>
-    internal static unsafe void exception_fat(void* HMF, void* hFat, string sd)
+    internal static unsafe void exception_fat(void* HMF, void* hFat, string context)
     {
         uint errorwin;
         uint num;
         num = fFATS_GetLastError(HMF, hFat);
         errorwin = fFATS_Error2WinError(HMF, num);
-        uint logicalparam = errorwin;
-        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("FATS Error '" + sd, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), logicalparam.ToString()), "' : "), GetError(errorwin)), "'"));
+        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("FATS Error '" + context, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), errorwin.ToString()), "' : "), GetError(errorwin)), "'"));
     }
 
     /// <summary>
     /// Takes its error from the read-only image builder handle rather than from a volume handle.
     /// </summary>
-    internal static unsafe void exception_makero(void* HMF, void* HMLK, string sd)
+    internal static unsafe void exception_makero(void* HMF, void* HBurn, string context)
     {
         uint errorwin;
         uint num;
-        num = fFATS_MakeRO_GetError(HMF, HMLK);
+        num = fFATS_MakeRO_GetError(HMF, HBurn);
         errorwin = fFATS_Error2WinError(HMF, num);
-        uint logicalparam = errorwin;
-        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("Build-FATS Error '" + sd, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), logicalparam.ToString()), "' : "), GetError(errorwin)), "'"));
+        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("Build-FATS Error '" + context, "' error-param : '"), string.Format("{0:X}", num)), "' error-windows : '"), errorwin.ToString()), "' : "), GetError(errorwin)), "'"));
     }
 
     /// <summary>
     /// Use this overload when the engine error code is already known, for example from an out
     /// parameter of an open or format call.
     /// </summary>
-    internal static unsafe void exception_fat(void* HMF, uint errorparam, string sd)
+    internal static unsafe void exception_fat(void* HMF, uint errorparam, string context)
     {
-        uint logicalparam = fFATS_Error2WinError(HMF, errorparam);
-        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("FATS Error '" + sd, "' error-param : '"), string.Format("{0:X}", errorparam)), "' error-windows : '"), logicalparam.ToString()), "' : '"), GetError(logicalparam)), "'"));
+        uint errorwin = fFATS_Error2WinError(HMF, errorparam);
+        throw new global::Garlelio.FAT.FATS_Exception(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("FATS Error '" + context, "' error-param : '"), string.Format("{0:X}", errorparam)), "' error-windows : '"), errorwin.ToString()), "' : '"), GetError(errorwin)), "'"));
     }
 
     /// <summary>

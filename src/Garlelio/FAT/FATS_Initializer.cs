@@ -18,20 +18,20 @@ namespace Garlelio.FAT
 			{
 				sbyte *_uuid;
 				Int32 error;
-				void *ret2;
+				void *handle;
 				Module1.sapi_natif = natif;
 				// cs allocates unmanaged memory that is released with FreeHGlobal below.
 				_uuid =Module1.cs(uuid);
 				Module1.sapi_natif = natif;
-				ret2 =Module1.fFATS_Load(_uuid,version,loaddefaultiffail,showexception);
+				handle =Module1.fFATS_Load(_uuid,version,loaddefaultiffail,showexception);
 				// Read right after the load so no later call overwrites the native error code.
 				error = (Int32)Module1.GetLastError();
 
-				ret = (IntPtr) ret2;
+				ret = (IntPtr) handle;
 	        	if (_uuid != null)
 					System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_uuid);
 
-				if (ret2 == null)
+				if (handle == null)
 				{
 					string err;
 					// Error 2 from the load is reported as the service not being installed.
@@ -90,7 +90,7 @@ namespace Garlelio.FAT
 			_T = Module1.cs(Title);
 			// Flag 16 is the Win32 MB_ICONERROR style; 48 and 64 below are MB_ICONWARNING and
 			// MB_ICONINFORMATION. Strings are converted with cs before display.
-			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, (uint) 16);
+			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, 16);
 			if (_S != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_S);
 			if (_T != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_T);
 		}
@@ -100,7 +100,7 @@ namespace Garlelio.FAT
 			sbyte *_T;
 			_S = Module1.cs(S);
 			_T = Module1.cs(Title);
-			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, (uint) 48);
+			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, 48);
 			if (_S != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_S);
 			if (_T != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_T);
 		}
@@ -110,7 +110,7 @@ namespace Garlelio.FAT
 			sbyte *_T;
 			_S = Module1.cs(S);
 			_T = Module1.cs(Title);
-			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, (uint) 64);
+			Module1.MessageBoxA((HWND__ *)HWND.ToPointer(), _S, _T, 64);
 			if (_S != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_S);
 			if (_T != null)System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)_T);
 		}
