@@ -872,11 +872,6 @@ internal unsafe partial class Module1
     // Handle of the runtime loader (Module1.gy, which MXAS_GetHandle hands out).
     private static void* fp => (void*)gy;
 
-    // Short names of the HD flag properties for ApplyMask and HasMask.
-    internal static uint mz(uint vv, uint mask, bool fix) => ApplyMask(vv, mask, fix);
-
-    internal static bool na(uint vv, uint mask) => HasMask(vv, mask);
-
     /// <summary>
     /// True when data is in the list, compared by pointer.
     /// </summary>

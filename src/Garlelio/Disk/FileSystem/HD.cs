@@ -463,12 +463,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool diro = Module1.na(Flags, 2);
+				bool diro = Module1.HasMask(Flags, 2);
 				return diro;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 2, value);
+				Flags = Module1.ApplyMask(Flags, 2, value);
 			}
 		}
 
@@ -476,12 +476,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool retreiveprocess = Module1.na(Flags, 4);
+				bool retreiveprocess = Module1.HasMask(Flags, 4);
 				return retreiveprocess;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 4, value);
+				Flags = Module1.ApplyMask(Flags, 4, value);
 			}
 		}
 
@@ -489,12 +489,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool retreiveprocess = Module1.na(Flags, 16);
+				bool retreiveprocess = Module1.HasMask(Flags, 16);
 				return retreiveprocess;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 16, value);
+				Flags = Module1.ApplyMask(Flags, 16, value);
 			}
 		}
 
@@ -515,12 +515,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool write = Module1.na(Flags, 32);
+				bool write = Module1.HasMask(Flags, 32);
 				return write;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 32, value);
+				Flags = Module1.ApplyMask(Flags, 32, value);
 			}
 		}
 
@@ -528,12 +528,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 8388608);
+				bool out_ = Module1.HasMask(Flags, 8388608);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 8388608, value);
+				Flags = Module1.ApplyMask(Flags, 8388608, value);
 			}
 		}
 
@@ -541,12 +541,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 16777216);
+				bool out_ = Module1.HasMask(Flags, 16777216);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 16777216, value);
+				Flags = Module1.ApplyMask(Flags, 16777216, value);
 			}
 		}
 
@@ -554,12 +554,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 64);
+				bool out_ = Module1.HasMask(Flags, 64);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 64, value);
+				Flags = Module1.ApplyMask(Flags, 64, value);
 			}
 		}
 
@@ -567,12 +567,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 128);
+				bool out_ = Module1.HasMask(Flags, 128);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 128, value);
+				Flags = Module1.ApplyMask(Flags, 128, value);
 			}
 		}
 
@@ -580,12 +580,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 256);
+				bool out_ = Module1.HasMask(Flags, 256);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 256, value);
+				Flags = Module1.ApplyMask(Flags, 256, value);
 			}
 		}
 
@@ -593,12 +593,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 512);
+				bool out_ = Module1.HasMask(Flags, 512);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 512, value);
+				Flags = Module1.ApplyMask(Flags, 512, value);
 			}
 		}
 
@@ -606,12 +606,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 2048);
+				bool out_ = Module1.HasMask(Flags, 2048);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 2048, value);
+				Flags = Module1.ApplyMask(Flags, 2048, value);
 			}
 		}
 
@@ -619,12 +619,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 4096);
+				bool out_ = Module1.HasMask(Flags, 4096);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 4096, value);
+				Flags = Module1.ApplyMask(Flags, 4096, value);
 			}
 		}
 
@@ -632,12 +632,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 8192);
+				bool out_ = Module1.HasMask(Flags, 8192);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 8192, value);
+				Flags = Module1.ApplyMask(Flags, 8192, value);
 			}
 		}
 
@@ -645,12 +645,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 65536);
+				bool out_ = Module1.HasMask(Flags, 65536);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 65536, value);
+				Flags = Module1.ApplyMask(Flags, 65536, value);
 			}
 		}
 
@@ -658,12 +658,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 131072);
+				bool out_ = Module1.HasMask(Flags, 131072);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 131072, value);
+				Flags = Module1.ApplyMask(Flags, 131072, value);
 			}
 		}
 
@@ -671,12 +671,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 2097152);
+				bool out_ = Module1.HasMask(Flags, 2097152);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 2097152, value);
+				Flags = Module1.ApplyMask(Flags, 2097152, value);
 			}
 		}
 
@@ -684,12 +684,12 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.na(Flags, 4194304);
+				bool out_ = Module1.HasMask(Flags, 4194304);
 				return out_;
 			}
 			set
 			{
-				Flags = Module1.mz(Flags, 4194304, value);
+				Flags = Module1.ApplyMask(Flags, 4194304, value);
 			}
 		}
 
