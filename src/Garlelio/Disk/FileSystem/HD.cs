@@ -5,7 +5,7 @@ namespace Garlelio.Disk.FileSystem
 {
 	public class HD : IDisposable
 	{
-		private GCHandle ggch;
+		private GCHandle selfHandle;
 
 		private License _lic;
 
@@ -68,7 +68,7 @@ namespace Garlelio.Disk.FileSystem
 			hDisk = (void *) unchecked((int) 0xFFFFFFFF);
 		}
 
-		private unsafe void pm()
+		private unsafe void ReleaseNative()
 		{
 			// A mounted disk is unmounted before the native license buffers are released, so a
 			// second Dispose does not throw. Each buffer is deleted only when its pointer is non-null.
@@ -341,8 +341,8 @@ namespace Garlelio.Disk.FileSystem
 			uint size = (uint) Module1.At(null, 56);
 			void * v = Module1.memset(Module1.@new(size), 0, size);
 			TIN_VDFS * options = (TIN_VDFS *) Module1.At(v, 8);
-			ggch = GCHandle.Alloc(this);
-			*(long *) v = (long) GCHandle.ToIntPtr(ggch);
+			selfHandle = GCHandle.Alloc(this);
+			*(long *) v = (long) GCHandle.ToIntPtr(selfHandle);
 			*(int *) Module1.At(options, 0) = timeoutcommand;
 			*(int *) Module1.At(options, 4) = timeoutdisk;
 			*(int *) Module1.At(options, 8) = (int) _numberthread;
@@ -366,7 +366,7 @@ namespace Garlelio.Disk.FileSystem
 			else
 			{
 				hDisk = (void *) unchecked((int) 0xFFFFFFFF);
-				ggch.Free();
+				selfHandle.Free();
 				lasterrorparam = errorparam;
 				lasterrorwindows = Module1.GetLastError();
 			}
@@ -387,7 +387,7 @@ namespace Garlelio.Disk.FileSystem
 				hDisk = (void *) unchecked((int) 0xFFFFFFFF);
 				// The free happens only on the mounted path, after hDisk is reset, so a second
 				// UnMount call reaches InvokeException and never frees the handle twice.
-				ggch.Free();
+				selfHandle.Free();
 			}
 			else
 			{
@@ -445,7 +445,7 @@ namespace Garlelio.Disk.FileSystem
 			// Native cleanup runs only when disposing is true.
 			if (disposing)
 			{
-				pm();
+				ReleaseNative();
 			}
 		}
 
