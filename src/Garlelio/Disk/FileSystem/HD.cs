@@ -49,11 +49,11 @@ namespace Garlelio.Disk.FileSystem
 
 		public unsafe HD()
 		{
-			Error_BUG_VPB = (uint) 1;
+			Error_BUG_VPB = 1;
 			// This is the preset option mask that the flag properties read and change bit by bit.
-			Flags = (uint) 8588287;
+			Flags = 8588287;
 			timeoutcommand = 4;
-			_numberthread = (uint) 5;
+			_numberthread = 5;
 			timeoutdisk = 30;
 			tag = "Default";
 			// Failures reported through InvokeException throw by default until Exception is set to
@@ -92,20 +92,17 @@ namespace Garlelio.Disk.FileSystem
 		/// </summary>
 		public virtual uint TriggerCreateFile(HandlerV1.TCreateFile h)
 		{
-			uint errorcode = 1;
-			return errorcode;
+			return 1;
 		}
 
 		public virtual uint TriggerCleanup(HandlerV1.TClose h)
 		{
-			uint errorcode = 1;
-			return errorcode;
+			return 1;
 		}
 
 		public virtual uint TriggerEject()
 		{
-			uint errorcode = default(uint);
-			return errorcode;
+			return 0;
 		}
 
 		public virtual void TriggerDisconnect()
@@ -114,98 +111,82 @@ namespace Garlelio.Disk.FileSystem
 
 		public virtual uint TriggerException(HandlerV1.TException1 h)
 		{
-			uint erreur = default(uint);
-			return erreur;
+			return 0;
 		}
 
 		public virtual uint TriggerFlush(HandlerV1.TClose h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerClose(HandlerV1.TClose h)
 		{
-			uint ret = 1;
-			return ret;
+			return 1;
 		}
 
 		public virtual uint TriggerCreateDirectory(HandlerV1.TCreateDirectory h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerReadRaw(HandlerV1.TReadRaw h)
 		{
-			uint flags = 1;
-			return flags;
+			return 1;
 		}
 
 		public virtual uint TriggerWriteRaw(HandlerV1.TWriteRaw h)
 		{
-			uint rReturn = 1;
-			return rReturn;
+			return 1;
 		}
 
 		public virtual uint TriggerReadFile(HandlerV1.TReadFile h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerWriteFile(HandlerV1.TWriteFile h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerQueryFileInfo(HandlerV1.TGetInformation h)
 		{
-			uint ret = 1;
-			return ret;
+			return 1;
 		}
 
 		public virtual uint TriggerQueryVolumeInfo(HandlerV1.TGetVolumeInformation1 h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerQueryVolumeSize1(HandlerV1.TGetVolumeSize1 h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerQueryVolumeSize2(HandlerV1.TGetVolumeSize2 h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerQueryVolumeAttribute(HandlerV1.TGetVolumeInformation2 h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerQueryAttributesFile(HandlerV1.TGetAttributeFile h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerQuerySizeFile(HandlerV1.TGetFileSize h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerQueryListFiles1(HandlerV1.TGetList1 h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerIoctl(HandlerV1.TIoCtl h)
@@ -213,74 +194,62 @@ namespace Garlelio.Disk.FileSystem
 			// The base version sets InternalIoctlExecute before returning. An override that skips
 			// the base call must set it itself if it wants the same result.
 			h.InternalIoctlExecute = true;
-			uint rReturn = 1;
-			return rReturn;
+			return 1;
 		}
 
 		public virtual uint TriggerSetInformationFile(HandlerV1.TSetInformation h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerSetSizeFile(HandlerV1.TSetSize h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerSetEndOfFile(HandlerV1.TSetSize h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerMoveFile(HandlerV1.TRename h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerSetShortFile(HandlerV1.TShortname h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerSetEA(HandlerV1.TSetSize h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerIsDeleable(HandlerV1.TIsFileDeletable h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual uint TriggerSetVolumeName(HandlerV1.TSetVolumeInformation1 h)
 		{
-			uint erreur = 1;
-			return erreur;
+			return 1;
 		}
 
 		public virtual bool TriggerLock()
 		{
-			bool rlock = true;
-			return rlock;
+			return true;
 		}
 
 		public virtual bool TriggerUnLock()
 		{
-			bool runlock = true;
-			return runlock;
+			return true;
 		}
 
 		public virtual bool TriggerReportError(uint error, string str)
 		{
-			bool out_ = default(bool);
-			return out_;
+			return false;
 		}
 
 		public static bool IsAccessWrite(uint dwDesiredAccess)
@@ -301,12 +270,7 @@ namespace Garlelio.Disk.FileSystem
 
 		public void InvokeException(string exception, uint errorparam, uint errorwin)
 		{
-			string str_ = default(string);
-			uint num;
-			uint num2 = errorwin;
-			num = errorparam;
-			str_ = exception + " errorparam:" + num.ToString() + " errorwindows:" + num2.ToString();
-			InvokeException(str_);
+			InvokeException(exception + " errorparam:" + errorparam.ToString() + " errorwindows:" + errorwin.ToString());
 		}
 
 		public void InvokeException(string exception)
@@ -398,8 +362,7 @@ namespace Garlelio.Disk.FileSystem
 
 		public bool ReportBug(uint err)
 		{
-			bool rReturn = Module1.VDFS_ReportBug(err);
-			return rReturn;
+			return Module1.VDFS_ReportBug(err);
 		}
 
 		public unsafe bool WaitEject(int timeout)
@@ -463,8 +426,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool diro = Module1.HasMask(Flags, 2);
-				return diro;
+				return Module1.HasMask(Flags, 2);
 			}
 			set
 			{
@@ -476,8 +438,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool retreiveprocess = Module1.HasMask(Flags, 4);
-				return retreiveprocess;
+				return Module1.HasMask(Flags, 4);
 			}
 			set
 			{
@@ -489,8 +450,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool retreiveprocess = Module1.HasMask(Flags, 16);
-				return retreiveprocess;
+				return Module1.HasMask(Flags, 16);
 			}
 			set
 			{
@@ -502,8 +462,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				uint numberthread = _numberthread;
-				return numberthread;
+				return _numberthread;
 			}
 			set
 			{
@@ -515,8 +474,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool write = Module1.HasMask(Flags, 32);
-				return write;
+				return Module1.HasMask(Flags, 32);
 			}
 			set
 			{
@@ -528,8 +486,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 8388608);
-				return out_;
+				return Module1.HasMask(Flags, 8388608);
 			}
 			set
 			{
@@ -541,8 +498,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 16777216);
-				return out_;
+				return Module1.HasMask(Flags, 16777216);
 			}
 			set
 			{
@@ -554,8 +510,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 64);
-				return out_;
+				return Module1.HasMask(Flags, 64);
 			}
 			set
 			{
@@ -567,8 +522,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 128);
-				return out_;
+				return Module1.HasMask(Flags, 128);
 			}
 			set
 			{
@@ -580,8 +534,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 256);
-				return out_;
+				return Module1.HasMask(Flags, 256);
 			}
 			set
 			{
@@ -593,8 +546,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 512);
-				return out_;
+				return Module1.HasMask(Flags, 512);
 			}
 			set
 			{
@@ -606,8 +558,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 2048);
-				return out_;
+				return Module1.HasMask(Flags, 2048);
 			}
 			set
 			{
@@ -619,8 +570,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 4096);
-				return out_;
+				return Module1.HasMask(Flags, 4096);
 			}
 			set
 			{
@@ -632,8 +582,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 8192);
-				return out_;
+				return Module1.HasMask(Flags, 8192);
 			}
 			set
 			{
@@ -645,8 +594,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 65536);
-				return out_;
+				return Module1.HasMask(Flags, 65536);
 			}
 			set
 			{
@@ -658,8 +606,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 131072);
-				return out_;
+				return Module1.HasMask(Flags, 131072);
 			}
 			set
 			{
@@ -671,8 +618,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 2097152);
-				return out_;
+				return Module1.HasMask(Flags, 2097152);
 			}
 			set
 			{
@@ -684,8 +630,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool out_ = Module1.HasMask(Flags, 4194304);
-				return out_;
+				return Module1.HasMask(Flags, 4194304);
 			}
 			set
 			{
@@ -697,8 +642,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				int tempor = timeoutcommand;
-				return tempor;
+				return timeoutcommand;
 			}
 			set
 			{
@@ -710,8 +654,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				int tempor = timeoutdisk;
-				return tempor;
+				return timeoutdisk;
 			}
 			set
 			{
@@ -736,8 +679,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				bool exception = _exception;
-				return exception;
+				return _exception;
 			}
 			set
 			{
@@ -759,8 +701,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				string tagout = tag;
-				return tagout;
+				return tag;
 			}
 			set
 			{
@@ -772,8 +713,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				string name = drivername;
-				return name;
+				return drivername;
 			}
 		}
 
@@ -781,8 +721,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				string name = dosname;
-				return name;
+				return dosname;
 			}
 		}
 
@@ -790,8 +729,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				string uuid = volume;
-				return uuid;
+				return volume;
 			}
 		}
 
@@ -799,8 +737,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				uint out_ = flagsmounted;
-				return out_;
+				return flagsmounted;
 			}
 		}
 
@@ -808,8 +745,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				uint out_ = lasterrorwindows;
-				return out_;
+				return lasterrorwindows;
 			}
 		}
 
@@ -817,8 +753,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				uint out_ = lasterrorparam;
-				return out_;
+				return lasterrorparam;
 			}
 		}
 
@@ -826,8 +761,7 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				ushort out_ = id;
-				return out_;
+				return id;
 			}
 		}
 
@@ -835,12 +769,10 @@ namespace Garlelio.Disk.FileSystem
 		{
 			get
 			{
-				int HiVersion;
 				uint num = Module1.VDFS_Version();
 				// Everything above the low byte forms the high part, so a version word of 0x0205
 				// gives HiVersion 2 and LoVersion 5.
-				HiVersion = (int) (num >> 8);
-				return HiVersion;
+				return (int) (num >> 8);
 			}
 		}
 
@@ -850,8 +782,7 @@ namespace Garlelio.Disk.FileSystem
 			{
 				// Only the low byte is kept, so LoVersion is always between 0 and 255.
 				uint num = Module1.VDFS_Version() & 255;
-				int lo = (int) num;
-				return lo;
+				return (int) num;
 			}
 		}
 	}
