@@ -87,16 +87,16 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Returns the data of the node at *itx, or null at the end. The cursor moves forward only when
-    /// poped is true, so passing false reads the same node again.
+    /// popped is true, so passing false reads the same node again.
     /// </summary>
-    internal static void* Stack_Next(void** itx, bool poped)
+    internal static void* Stack_Next(void** itx, bool popped)
     {
         if (*itx == null)
         {
             return null;
         }
         TSTACK* node = (TSTACK*)*itx;
-        if (poped)
+        if (popped)
         {
             *itx = *Slot(node, NodeNext);
         }
@@ -346,7 +346,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The native side carries a GCHandle to the managed disk object in a 64-bit field.
     /// </summary>
-    internal static HD Recup(long param)
+    internal static HD GetDisk(long param)
     {
         GCHandle handle = GCHandle.FromIntPtr(new IntPtr(param));
         return (HD)handle.Target;
@@ -356,7 +356,7 @@ internal unsafe partial class Module1
     /// Builds the remote-access object from three wide strings at offsets 8, 4 and 12 and the
     /// handle at offset 0. Each string pointer must be non-null and NUL-terminated.
     /// </summary>
-    internal static HandlerV1.TRemoteAccess MakeR2(_T_H_VDFS* vp)
+    internal static HandlerV1.TRemoteAccess MakeRemote(_T_H_VDFS* vp)
     {
         IntPtr handle = new IntPtr(*(void**)vp);
         return new HandlerV1.TRemoteAccess(new string((char*)*Slot(vp, 8)), new string((char*)*Slot(vp, 4)), new string((char*)*Slot(vp, 12)), handle);
@@ -366,7 +366,7 @@ internal unsafe partial class Module1
     /// A zero file parameter means no file object, so the target stays null. Otherwise, the first
     /// slot of the file block is a GCHandle.
     /// </summary>
-    internal static HandlerV1.TParam MakeR1(_TPARAM_VDFS* vp)
+    internal static HandlerV1.TParam MakeParam(_TPARAM_VDFS* vp)
     {
         object target = null;
         long paramFile = *(long*)vp;
@@ -385,7 +385,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static byte pLock(_PROC_TLOCK* p)
     {
-        HD disk = Recup(*(long*)At(p, 16));
+        HD disk = GetDisk(*(long*)At(p, 16));
         if (disk != null)
         {
             if (*At(p, 4) != 0)
@@ -402,8 +402,8 @@ internal unsafe partial class Module1
 
     internal static int pCreateDirectoryW(_PROC_TDirectory* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 32));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 32));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TCreateDirectory request = new HandlerV1.TCreateDirectory(remote, (char*)*Slot(cfile, 16));
         int result = (int)disk.TriggerCreateDirectory(request);
         DisposeOf(request);
@@ -442,9 +442,9 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pWriteRaw(_PROC_TWRITERAW* craw)
     {
-        HD disk = Recup(*(long*)At(craw, 56));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(craw, 48));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(craw, 4));
+        HD disk = GetDisk(*(long*)At(craw, 56));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(craw, 48));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(craw, 4));
         uint length = (uint)*(int*)At(craw, 20);
         byte[] data = convertvoidtoarray(*Slot(craw, 40), length);
         HandlerV1.TWriteRaw request = new HandlerV1.TWriteRaw(remote, param, length, false, (ulong)*(long*)At(craw, 32), data);
@@ -459,9 +459,9 @@ internal unsafe partial class Module1
 
     internal static int pWriteFile(_PROC_TWRITEFILE* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 56));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 48));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 56));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 48));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         uint length = (uint)*(int*)At(cfile, 20);
         byte[] data = convertvoidtoarray(*Slot(cfile, 40), length);
         // The flag at offset 28 is passed through to the handler. Raw writes always pass false
@@ -494,18 +494,18 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// True when path starts with reseau, ignoring case for ASCII letters only. An empty reseau
+    /// True when path starts with prefix, ignoring case for ASCII letters only. An empty prefix
     /// matches any path. A shorter path never matches.
     /// </summary>
-    internal static bool compsecW(char* path, char* reseau)
+    internal static bool HasPrefixW(char* path, char* prefix)
     {
         bool same = false;
-        if (wcslen(path) >= wcslen(reseau))
+        if (wcslen(path) >= wcslen(prefix))
         {
             same = true;
-            for (int i = 0; (uint)i < wcslen(reseau); i++)
+            for (int i = 0; (uint)i < wcslen(prefix); i++)
             {
-                if (ToUpperAscii(reseau[i]) != ToUpperAscii(path[i]))
+                if (ToUpperAscii(prefix[i]) != ToUpperAscii(path[i]))
                 {
                     same = false;
                 }
@@ -517,15 +517,15 @@ internal unsafe partial class Module1
     /// <summary>
     /// The same prefix test, but case-sensitive and on narrow strings.
     /// </summary>
-    internal static bool compsec(sbyte* path, sbyte* reseau)
+    internal static bool HasPrefix(sbyte* path, sbyte* prefix)
     {
         bool same = false;
-        if (strlen(path) >= strlen(reseau))
+        if (strlen(path) >= strlen(prefix))
         {
             same = true;
-            for (int i = 0; (uint)i < strlen(reseau); i++)
+            for (int i = 0; (uint)i < strlen(prefix); i++)
             {
-                if (reseau[i] != path[i])
+                if (prefix[i] != path[i])
                 {
                     same = false;
                 }
@@ -541,9 +541,9 @@ internal unsafe partial class Module1
 
     internal static int pSetBasicInformation(_PROC_TBASICINFORMATION* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 56));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 48));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 56));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 48));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TSetInformation request = new HandlerV1.TSetInformation(remote, param, (_FILETIME*)At(cfile, 20), (_FILETIME*)At(cfile, 28), (_FILETIME*)At(cfile, 36), (uint)*(int*)At(cfile, 44));
         int result = (int)disk.TriggerSetInformationFile(request);
         DisposeOf(remote);
@@ -554,9 +554,9 @@ internal unsafe partial class Module1
 
     internal static int pSetAllocateInformation(PROC_TALLOCINFORMATION* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 40));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 32));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 40));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 32));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TSetSize request = new HandlerV1.TSetSize(remote, param, (ulong)*(long*)At(cfile, 24));
         int result = (int)disk.TriggerSetSizeFile(request);
         DisposeOf(remote);
@@ -570,9 +570,9 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pSetEndOfFileInformation(PROC_TALLOCINFORMATION* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 40));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 32));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 40));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 32));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TSetSize request = new HandlerV1.TSetSize(remote, param, (ulong)*(long*)At(cfile, 24));
         int result = (int)disk.TriggerSetEndOfFile(request);
         DisposeOf(remote);
@@ -583,8 +583,8 @@ internal unsafe partial class Module1
 
     internal static int pSetRenameFile(_PROC_TRENAMEINFORMATION* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 32));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 24));
+        HD disk = GetDisk(*(long*)At(cfile, 32));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 24));
         // Rename and short-name requests carry only the handle, with no strings.
         HandlerV1.TRemoteAccess remote = new HandlerV1.TRemoteAccess(null, null, null, new IntPtr(*Slot(cfile, 4)));
         HandlerV1.TRename request = new HandlerV1.TRename(remote, param, (char*)*Slot(cfile, 8), (char*)*Slot(cfile, 12), *At(cfile, 16) != 0);
@@ -597,8 +597,8 @@ internal unsafe partial class Module1
 
     internal static int pSetShortFile(_PROC_TSHORTNAME* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 40));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 32));
+        HD disk = GetDisk(*(long*)At(cfile, 40));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 32));
         HandlerV1.TRemoteAccess remote = new HandlerV1.TRemoteAccess(null, null, null, new IntPtr(*Slot(cfile, 4)));
         // The short name is stored inline at offset 8, not behind a pointer.
         HandlerV1.TShortname request = new HandlerV1.TShortname(remote, param, (char*)At(cfile, 8));
@@ -611,9 +611,9 @@ internal unsafe partial class Module1
 
     internal static int pSetValidDataLength(_PROC_TVALIDDATALENGTH* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 40));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 32));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 40));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 32));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TSetSize request = new HandlerV1.TSetSize(remote, param, (ulong)*(long*)At(cfile, 24));
         // The valid data length is sent through the SetEA handler.
         int result = (int)disk.TriggerSetEA(request);
@@ -625,9 +625,9 @@ internal unsafe partial class Module1
 
     internal static int pFlushFile(_PROC_TFLUSHCLOSEFILE* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 32));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 24));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 32));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 24));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TClose request = new HandlerV1.TClose(remote, param, *At(cfile, 20) != 0);
         int result = (int)disk.TriggerFlush(request);
         DisposeOf(remote);
@@ -636,12 +636,12 @@ internal unsafe partial class Module1
         return result;
     }
 
-    internal static int pIsDeletable(_PROC_TIsDeletable* cf)
+    internal static int pIsDeletable(_PROC_TIsDeletable* cfile)
     {
-        HD disk = Recup(*(long*)At(cf, 32));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cf, 24));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cf, 4));
-        HandlerV1.TIsFileDeletable request = new HandlerV1.TIsFileDeletable(remote, param, *At(cf, 40) != 0);
+        HD disk = GetDisk(*(long*)At(cfile, 32));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 24));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
+        HandlerV1.TIsFileDeletable request = new HandlerV1.TIsFileDeletable(remote, param, *At(cfile, 40) != 0);
         int result = (int)disk.TriggerIsDeleable(request);
         DisposeOf(remote);
         DisposeOf(param);
@@ -651,9 +651,9 @@ internal unsafe partial class Module1
 
     internal static int pCleanupFile(_PROC_TFLUSHCLOSEFILE* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 32));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 24));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 32));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 24));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TClose request = new HandlerV1.TClose(remote, param, *At(cfile, 20) != 0);
         int result = (int)disk.TriggerCleanup(request);
         DisposeOf(remote);
@@ -673,9 +673,9 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pQueryInfo(_PROC_TGETINFORMATION* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 128));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 120));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 128));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 120));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TGetInformation request = new HandlerV1.TGetInformation(remote, param, (HandlerV1.TFileInformationClass)(*(int*)At(cfile, 116)));
         int result = (int)disk.TriggerQueryFileInfo(request);
         if (result == 0)
@@ -709,8 +709,8 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pQuerySizeInformation(_PROC_TFileFsSizeInformation* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 48));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 48));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TGetVolumeSize1 request = new HandlerV1.TGetVolumeSize1(remote, null);
         int result = (int)disk.TriggerQueryVolumeSize1(request);
         *(long*)At(cfile, 40) = (long)request.AvailableAllocationUnits;
@@ -724,8 +724,8 @@ internal unsafe partial class Module1
 
     internal static int pQueryFullSizeInformation(_PROC_TFileFsFullSizeInformation* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 64));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 64));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TGetVolumeSize2 request = new HandlerV1.TGetVolumeSize2(remote, null);
         // Available units are written to two slots, 32 and 56.
         int result = (int)disk.TriggerQueryVolumeSize2(request);
@@ -742,9 +742,9 @@ internal unsafe partial class Module1
 
     internal static int pQueryAttributeTag(_PROC_TAttributeTag* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 32));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 24));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)cfile);
+        HD disk = GetDisk(*(long*)At(cfile, 32));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 24));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)cfile);
         HandlerV1.TGetAttributeFile request = new HandlerV1.TGetAttributeFile(remote, param);
         int result = (int)disk.TriggerQueryAttributesFile(request);
         if (result == 0)
@@ -763,8 +763,8 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pQueryStreamInformation(_PROC_TStream* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 24));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 16));
+        HD disk = GetDisk(*(long*)At(cfile, 24));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 16));
         HandlerV1.TGetFileSize request = new HandlerV1.TGetFileSize(null, param);
         int result = (int)disk.TriggerQuerySizeFile(request);
         if (result == 0)
@@ -790,9 +790,9 @@ internal unsafe partial class Module1
 
     internal static int pSetVolumeName(_PROC_TSVI_NAME* nlabel)
     {
-        HD disk = Recup(*(long*)At(nlabel, 32));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(nlabel, 24));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(nlabel, 4));
+        HD disk = GetDisk(*(long*)At(nlabel, 32));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(nlabel, 24));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(nlabel, 4));
         HandlerV1.TSetVolumeInformation1 request = new HandlerV1.TSetVolumeInformation1(remote, param, (char*)*Slot(nlabel, 20));
         int result = (int)disk.TriggerSetVolumeName(request);
         DisposeOf(param);
@@ -802,15 +802,15 @@ internal unsafe partial class Module1
 
     internal static int pEjectMedia(_PROC_TEjectMedia* ceject)
     {
-        HD disk = Recup(*(long*)At(ceject, 16));
+        HD disk = GetDisk(*(long*)At(ceject, 16));
         disk.TriggerEject();
         return 0;
     }
 
     internal static int pException(_TVDFS_EXCEPTION* exception)
     {
-        HD disk = Recup(*(long*)At(exception, 32));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(exception, 24));
+        HD disk = GetDisk(*(long*)At(exception, 32));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(exception, 24));
         HandlerV1.TException1 request = new HandlerV1.TException1(null, param, *(ushort*)At(exception, 4), (uint)*(int*)At(exception, 8), (uint)*(int*)At(exception, 12), (uint)*(int*)At(exception, 16));
         disk.TriggerException(request);
         DisposeOf(request);
@@ -822,9 +822,9 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    internal static void pDisconnect(_TPARAM_VDFS* out_param)
+    internal static void pDisconnect(_TPARAM_VDFS* param)
     {
-        HD disk = Recup(*(long*)At(out_param, 8));
+        HD disk = GetDisk(*(long*)At(param, 8));
         disk.TriggerDisconnect();
     }
 
@@ -835,9 +835,9 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pDeviceIoControlDirectBuffer(_TVDFS_IOCTLDB* io)
     {
-        HD disk = Recup(*(long*)At(io, 56));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(io, 48));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(io, 4));
+        HD disk = GetDisk(*(long*)At(io, 56));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(io, 48));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(io, 4));
         byte[] buffer = convertvoidtoarray(*Slot(io, 36), (uint)*(int*)At(io, 20));
         HandlerV1.TIoCtl request = new HandlerV1.TIoCtl(remote, param, (uint)*(int*)At(io, 24), (uint)*(int*)At(io, 32), buffer);
         int result = (int)disk.TriggerIoctl(request);
@@ -855,16 +855,16 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Returns false when the handle resolves to no disk object. lelog must be a NUL-terminated
+    /// Returns false when the handle resolves to no disk object. log must be a NUL-terminated
     /// ANSI string.
     /// </summary>
-    internal static bool ReportInternalError(long paramdisk, uint err, sbyte* lelog)
+    internal static bool ReportInternalError(long paramdisk, uint err, sbyte* log)
     {
         bool reported = false;
-        HD disk = Recup(paramdisk);
+        HD disk = GetDisk(paramdisk);
         if (disk != null)
         {
-            reported = disk.TriggerReportError(err, new string(lelog));
+            reported = disk.TriggerReportError(err, new string(log));
         }
         return reported;
     }
@@ -905,8 +905,8 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pCreateFile(_PROC_TCREATEFILE* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 56));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 56));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TCreateFile request = new HandlerV1.TCreateFile(remote, *At(cfile, 20) != 0, (System.IO.FileMode)(*(int*)At(cfile, 24)), (uint)*(int*)At(cfile, 28), (uint)*(int*)At(cfile, 32), (System.IO.FileShare)(*(int*)At(cfile, 36)), (System.IO.FileAccess)(*(int*)At(cfile, 40)), (uint)*(int*)At(cfile, 44), disk);
         int result = (int)disk.TriggerCreateFile(request);
         if (result == 0)
@@ -930,9 +930,9 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pCloseFile(_PROC_TFLUSHCLOSEFILE* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 32));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 24));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 32));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 24));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TClose request = new HandlerV1.TClose(remote, param, *At(cfile, 20) != 0);
         int result = (int)disk.TriggerClose(request);
         TPARAMFILE* file = (TPARAMFILE*)*(long*)At(cfile, 24);
@@ -954,9 +954,9 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pReadFile(_PROC_TREADFILE* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 56));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfile, 48));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 56));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfile, 48));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TReadFile request = new HandlerV1.TReadFile(remote, param, (uint)*(int*)At(cfile, 20), *At(cfile, 28) != 0, (ulong)*(long*)At(cfile, 32));
         int result = (int)disk.TriggerReadFile(request);
         readback(cfile, request);
@@ -971,9 +971,9 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pReadRaw(_PROC_TREADRAW* craw)
     {
-        HD disk = Recup(*(long*)At(craw, 56));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(craw, 48));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(craw, 4));
+        HD disk = GetDisk(*(long*)At(craw, 56));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(craw, 48));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(craw, 4));
         HandlerV1.TReadRaw request = new HandlerV1.TReadRaw(remote, param, (uint)*(int*)At(craw, 20), false, (ulong)*(long*)At(craw, 32));
         int result = (int)disk.TriggerReadRaw(request);
         readback(craw, request);
@@ -1001,8 +1001,8 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pQueryVolumeInformation(_PROC_TVOLUMEINFORMATION* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 40));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 40));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TGetVolumeInformation1 request = new HandlerV1.TGetVolumeInformation1(remote, null);
         int result = (int)disk.TriggerQueryVolumeInfo(request);
         if (result == 0)
@@ -1022,8 +1022,8 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pQueryAttributeInformation(_PROC_TATTRIBUTEINFORMATION* cfile)
     {
-        HD disk = Recup(*(long*)At(cfile, 40));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfile, 4));
+        HD disk = GetDisk(*(long*)At(cfile, 40));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfile, 4));
         HandlerV1.TGetVolumeInformation2 request = new HandlerV1.TGetVolumeInformation2(remote, null);
         int result = (int)disk.TriggerQueryVolumeAttribute(request);
         if (result == 0)
@@ -1058,9 +1058,9 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int pFindFirstFile(_PROC_TFINDFILE* cfind)
     {
-        HD disk = Recup(*(long*)At(cfind, 32));
-        HandlerV1.TParam param = MakeR1((_TPARAM_VDFS*)At(cfind, 24));
-        HandlerV1.TRemoteAccess remote = MakeR2((_T_H_VDFS*)At(cfind, 4));
+        HD disk = GetDisk(*(long*)At(cfind, 32));
+        HandlerV1.TParam param = MakeParam((_TPARAM_VDFS*)At(cfind, 24));
+        HandlerV1.TRemoteAccess remote = MakeRemote((_T_H_VDFS*)At(cfind, 4));
         HandlerV1.TGetList1 request = new HandlerV1.TGetList1(remote, param, (char*)*Slot(cfind, 16));
         int result = (int)disk.TriggerQueryListFiles1(request);
         if (result == 0)
