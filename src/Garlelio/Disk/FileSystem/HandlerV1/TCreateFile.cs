@@ -53,8 +53,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
 			get
 			{
-				bool result = this._out_targetdir;
-				return result;
+				return this._out_targetdir;
 			}
 		}
 
@@ -62,8 +61,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				TModeCreated result = this._in_information;
-				return result;
+				return this._in_information;
 			}
 			set
 			{
@@ -75,8 +73,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				System.IO.FileMode result = this._out_CreateDisposition;
-				return result;
+				return this._out_CreateDisposition;
 			}
 		}
 
@@ -84,8 +81,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				System.IO.FileAccess result = this._out_DesiredAccess;
-				return result;
+				return this._out_DesiredAccess;
 			}
 		}
 
@@ -93,8 +89,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				System.IO.FileShare result = this._out_ShareAccess;
-				return result;
+				return this._out_ShareAccess;
 			}
 		}
 
@@ -102,8 +97,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint result = this._out_FileAttributes;
-				return result;
+				return this._out_FileAttributes;
 			}
 		}
 
@@ -111,8 +105,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint result = this._out_Options;
-				return result;
+				return this._out_Options;
 			}
 		}
 
@@ -120,8 +113,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint result = this._out_eaLength;
-				return result;
+				return this._out_eaLength;
 			}
 		}
 
@@ -130,8 +122,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				object result = this._out_paramdisk;
-				return result;
+				return this._out_paramdisk;
 			}
 		}
 
@@ -139,8 +130,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				object result = this._in_paramproc;
-				return result;
+				return this._in_paramproc;
 			}
 			set
 			{

@@ -19,8 +19,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				FileAttributes varresult = this.in_FileAttributes;
-				return varresult;
+				return this.in_FileAttributes;
 			}
 			set
 			{
@@ -32,8 +31,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint varresult = this.in_ReparseTag;
-				return varresult;
+				return this.in_ReparseTag;
 			}
 			set
 			{

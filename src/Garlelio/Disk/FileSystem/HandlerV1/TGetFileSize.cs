@@ -18,8 +18,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				ulong varresult = this.in_StreamSize;
-				return varresult;
+				return this.in_StreamSize;
 			}
 			set
 			{
@@ -31,8 +30,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				ulong varresult = this.in_StreamAllocationSize;
-				return varresult;
+				return this.in_StreamAllocationSize;
 			}
 			set
 			{

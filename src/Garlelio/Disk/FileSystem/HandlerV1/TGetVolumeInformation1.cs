@@ -20,8 +20,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint varresult = this._serialnumber;
-				return varresult;
+				return this._serialnumber;
 			}
 			set
 			{
@@ -35,8 +34,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
-				bool varresult = this._SupportObject;
-				return varresult;
+				return this._SupportObject;
 			}
 			// The flag crosses to native code as a single byte in both directions.
 			[param: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -50,8 +48,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				string varresult = this._name;
-				return varresult;
+				return this._name;
 			}
 			set
 			{

@@ -19,8 +19,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint varresult = this._in_FileSystemAttributes;
-				return varresult;
+				return this._in_FileSystemAttributes;
 			}
 			set
 			{
@@ -32,8 +31,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint varresult = this._in_MaximumComponentLength;
-				return varresult;
+				return this._in_MaximumComponentLength;
 			}
 			set
 			{
@@ -45,8 +43,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				string varresult = this._in_FileSystemName;
-				return varresult;
+				return this._in_FileSystemName;
 			}
 			set
 			{

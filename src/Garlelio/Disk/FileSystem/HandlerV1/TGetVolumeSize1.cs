@@ -20,8 +20,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				ushort varresult = this._in_BytesPerSector;
-				return varresult;
+				return this._in_BytesPerSector;
 			}
 			set
 			{
@@ -33,8 +32,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				ulong varresult = this._in_TotalAllocationUnits;
-				return varresult;
+				return this._in_TotalAllocationUnits;
 			}
 			set
 			{
@@ -46,8 +44,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				ulong varresult = this._in_AvailableAllocationUnits;
-				return varresult;
+				return this._in_AvailableAllocationUnits;
 			}
 			set
 			{
@@ -59,8 +56,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint varresult = this._in_SectorsPerAllocationUnit;
-				return varresult;
+				return this._in_SectorsPerAllocationUnit;
 			}
 			set
 			{

@@ -24,8 +24,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				ushort varresult = this._in_BytesPerSector;
-				return varresult;
+				return this._in_BytesPerSector;
 			}
 			set
 			{
@@ -37,8 +36,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				ulong varresult = this._in_TotalAllocationUnits;
-				return varresult;
+				return this._in_TotalAllocationUnits;
 			}
 			set
 			{
@@ -50,8 +48,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				ulong varresult = this._in_ActualAvailableAllocationUnits;
-				return varresult;
+				return this._in_ActualAvailableAllocationUnits;
 			}
 			set
 			{
@@ -63,8 +60,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint varresult = this._in_SectorsPerAllocationUnit;
-				return varresult;
+				return this._in_SectorsPerAllocationUnit;
 			}
 			set
 			{
@@ -79,8 +75,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				ulong varresult = this._in_FileFsFullSizeInformation;
-				return varresult;
+				return this._in_FileFsFullSizeInformation;
 			}
 			set
 			{

@@ -45,8 +45,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         {
             get
             {
-                uint varresult = this._out_len;
-                return varresult;
+                return this._out_len;
             }
             set
             {
@@ -59,8 +58,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                bool varresult = this._out_isio;
-                return varresult;
+                return this._out_isio;
             }
         }
 
@@ -69,8 +67,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         {
             get
             {
-                ulong varresult = this._out_seek;
-                return varresult;
+                return this._out_seek;
             }
         }
 
@@ -79,8 +76,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                bool varresult = ((uint)(this._in_nbreadded)) != 0;
-                return varresult;
+                return this._in_nbreadded != 0;
             }
         }
 
@@ -92,8 +88,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
                 Module1.delete((void*)_out_buffer);
             }
 
-            byte* num1 = (byte*)Module1.@new(size);
-            this._out_buffer = num1;
+            this._out_buffer = (byte*)Module1.@new(size);
             this._in_nbreadded = size;
 
             // buf must hold at least size bytes, or the copy throws after the new buffer is
@@ -110,17 +105,15 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         /// </summary>
         public unsafe void* GetPtr(uint* ret)
         {
-            uint num1 = this._in_nbreadded;
-            if (num1 < this._out_len)
+            if (this._in_nbreadded < this._out_len)
             {
-                *(((int*)ret)) = (int)(num1);
+                *ret = this._in_nbreadded;
             }
             else
             {
-                *(((int*)ret)) = (int)(this._out_len);
+                *ret = this._out_len;
             }
-            void* varresult = (void*)this._out_buffer;
-            return varresult;
+            return this._out_buffer;
 
         }
 

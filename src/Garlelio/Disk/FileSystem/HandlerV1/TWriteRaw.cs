@@ -50,8 +50,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get 
 			{
-				uint varresult = this._in_nbwritted;
-				return varresult;
+				return this._in_nbwritted;
 			}
 			set 
 			{
@@ -64,8 +63,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
 			get 
 			{
-				bool varresult = this._out_isio;
-				return varresult;
+				return this._out_isio;
 			}
 		}
 	
@@ -74,8 +72,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get 
 			{
-				ulong varresult = this._out_seek;
-				return varresult;
+				return this._out_seek;
 			}
 		}
 
@@ -84,8 +81,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
 			get 
 			{
-				bool varresult = ((uint) (this._in_nbwritted)) != 0;
-				return varresult;
+				return this._in_nbwritted != 0;
 			}
 		}
 
@@ -93,8 +89,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				byte[] varresult = this.buf;
-				return varresult;
+				return this.buf;
 			}
 		}
 		
