@@ -12,7 +12,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 	public class TCreateFile : TB, System.IDisposable
 	{
 		private bool _out_targetdir; 
-		private TModeCreated _in_information; 
+		private TModeCreated _in_modecreated; 
 		private System.IO.FileMode _out_CreateDisposition; 
 		private uint _out_FileAttributes; 
 		private uint _out_Options; 
@@ -23,7 +23,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		private uint _flagfile;
 
 		private object _out_paramdisk; 
-		private object _in_paramproc;
+		private object _in_paramfile;
 		
 		public TCreateFile(TRemoteAccess __Remote,
 		                   [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool out_targetdir, 
@@ -44,7 +44,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			_out_DesiredAccess = out_DesiredAccess;
 			_out_paramdisk = out_paramdisk;
 			// The base gets a null TParam, and Param is then replaced by one wrapping
-			// out_paramdisk. DisposeX disposes that object if it implements IDisposable.
+			// out_paramdisk. DisposeParam disposes that object if it implements IDisposable.
 			this.Param = new TParam(out_paramdisk, null);
 		}
 
@@ -61,11 +61,11 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				return this._in_information;
+				return this._in_modecreated;
 			}
 			set
 			{
-				this._in_information = value;
+				this._in_modecreated = value;
 			}
 		}
 
@@ -130,32 +130,32 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				return this._in_paramproc;
+				return this._in_paramfile;
 			}
 			set
 			{
-				this._in_paramproc = value;
+				this._in_paramfile = value;
 			}
 		}
 		
 		
-		private void DisposeX()
+		private void DisposeParam()
 		{
 			// Only an IDisposable Param is released here; any other Param is left to the garbage
 			// collector.
-			System.IDisposable _x = this.Param as System.IDisposable;
-			if (_x != null)
+			System.IDisposable disposable = this.Param as System.IDisposable;
+			if (disposable != null)
 			{
-				_x.Dispose();
+				disposable.Dispose();
 			}
 
 		}
 		
-		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
-				this.DisposeX();
+				this.DisposeParam();
 			}
 			else
 			{

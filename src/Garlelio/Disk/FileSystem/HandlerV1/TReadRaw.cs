@@ -11,7 +11,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
     public class TReadRaw : TB, IDisposable
     {
         private uint _out_len;
-        private uint _in_nbreadded;
+        private uint _in_nbread;
         private bool _out_isio;
         private ulong _out_seek;
         private unsafe byte* _out_buffer;
@@ -28,11 +28,11 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             this._out_seek = out_seek;
 
             // IsSetted stays false until SetData runs with a non-zero size.
-            this._in_nbreadded = 0;
+            this._in_nbread = 0;
             this._out_buffer = null;
         }
 
-        private unsafe void DisposeX()
+        private unsafe void ReleaseBuffer()
         {
             if (this._out_buffer != null)
             {
@@ -76,7 +76,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                return this._in_nbreadded != 0;
+                return this._in_nbread != 0;
             }
         }
 
@@ -89,7 +89,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             }
 
             this._out_buffer = (byte*)Module1.@new(size);
-            this._in_nbreadded = size;
+            this._in_nbread = size;
 
             // buf must hold at least size bytes, or the copy throws after the new buffer is
             // already in place.
@@ -105,9 +105,9 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         /// </summary>
         public unsafe void* GetPtr(uint* ret)
         {
-            if (this._in_nbreadded < this._out_len)
+            if (this._in_nbread < this._out_len)
             {
-                *ret = this._in_nbreadded;
+                *ret = this._in_nbread;
             }
             else
             {
@@ -118,11 +118,11 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         }
 
 
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
-                this.DisposeX();
+                this.ReleaseBuffer();
             }
             else
             {

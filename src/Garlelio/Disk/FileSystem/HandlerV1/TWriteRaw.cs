@@ -11,7 +11,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 	public class TWriteRaw : TB, IDisposable
 	{
 		private uint _out_len; 
-		private uint _in_nbwritted; 
+		private uint _in_nbwritten; 
 		private bool _out_isio; 
 		private ulong _out_seek; 
 
@@ -31,12 +31,12 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 
 			// Until the handler sets Length, the whole request counts as written. So IsSetted is
 			// true for any non-zero request.
-			this._in_nbwritted = out_len;
+			this._in_nbwritten = out_len;
 			this.buf = out_buf;
 		}
 
 		
-		private void DisposeX()
+		private void ReleaseBuffer()
 		{
 			if(this.buf != null)
 			{
@@ -50,11 +50,11 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get 
 			{
-				return this._in_nbwritted;
+				return this._in_nbwritten;
 			}
 			set 
 			{
-				this._in_nbwritted = value;
+				this._in_nbwritten = value;
 			}
 		}
 		
@@ -81,7 +81,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
 			get 
 			{
-				return this._in_nbwritted != 0;
+				return this._in_nbwritten != 0;
 			}
 		}
 
@@ -93,11 +93,11 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			}
 		}
 		
-		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
-				this.DisposeX();
+				this.ReleaseBuffer();
 			}
 			else
 			{
