@@ -59,7 +59,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         {
             // The directory flag is combined with the normal-file bit: a directory gives 0x90, a
             // file gives 0x80. The three time fields are left at their defaults.
-            dwFileAttributes=(uint)(((isdirectory == true)?(int)(0x00000010):(int)(0x00000000))|(int)(0x00000080));
+            dwFileAttributes=(uint)((isdirectory ? FileAttributes.Directory : 0) | FileAttributes.Normal);
             nFileSizeHigh = 0;
             nFileSizeLow = 0;
             cFileName = _cFileName;
@@ -80,7 +80,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         {
             // Same attribute rule as above; only the creation time is set, and the short name
             // stays null, so completeinterne leaves it empty.
-            dwFileAttributes = (uint)(((isdirectory == true) ? (int)(0x00000010) : (int)(0x00000000)) | (int)(0x00000080));
+            dwFileAttributes = (uint)((isdirectory ? FileAttributes.Directory : 0) | FileAttributes.Normal);
             ftCreationTime = _ftCreationTime;
             nFileSizeHigh = _nFileSizeHigh;
             nFileSizeLow = _nFileSizeLow;
@@ -181,8 +181,8 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         internal unsafe void completeinterne(_WIN32_FIND_DATAW* @out)
         {
             // The whole record is zeroed first so that any field not written below, including any
-            // name that is skipped, reads as zero. 592 bytes is the size of the wide record.
-            Module1.memset(@out, 0, 592u);
+            // name that is skipped, reads as zero.
+            Module1.memset(@out, 0, (uint)sizeof(_WIN32_FIND_DATAW));
             // A null or empty name, or one that does not fit the 260-character cFileName array with
             // its terminator, is skipped and keeps the zeroed buffer. The native copy is freed
             // only after wcscpy, because the record keeps its own copy.
@@ -206,9 +206,9 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             @out->nFileSizeLow = nFileSizeLow;
             // Times that were never set are still converted, so default(DateTime) values are
             // passed to transtime as they stand.
-            Module1.transtime(ftCreationTime, (_FILETIME*)(&@out->ftCreationTime));
-            Module1.transtime(ftLastAccessTime, (_FILETIME*)(&@out->ftLastAccessTime));
-            Module1.transtime(ftLastWriteTime, (_FILETIME*)(&@out->ftLastWriteTime));
+            Module1.transtime(ftCreationTime, &@out->ftCreationTime);
+            Module1.transtime(ftLastAccessTime, &@out->ftLastAccessTime);
+            Module1.transtime(ftLastWriteTime, &@out->ftLastWriteTime);
         }//completeinterne
     }//TPSetList
 }//Namespace
