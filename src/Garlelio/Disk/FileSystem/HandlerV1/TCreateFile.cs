@@ -13,11 +13,11 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 	{
 		private bool _out_targetdir; 
 		private TModeCreated _in_modecreated; 
-		private System.IO.FileMode _out_CreateDisposition; 
+		private FileMode _out_CreateDisposition; 
 		private uint _out_FileAttributes; 
 		private uint _out_Options; 
-		private System.IO.FileShare _out_ShareAccess; 
-		private System.IO.FileAccess _out_DesiredAccess; 
+		private FileShare _out_ShareAccess; 
+		private FileAccess _out_DesiredAccess; 
 		private uint _out_eaLength; 
 		private bool _in_section;
 		private uint _flagfile;
@@ -25,15 +25,15 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		private object _out_paramdisk; 
 		private object _in_paramfile;
 		
-		public TCreateFile(TRemoteAccess __Remote,
-		                   [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool out_targetdir, 
-		                   System.IO.FileMode out_CreateDisposition, 
+		public TCreateFile(TRemoteAccess remote,
+		                   [MarshalAs(UnmanagedType.U1)] bool out_targetdir, 
+		                   FileMode out_CreateDisposition, 
 		                   uint out_FileAttributes, 
 		                   uint out_Options, 
-		                   System.IO.FileShare out_ShareAccess, 
-		                   System.IO.FileAccess out_DesiredAccess, 
+		                   FileShare out_ShareAccess, 
+		                   FileAccess out_DesiredAccess, 
 		                   uint out_eaLength, 
-		                   object out_paramdisk) : base(__Remote, (TParam)null)
+		                   object out_paramdisk) : base(remote, null)
 		{
 			_out_targetdir = out_targetdir;
 			_out_CreateDisposition = out_CreateDisposition;
@@ -50,7 +50,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 
 		public bool TargetDir
 		{
-			[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
+			[return: MarshalAs(UnmanagedType.U1)] 
 			get
 			{
 				return this._out_targetdir;
@@ -69,7 +69,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			}
 		}
 
-		public System.IO.FileMode CreateDisposition
+		public FileMode CreateDisposition
 		{
 			get
 			{
@@ -77,7 +77,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			}
 		}
 
-		public System.IO.FileAccess DesiredAccess
+		public FileAccess DesiredAccess
 		{
 			get
 			{
@@ -85,7 +85,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			}
 		}
 
-		public System.IO.FileShare ShareAccess
+		public FileShare ShareAccess
 		{
 			get
 			{

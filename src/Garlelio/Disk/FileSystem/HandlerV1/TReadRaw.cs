@@ -20,7 +20,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             TRemoteAccess out_filename,
             TParam out_param,
             uint out_len,
-            [MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool out_isio,
+            [MarshalAs(UnmanagedType.U1)]bool out_isio,
             ulong out_seek) : base(out_filename, out_param)
         {
             this._out_len = out_len;
@@ -55,7 +55,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 
         public bool IOMap
         {
-            [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return this._out_isio;
@@ -73,7 +73,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 
         public bool IsSetted
         {
-            [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return this._in_nbread != 0;
@@ -133,7 +133,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         public new void Dispose()
         {
             this.Dispose(true);
-            System.GC.SuppressFinalize(this);
+            GC.SuppressFinalize(this);
         }
 
     }

@@ -21,7 +21,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			TRemoteAccess out_filename, 
 			TParam out_param, 
 			uint out_len, 
-			[MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool out_isio, 
+			[MarshalAs(UnmanagedType.U1)] bool out_isio, 
 			ulong out_seek, 
 			byte[] out_buf ) : base(out_filename,out_param)
 		{
@@ -60,7 +60,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		
 		public bool IOMap 
 		{
-			[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
+			[return: MarshalAs(UnmanagedType.U1)] 
 			get 
 			{
 				return this._out_isio;
@@ -78,7 +78,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 
 		public bool IsSetted 
 		{
-			[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
+			[return: MarshalAs(UnmanagedType.U1)] 
 			get 
 			{
 				return this._in_nbwritten != 0;
@@ -108,7 +108,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		public new void Dispose()
 		{
 			this.Dispose(true);
-			System.GC.SuppressFinalize(this);
+			GC.SuppressFinalize(this);
 		}
 
 	}
