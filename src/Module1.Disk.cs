@@ -42,12 +42,12 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Detaches the first node and returns its data pointer; the caller then owns that data. x must
+    /// Detaches the first node and returns its data pointer; the caller then owns that data. list must
     /// point to a non-empty list.
     /// </summary>
-    internal static void* Stack_DeleteFront(void** x)
+    internal static void* Stack_DeleteFront(void** list)
     {
-        TSTACK* head = (TSTACK*)*x;
+        TSTACK* head = (TSTACK*)*list;
         TSTACK* next = (TSTACK*)*Slot(head, NodeNext);
         void* data = *Slot(head, NodeData);
         // The new head takes over the root's last slot and has no previous node.
@@ -57,91 +57,91 @@ internal unsafe partial class Module1
             *Slot(next, NodePrev) = null;
         }
         free(head);
-        *x = next;
+        *list = next;
         return data;
     }
 
     /// <summary>
-    /// Appends data at the tail and returns the list root. A null x starts a new one-node list
+    /// Appends data at the tail and returns the list root. A null list starts a new one-node list
     /// whose last slot points to itself. Only the root's last slot is kept current, so every append
     /// reads and updates it.
     /// </summary>
-    internal static void* Stack_Push(void* x, void* data)
+    internal static void* Stack_Push(void* list, void* data)
     {
         TSTACK* node = (TSTACK*)malloc(NodeSize);
         // Zeroing leaves next and prev null, which the walkers treat as the list ends.
         memset(node, 0, NodeSize);
         *Slot(node, NodeData) = data;
         *Slot(node, NodeLast) = node;
-        if (x == null)
+        if (list == null)
         {
             return node;
         }
-        TSTACK* root = (TSTACK*)x;
+        TSTACK* root = (TSTACK*)list;
         TSTACK* last = (TSTACK*)*Slot(root, NodeLast);
         *Slot(last, NodeNext) = node;
         *Slot(node, NodePrev) = last;
         *Slot(root, NodeLast) = node;
-        return x;
+        return list;
     }
 
     /// <summary>
-    /// Returns the data of the node at *itx, or null at the end. The cursor moves forward only when
+    /// Returns the data of the node at *cursor, or null at the end. The cursor moves forward only when
     /// popped is true, so passing false reads the same node again.
     /// </summary>
-    internal static void* Stack_Next(void** itx, bool popped)
+    internal static void* Stack_Next(void** cursor, bool popped)
     {
-        if (*itx == null)
+        if (*cursor == null)
         {
             return null;
         }
-        TSTACK* node = (TSTACK*)*itx;
+        TSTACK* node = (TSTACK*)*cursor;
         if (popped)
         {
-            *itx = *Slot(node, NodeNext);
+            *cursor = *Slot(node, NodeNext);
         }
         return *Slot(node, NodeData);
     }
 
-    internal static void Stack_Set(void* itx, void* p)
+    internal static void Stack_Set(void* node, void* data)
     {
-        *Slot(itx, NodeData) = p;
+        *Slot(node, NodeData) = data;
     }
 
     /// <summary>
     /// Returns the last node, not its data, read from the root's last slot. An empty list gives
     /// null.
     /// </summary>
-    internal static void* Stack_End(void* x)
+    internal static void* Stack_End(void* list)
     {
-        if (x == null)
+        if (list == null)
         {
             return null;
         }
-        return *Slot(x, NodeLast);
+        return *Slot(list, NodeLast);
     }
 
     /// <summary>
     /// Returns the current node's data and moves the cursor backward through prev.
     /// </summary>
-    internal static void* Stack_Prec(void** itx)
+    internal static void* Stack_Prec(void** cursor)
     {
-        if (*itx == null)
+        if (*cursor == null)
         {
             return null;
         }
-        TSTACK* node = (TSTACK*)*itx;
-        *itx = *Slot(node, NodePrev);
+        TSTACK* node = (TSTACK*)*cursor;
+        *cursor = *Slot(node, NodePrev);
         return *Slot(node, NodeData);
     }
 
     /// <summary>
     /// Walks the whole chain, so the cost grows with length. An empty list gives 0.
     /// </summary>
-    internal static int Stack_Size(void* x)
+    internal static int Stack_Size(void* list)
     {
         int count = 0;
-        TSTACK* node = (TSTACK*)x;
+        TSTACK* node = (TSTACK*)list;
         while (node != null)
         {
             count++;
@@ -225,9 +225,9 @@ internal unsafe partial class Module1
     /// Frees every node, and also each data block when freememory is true. The next pointer is read
     /// before the node is freed.
     /// </summary>
-    internal static void Stack_Destroy(void* x, bool freememory)
+    internal static void Stack_Destroy(void* list, bool freememory)
     {
-        TSTACK* node = (TSTACK*)x;
+        TSTACK* node = (TSTACK*)list;
         while (node != null)
         {
             TSTACK* current = node;
@@ -244,13 +244,13 @@ internal unsafe partial class Module1
     /// Pushes only when data is not already in the list, compared by pointer, so each pointer
     /// appears at most once.
     /// </summary>
-    internal static void* Stack_One_Push(void* x, void* data)
+    internal static void* Stack_One_Push(void* list, void* data)
     {
-        if (!Stack_Is(x, data))
+        if (!Stack_Is(list, data))
         {
-            x = Stack_Push(x, data);
+            list = Stack_Push(list, data);
         }
-        return x;
+        return list;
     }
 
     /// <summary>
@@ -875,9 +875,9 @@ internal unsafe partial class Module1
     /// <summary>
     /// True when data is in the list, compared by pointer.
     /// </summary>
-    internal static bool Stack_Is(void* x, void* data)
+    internal static bool Stack_Is(void* list, void* data)
     {
-        for (TSTACK* node = (TSTACK*)x; node != null; node = (TSTACK*)*Slot(node, NodeNext))
+        for (TSTACK* node = (TSTACK*)list; node != null; node = (TSTACK*)*Slot(node, NodeNext))
         {
             if (*Slot(node, NodeData) == data)
             {
