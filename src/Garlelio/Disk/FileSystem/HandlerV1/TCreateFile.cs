@@ -12,28 +12,28 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 	public class TCreateFile : TB, System.IDisposable
 	{
 		private bool _out_targetdir; 
-		private TModeCreated _in_information; 
-		private System.IO.FileMode _out_CreateDisposition; 
+		private TModeCreated _in_modecreated; 
+		private FileMode _out_CreateDisposition; 
 		private uint _out_FileAttributes; 
 		private uint _out_Options; 
-		private System.IO.FileShare _out_ShareAccess; 
-		private System.IO.FileAccess _out_DesiredAccess; 
+		private FileShare _out_ShareAccess; 
+		private FileAccess _out_DesiredAccess; 
 		private uint _out_eaLength; 
 		private bool _in_section;
 		private uint _flagfile;
 
 		private object _out_paramdisk; 
-		private object _in_paramproc;
+		private object _in_paramfile;
 		
-		public TCreateFile(TRemoteAccess __Remote,
-		                   [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool out_targetdir, 
-		                   System.IO.FileMode out_CreateDisposition, 
+		public TCreateFile(TRemoteAccess remote,
+		                   [MarshalAs(UnmanagedType.U1)] bool out_targetdir, 
+		                   FileMode out_CreateDisposition, 
 		                   uint out_FileAttributes, 
 		                   uint out_Options, 
-		                   System.IO.FileShare out_ShareAccess, 
-		                   System.IO.FileAccess out_DesiredAccess, 
+		                   FileShare out_ShareAccess, 
+		                   FileAccess out_DesiredAccess, 
 		                   uint out_eaLength, 
-		                   object out_paramdisk) : base(__Remote, (TParam)null)
+		                   object out_paramdisk) : base(remote, null)
 		{
 			_out_targetdir = out_targetdir;
 			_out_CreateDisposition = out_CreateDisposition;
@@ -44,17 +44,16 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			_out_DesiredAccess = out_DesiredAccess;
 			_out_paramdisk = out_paramdisk;
 			// The base gets a null TParam, and Param is then replaced by one wrapping
-			// out_paramdisk. DisposeX disposes that object if it implements IDisposable.
+			// out_paramdisk. DisposeParam disposes that object if it implements IDisposable.
 			this.Param = new TParam(out_paramdisk, null);
 		}
 
 		public bool TargetDir
 		{
-			[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
+			[return: MarshalAs(UnmanagedType.U1)] 
 			get
 			{
-				bool result = this._out_targetdir;
-				return result;
+				return this._out_targetdir;
 			}
 		}
 
@@ -62,39 +61,35 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				TModeCreated result = this._in_information;
-				return result;
+				return this._in_modecreated;
 			}
 			set
 			{
-				this._in_information = value;
+				this._in_modecreated = value;
 			}
 		}
 
-		public System.IO.FileMode CreateDisposition
+		public FileMode CreateDisposition
 		{
 			get
 			{
-				System.IO.FileMode result = this._out_CreateDisposition;
-				return result;
+				return this._out_CreateDisposition;
 			}
 		}
 
-		public System.IO.FileAccess DesiredAccess
+		public FileAccess DesiredAccess
 		{
 			get
 			{
-				System.IO.FileAccess result = this._out_DesiredAccess;
-				return result;
+				return this._out_DesiredAccess;
 			}
 		}
 
-		public System.IO.FileShare ShareAccess
+		public FileShare ShareAccess
 		{
 			get
 			{
-				System.IO.FileShare result = this._out_ShareAccess;
-				return result;
+				return this._out_ShareAccess;
 			}
 		}
 
@@ -102,8 +97,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint result = this._out_FileAttributes;
-				return result;
+				return this._out_FileAttributes;
 			}
 		}
 
@@ -111,8 +105,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint result = this._out_Options;
-				return result;
+				return this._out_Options;
 			}
 		}
 
@@ -120,8 +113,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				uint result = this._out_eaLength;
-				return result;
+				return this._out_eaLength;
 			}
 		}
 
@@ -130,8 +122,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				object result = this._out_paramdisk;
-				return result;
+				return this._out_paramdisk;
 			}
 		}
 
@@ -139,33 +130,32 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				object result = this._in_paramproc;
-				return result;
+				return this._in_paramfile;
 			}
 			set
 			{
-				this._in_paramproc = value;
+				this._in_paramfile = value;
 			}
 		}
 		
 		
-		private void DisposeX()
+		private void DisposeParam()
 		{
 			// Only an IDisposable Param is released here; any other Param is left to the garbage
 			// collector.
-			System.IDisposable _x = this.Param as System.IDisposable;
-			if (_x != null)
+			System.IDisposable disposable = this.Param as System.IDisposable;
+			if (disposable != null)
 			{
-				_x.Dispose();
+				disposable.Dispose();
 			}
 
 		}
 		
-		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
-				this.DisposeX();
+				this.DisposeParam();
 			}
 			else
 			{

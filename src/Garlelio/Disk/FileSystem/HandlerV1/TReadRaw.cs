@@ -11,7 +11,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
     public class TReadRaw : TB, IDisposable
     {
         private uint _out_len;
-        private uint _in_nbreadded;
+        private uint _in_nbread;
         private bool _out_isio;
         private ulong _out_seek;
         private unsafe byte* _out_buffer;
@@ -20,7 +20,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             TRemoteAccess out_filename,
             TParam out_param,
             uint out_len,
-            [MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool out_isio,
+            [MarshalAs(UnmanagedType.U1)]bool out_isio,
             ulong out_seek) : base(out_filename, out_param)
         {
             this._out_len = out_len;
@@ -28,11 +28,11 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             this._out_seek = out_seek;
 
             // IsSetted stays false until SetData runs with a non-zero size.
-            this._in_nbreadded = 0;
+            this._in_nbread = 0;
             this._out_buffer = null;
         }
 
-        private unsafe void DisposeX()
+        private unsafe void ReleaseBuffer()
         {
             if (this._out_buffer != null)
             {
@@ -45,8 +45,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         {
             get
             {
-                uint varresult = this._out_len;
-                return varresult;
+                return this._out_len;
             }
             set
             {
@@ -56,11 +55,10 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 
         public bool IOMap
         {
-            [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool varresult = this._out_isio;
-                return varresult;
+                return this._out_isio;
             }
         }
 
@@ -69,18 +67,16 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         {
             get
             {
-                ulong varresult = this._out_seek;
-                return varresult;
+                return this._out_seek;
             }
         }
 
         public bool IsSetted
         {
-            [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool varresult = ((uint)(this._in_nbreadded)) != 0;
-                return varresult;
+                return this._in_nbread != 0;
             }
         }
 
@@ -92,9 +88,8 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
                 Module1.delete((void*)_out_buffer);
             }
 
-            byte* num1 = (byte*)Module1.@new(size);
-            this._out_buffer = num1;
-            this._in_nbreadded = size;
+            this._out_buffer = (byte*)Module1.@new(size);
+            this._in_nbread = size;
 
             // buf must hold at least size bytes, or the copy throws after the new buffer is
             // already in place.
@@ -110,26 +105,24 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         /// </summary>
         public unsafe void* GetPtr(uint* ret)
         {
-            uint num1 = this._in_nbreadded;
-            if (num1 < this._out_len)
+            if (this._in_nbread < this._out_len)
             {
-                *(((int*)ret)) = (int)(num1);
+                *ret = this._in_nbread;
             }
             else
             {
-                *(((int*)ret)) = (int)(this._out_len);
+                *ret = this._out_len;
             }
-            void* varresult = (void*)this._out_buffer;
-            return varresult;
+            return this._out_buffer;
 
         }
 
 
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
-                this.DisposeX();
+                this.ReleaseBuffer();
             }
             else
             {
@@ -140,7 +133,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
         public new void Dispose()
         {
             this.Dispose(true);
-            System.GC.SuppressFinalize(this);
+            GC.SuppressFinalize(this);
         }
 
     }

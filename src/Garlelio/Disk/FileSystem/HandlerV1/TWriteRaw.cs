@@ -11,7 +11,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 	public class TWriteRaw : TB, IDisposable
 	{
 		private uint _out_len; 
-		private uint _in_nbwritted; 
+		private uint _in_nbwritten; 
 		private bool _out_isio; 
 		private ulong _out_seek; 
 
@@ -21,7 +21,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 			TRemoteAccess out_filename, 
 			TParam out_param, 
 			uint out_len, 
-			[MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool out_isio, 
+			[MarshalAs(UnmanagedType.U1)] bool out_isio, 
 			ulong out_seek, 
 			byte[] out_buf ) : base(out_filename,out_param)
 		{
@@ -31,12 +31,12 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 
 			// Until the handler sets Length, the whole request counts as written. So IsSetted is
 			// true for any non-zero request.
-			this._in_nbwritted = out_len;
+			this._in_nbwritten = out_len;
 			this.buf = out_buf;
 		}
 
 		
-		private void DisposeX()
+		private void ReleaseBuffer()
 		{
 			if(this.buf != null)
 			{
@@ -50,22 +50,20 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get 
 			{
-				uint varresult = this._in_nbwritted;
-				return varresult;
+				return this._in_nbwritten;
 			}
 			set 
 			{
-				this._in_nbwritted = value;
+				this._in_nbwritten = value;
 			}
 		}
 		
 		public bool IOMap 
 		{
-			[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
+			[return: MarshalAs(UnmanagedType.U1)] 
 			get 
 			{
-				bool varresult = this._out_isio;
-				return varresult;
+				return this._out_isio;
 			}
 		}
 	
@@ -74,18 +72,16 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get 
 			{
-				ulong varresult = this._out_seek;
-				return varresult;
+				return this._out_seek;
 			}
 		}
 
 		public bool IsSetted 
 		{
-			[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
+			[return: MarshalAs(UnmanagedType.U1)] 
 			get 
 			{
-				bool varresult = ((uint) (this._in_nbwritted)) != 0;
-				return varresult;
+				return this._in_nbwritten != 0;
 			}
 		}
 
@@ -93,16 +89,15 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		{
 			get
 			{
-				byte[] varresult = this.buf;
-				return varresult;
+				return this.buf;
 			}
 		}
 		
-		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
-				this.DisposeX();
+				this.ReleaseBuffer();
 			}
 			else
 			{
@@ -113,7 +108,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
 		public new void Dispose()
 		{
 			this.Dispose(true);
-			System.GC.SuppressFinalize(this);
+			GC.SuppressFinalize(this);
 		}
 
 	}
