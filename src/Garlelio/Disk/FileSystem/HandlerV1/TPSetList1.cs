@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace Garlelio.Disk.FileSystem.HandlerV1
 {
     /// <summary>
-    /// Class TFind
+    /// Class TPSetList1
     /// </summary>
     public class TPSetList1
     {
@@ -66,7 +66,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             // This constructor copies the long name into the short-name field as well, so both
             // slots hold the same text when it fits the short-name slot.
             cAlternateFileName = _cFileName;
-        }//TFind2
+        }
 
         /// <summary>
         /// Constructeur pour readfile
@@ -85,7 +85,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             nFileSizeHigh = _nFileSizeHigh;
             nFileSizeLow = _nFileSizeLow;
             cFileName = _cFileName;
-        }//TFind3
+        }
 
         /// <summary>
         /// Constructeur court
@@ -103,7 +103,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             nFileSizeHigh = _nFileSizeHigh;
             nFileSizeLow = _nFileSizeLow;
             cFileName = _cFileName;
-        }//TFind1
+        }
 
         /// <summary>
         /// Constructeur complet
@@ -126,7 +126,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             nFileSizeLow = _nFileSizeLow;
             cFileName = _cFileName;
             cAlternateFileName = _cAlternateFileName;
-        }//TFind
+        }
 
         /// <summary>
         /// Constructeur DirectoryInfo (pour LIST)
@@ -144,7 +144,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             nFileSizeLow = 0;
             cFileName = ff.Name;
             cAlternateFileName = "";
-        }//TFind
+        }
 
         /// <summary>
         /// Constructeur FileInfo (pour LIST)
@@ -162,7 +162,7 @@ namespace Garlelio.Disk.FileSystem.HandlerV1
             nFileSizeLow = (uint)(ff.Length);
             cFileName = ff.Name;
             cAlternateFileName ="";
-        }//TFind
+        }
 
         /// <summary>
         /// ToString
