@@ -171,7 +171,7 @@ namespace Garlelio
             {
                 // The runtime may start yet be too old for this class: any version below 8 is
                 // rejected and _inited stays false, so Init can be retried.
-                if (PToP_Ver() < 8)
+                if (PToP_Ver() < PTOP_VERSION.classversion)
                 {
                     if (_exception)
                     {

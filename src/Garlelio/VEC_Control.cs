@@ -372,7 +372,7 @@ namespace Garlelio
 				uint ver = Module1.VEC_GetVersion();
 				// A runtime that loads but reports a version below 516 is refused. _inited stays
 				// false even though the load itself succeeded.
-				if (ver < 516u)
+				if (ver < Module1.classversion)
 				{
 					if (_exception)
 					{
