@@ -14,8 +14,7 @@ using Garlelio;
 
 internal unsafe partial class Module1
 {
-    // Runtime globals that VEC_Control reads; nothing in this stand-in depends on their values.
-    internal static int di;
+    // Runtime global that VEC_Control reads; nothing in this stand-in depends on its value.
     internal static int dk;
 
     private sealed class VecPage

@@ -240,7 +240,6 @@ namespace Garlelio
                          ( IntPtr )_hrc != new IntPtr( -1 ) )
                     {
                         r = Module1.SoluMaze_RC_SignalCancel( _hrc, fv );
-                        UInt32 win32 = Module1.SoluMaze_GetWin32Error( );
                     }
                 }
                 else

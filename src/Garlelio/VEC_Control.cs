@@ -745,7 +745,6 @@ namespace Garlelio
 		{
 			bool flag = false;
 			bool created = false;
-			int res = 0;
 			Delegate proc = null;
 			bool result;
 			if (_ctr != null)
@@ -765,7 +764,6 @@ namespace Garlelio
 				if (flag && !_isref)
 				{
 					hConsole = hwnd;
-					res = Module1.di;
 					proc = new delegWndprocConsole(Module1.WindowProcConsole1);
 					// The handle keeps the delegate, and so its native entry point, alive until it
 					// is replaced here or the console is destroyed.
