@@ -575,18 +575,9 @@ namespace Garlelio
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool HasBits(uint value, uint mask)
 		{
-			int result;
 			// Requires every bit of mask, not just one, so a multi-bit mask tests as true only
 			// when all of its bits are set.
-			if ((value & mask) == mask)
-			{
-				result = 1;
-			}
-			else
-			{
-				result = 0;
-			}
-			return result != 0;
+			return (value & mask) == mask;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -825,17 +816,8 @@ namespace Garlelio
 			bool flag = false;
 			if (IsC())
 			{
-				byte b;
 				// Flag 2 keeps the current position, so only width and height take effect.
-				if (Module1.SetWindowPos(hConsole, null, 0, 0, width, height, 2u) != 0)
-				{
-					b = 1;
-				}
-				else
-				{
-					b = 0;
-				}
-				flag = b != 0;
+				flag = Module1.SetWindowPos(hConsole, null, 0, 0, width, height, 2u) != 0;
 			}
 			return flag;
 		}
@@ -846,17 +828,8 @@ namespace Garlelio
 			bool flag = false;
 			if (IsC())
 			{
-				byte b;
 				// Flag 1 keeps the current size, so the zero width and height are ignored.
-				if (Module1.SetWindowPos(hConsole, null, left, top, 0, 0, 1u) != 0)
-				{
-					b = 1;
-				}
-				else
-				{
-					b = 0;
-				}
-				flag = b != 0;
+				flag = Module1.SetWindowPos(hConsole, null, left, top, 0, 0, 1u) != 0;
 			}
 			return flag;
 		}
@@ -1007,18 +980,9 @@ namespace Garlelio
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool IsC()
 		{
-			int c;
 			// With Exception on, a missing console throws here. With it off, callers get false,
 			// and the methods above return false or -1.
-			if (hConsole != null)
-			{
-				c = 1;
-			}
-			else
-			{
-				c = 0;
-			}
-			bool rt = c != 0;
+			bool rt = hConsole != null;
 			if (!rt && _exception)
 			{
 				throw new VEC_Exception("VEC-Control not initialized, please passed by method Create");
@@ -1088,16 +1052,7 @@ namespace Garlelio
 					_selfhandle = GCHandle.Alloc(this);
 					IntPtr i = GCHandle.ToIntPtr(_selfhandle);
 					void* p = (void*)i;
-					int num;
-					if (Module1.SendMessage(hConsole, 1064u, p, Module1.dk) == 1)
-					{
-						num = 1;
-					}
-					else
-					{
-						num = 0;
-					}
-					rt = num != 0;
+					rt = Module1.SendMessage(hConsole, 1064u, p, Module1.dk) == 1;
 				}
 				flag = rt;
 			}
